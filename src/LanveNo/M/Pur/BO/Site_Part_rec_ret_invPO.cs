@@ -1,0 +1,911 @@
+namespace LanveNo.M.Pur.BO
+{
+    using System;
+    using System.Linq;
+    using System.Text;
+    using System.Data;
+    using dorteRo.BO;
+    using System.Data.SqlClient; 
+
+    /// <summary>
+    /// 採購不良品退貨
+    /// </summary>
+    public class Site_Part_rec_ret_invPO
+    {
+
+        /// <summary>
+        /// 依入庫類型取出單號
+        /// </summary>
+        /// <param name="kind">入庫類型</param>
+        /// <param name="Sdate">單號開始日期</param>
+        /// <param name="Edate">單號結束日期</param>
+        /// <returns>傳回入入庫單號</returns>
+        public static DataTable GetOrderList(string kind, string Sdate, string Edate, 
+        string SOrderNo, string EOrderNo)
+        {
+            SybaseAccess av = new SybaseAccess();
+            StringBuilder sqlComm = new StringBuilder();
+            sqlComm.AppendFormat(@"select inv_nbr, inv_date 
+  from inv_transaction_master
+                                                      where inv_head_status = 'OP'
+                                                        and kind = '{0}'"
+               , kind);
+            if (!string.IsNullOrEmpty(Sdate))
+            {
+                sqlComm.AppendFormat(" and inv_date >= '{0}' "
+                                                      , Sdate);
+            }
+            if (!string.IsNullOrEmpty(Edate))
+            {
+                sqlComm.AppendFormat(" and inv_date <= '{0}' "
+                                                      , Edate);
+            }
+
+            if (!string.IsNullOrEmpty(EOrderNo))
+            {
+                sqlComm.AppendFormat(" and inv_nbr <= '{0}' "
+                                                      , EOrderNo);
+            }
+            if (!string.IsNullOrEmpty(SOrderNo))
+            {
+                sqlComm.AppendFormat(" and inv_nbr >= '{0}' "
+                                                      , SOrderNo);
+            }
+
+            sqlComm.Append(" order by inv_nbr, inv_date ");
+            return av.DBExecuteDataTable(sqlComm.ToString());
+
+        }
+
+        /// <summary>
+        /// 依單號明細編號清單撈取盤庫明細
+        /// </summary>
+        /// <param name="ids">盤庫單號明細清單</param>
+        /// <returns>庫存庫存資料表</returns>
+        public static DataTable GetRec(string ids)
+        {
+            return GetRec("", "", "", "", "", "", ids,"","");
+        }
+
+        /// <summary>
+        ///  依單號明細編號清單撈取盤庫明細
+        /// </summary>
+        public static DataTable GetRec(string kind, string SDate, string EDate,
+                                      string SDept, string EDept, string KeyList)
+        {
+
+            return GetRec(kind, SDate, EDate, SDept, EDept, KeyList, "","","");
+        }
+
+        /// <summary>
+        /// 依單號明細編號清單撈取盤庫明細
+        /// </summary>
+        public static DataTable GetRec(string kind, string SDate, string EDate,
+                                      string SOrder, string EOrder)
+        {
+
+            return GetRec(kind, SDate, EDate, "", "", "", "", SOrder, EOrder);
+        }
+
+        /// <summary>
+        /// 撈取盤點需盤點的庫存資料
+        /// </summary>
+        /// <param name="kind">單據類別</param>
+        /// <param name="SDate">開始日期</param>
+        /// <param name="EDate">結束日期</param>
+        /// <param name="SDept">開始申購部門</param>
+        /// <param name="EDept">截至申購部門</param>
+        /// <param name="KeyList">盤點明細清單</param>
+        /// <param name="ids">單號明細編號清單</param>
+        /// <returns>庫存資料表</returns>
+        public static DataTable GetRec(string kind, string SDate, string EDate,
+                                      string SDept, string EDept, string KeyList, 
+            string ids, string SOrder, string EOrder)
+        {
+            SybaseAccess av = new SybaseAccess();
+            StringBuilder sqlComm = new StringBuilder();
+
+            sqlComm.Append(@"SELECT D.inv_nbr              --單據號碼
+                              , D.inv_seq        --序號
+                              , D.item_no        --料品代碼
+                              , D.item_unit      --單位
+                              , I.item_name      --單品名稱
+                              , I.item_spk       --料單規格
+                              , D.stockroom      --廠庫
+                              , D.loc_no         --儲位
+                              , D.lot_nbr        --批號
+                              , D.naj_pre_qty --預計數量
+                              , D.naj_pre_qty  as trans_qty --實核數量
+                              , P.naj_jit_yn   --JIT料單
+                         FROM inv_transaction_master AS M 
+                              , inv_transaction_detail AS D                                    
+                              , bas_item_master        AS I
+                              , bas_item_planned       AS P
+                          WHERE M.kind    =  D.kind 
+                            AND M.inv_nbr =  D.inv_nbr 
+                            AND D.item_no *= I.item_no
+                            AND D.item_no *= P.item_no 
+                            AND M.inv_head_status = 'OP'");
+
+            if (!string.IsNullOrEmpty(kind))
+            {
+                sqlComm.AppendFormat(" AND M.kind  =  '{0}' "
+                              , kind);
+            }
+
+            if (!string.IsNullOrEmpty(SDept))
+            {
+                sqlComm.AppendFormat(" AND M.dept_no  >= '{0}'"
+                              , SDept);
+            }
+
+            if (!string.IsNullOrEmpty(EDept))
+            {
+                sqlComm.AppendFormat(" AND M.dept_no  <= '{0}'"
+                              , EDept);
+            }
+
+            if (!string.IsNullOrEmpty(SDate))
+            {
+                sqlComm.AppendFormat(" AND M.inv_date >= '{0}'"
+                              , SDate);
+            }
+
+            if (!string.IsNullOrEmpty(EDate))
+            {
+                sqlComm.AppendFormat(" AND M.inv_date <= '{0}'"
+                              , EDate);
+            }
+
+            if (!string.IsNullOrEmpty(EOrder))
+            {
+                sqlComm.AppendFormat(" and M.inv_nbr <= '{0}' "
+                              , EOrder.Trim());
+            }
+
+            if (!string.IsNullOrEmpty(SOrder))
+            {
+                sqlComm.AppendFormat(" and M.inv_nbr >= '{0}' "
+                              , SOrder.Trim());
+            }
+
+            if (!string.IsNullOrEmpty(KeyList))
+            {
+                sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq not in ({0}) "
+                              , KeyList);
+            }
+
+            if (!string.IsNullOrEmpty(ids))
+            {
+                sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq in ({0}) "
+                              , ids);
+            }
+
+            sqlComm.AppendFormat(" order by inv_nbr,inv_seq ");
+
+            DataTable vsReturn = av.DBExecuteDataTable(sqlComm.ToString());
+
+            foreach (DataRow Row in vsReturn.Rows)
+            { 
+                if (Row["naj_jit_yn"].ToString().Trim() == "Y" 
+                     && Row["stockroom"].ToString().Trim() == "JIT")
+                {
+                    Row["trans_qty"] = 0;
+                }
+            }
+
+            return vsReturn;
+        }
+
+        /// <summary>
+        /// 庫存小於零檢驗
+        /// </summary>
+        /// <param name="item_no">料號</param>
+        /// <param name="stockroom">廠庫</param>
+        /// <param name="loc_no">儲位</param>
+        /// <param name="lot_nbr">批號</param>
+        /// <returns>庫存小於零匯總</returns>
+        public static decimal checktrans_qty(string item_no, string stockroom, string loc_no,
+                                                string lot_nbr)
+        {
+
+            decimal merRet = 0;
+
+            string xsqlComm = string.Format(@" SELECT oh_qty
+                                            FROM inv_stockroom_balance
+                                           WHERE item_no = '{0}'
+                                             AND stockroom = '{1}' "
+                                            , item_no, stockroom);
+
+            if (!string.IsNullOrEmpty(loc_no) && string.IsNullOrEmpty(lot_nbr))
+            {
+                xsqlComm = string.Format(@" SELECT oh_qty
+                                         FROM inv_loc_balance
+                                        WHERE item_no = '{0}'
+                                          AND stockroom = '{1}'
+                                          AND loc_no = '{2}' "
+                                        , item_no, stockroom, loc_no);
+            }
+            if (string.IsNullOrEmpty(loc_no) && !string.IsNullOrEmpty(lot_nbr))
+            {
+                xsqlComm = string.Format(@" SELECT oh_qty 
+                                         FROM inv_lot_balance
+                                        WHERE item_no = '{0}'
+                                          AND stockroom = '{1}'
+                                          AND lot_nbr = '{2}'  "
+                                        , item_no, stockroom, lot_nbr);
+
+            }
+            if (string.IsNullOrEmpty(loc_no) && string.IsNullOrEmpty(lot_nbr))
+            {
+                xsqlComm = string.Format(@" SELECT oh_qty
+                                         FROM inv_loc_balance
+                                        WHERE item_no = '{0}'
+                                          AND stockroom = '{1}'
+                                          AND loc_no = '{2}' 
+                                        UNION ALL
+                                       SELECT oh_qty 
+                                         FROM inv_lot_balance
+                                        WHERE item_no = '{3}'
+                                          AND stockroom = '{4}'
+                                          AND lot_nbr = '{5}'
+                                            ",
+                                        item_no, stockroom, loc_no,
+                                        item_no, stockroom, lot_nbr);
+            }
+            SybaseAccess av = new SybaseAccess();
+            av.ClearParameter();
+            DataTable xdtRead = av.DBExecuteDataTable(xsqlComm);
+
+            foreach (DataRow Row in xdtRead.Rows)
+            {
+                if (decimal.Parse(Row["oh_qty"].ToString()) > 0)
+                {
+                    if (merRet == 0)
+                    {
+                        merRet = decimal.Parse(Row["oh_qty"].ToString());
+                    }
+                    else if (merRet < decimal.Parse(Row["oh_qty"].ToString()))
+                    {
+                        merRet = decimal.Parse(Row["oh_qty"].ToString());
+                    }
+                }
+            }
+           return merRet;
+        }
+
+        /// <summary>
+        /// 存盤
+        /// </summary>
+        /// <param name="dt">盤點資料表</param>
+        /// <param name="trandate">盤點日期</param>
+        /// <param name="kind">盤點種類</param>
+        /// <param name="userId">盤點人</param>
+        public static string SaveRec(DataTable dt, string trandate, string kind, string userId,DataTable JITdt)
+        {
+            DateTime tnow = System.DateTime.Now;
+            DateTime ttran = System.DateTime.Now;
+            bool isDateTrye = true;
+            if (trandate.Trim() == "0000-00-00")
+            {
+                isDateTrye = false;
+            }
+
+            if(isDateTrye)
+            { 
+                isDateTrye = DateTime.TryParse(trandate,out ttran);
+            }
+
+            string ret_nbr = string.Empty;
+
+            DBAccess av = new DBAccess();
+
+            try
+            {
+
+                int intMstSeq = GetMstSeq(kind);
+                av.BeginTransaction();
+                intMstSeq = intMstSeq + 1;
+
+                string web_nbr = "";
+
+                if (kind == "TR03")
+                {
+                    web_nbr = string.Format("A{0}{1}", System.DateTime.Now.ToString("yyyyMMdd"), intMstSeq.ToString().PadLeft(3, '0'));
+                }
+
+                if (kind == "TR04")
+                {
+                    web_nbr = string.Format("B{0}{1}", System.DateTime.Now.ToString("yyyyMMdd"), intMstSeq.ToString().PadLeft(3, '0'));
+                }
+
+                string StrComm = @"INSERT INTO inv_trans_mst
+                                      (kind
+                                      ,web_nbr
+                                      ,erp_posted_date
+                                      ,modifier
+                                      ,modify_date)
+                                VALUES
+                                      (@kind
+                                      ,@web_nbr
+                                      ,@erp_posted_date
+                                      ,@modifier
+                                      ,@modify_date)";
+
+                av.AddParameter("@kind", kind);
+                av.AddParameter("@web_nbr", web_nbr);
+                if (isDateTrye)
+                {
+                    av.AddParameter("@erp_posted_date", trandate);
+                }
+                else 
+                {
+                    av.AddParameter("@erp_posted_date", DBNull.Value);
+                }
+                av.AddParameter("@modifier", userId);
+                av.AddParameter("@modify_date", tnow);
+
+                av.ExecuteNonQuery(StrComm);
+
+                StrComm = @"INSERT INTO inv_trans_detail
+                                  (
+                                    kind
+                                  ,web_nbr
+                                  ,web_seq
+                                  ,inv_nbr
+                                  ,inv_seq
+                                  ,item_no
+                                  ,item_name
+                                  ,item_spk
+                                  ,stockroom
+                                  ,lot_nbr
+                                  ,loc_no
+                                  ,item_unit
+                                  ,trans_qty
+                                  ,pre_qty
+                                  ,naj_jit_yn
+                                  )
+                            VALUES
+                                  (
+                                   @kind
+                                  ,@web_nbr
+                                  ,@web_seq
+                                  ,@inv_nbr
+                                  ,@inv_seq
+                                  ,@item_no
+                                  ,@item_name
+                                  ,@item_spk
+                                  ,@stockroom
+                                  ,@lot_nbr
+                                  ,@loc_no
+                                  ,@item_unit
+                                  ,@trans_qty
+                                  ,@pre_qty
+                                  ,@naj_jit_yn
+                                    )";
+
+                foreach (DataRow row in dt.Rows)
+                {
+                    av.ClearParameter();
+                    av.AddParameter("@kind", kind);
+                    av.AddParameter("@web_nbr", web_nbr);
+                    av.AddParameter("@web_seq", "00" + row["index"]);
+                    av.AddParameter("@inv_nbr", row["inv_nbr"]);
+                    av.AddParameter("@inv_seq", row["inv_seq"]);
+                    av.AddParameter("@item_no", row["item_no"]);
+                    av.AddParameter("@item_name", row["item_name"]);
+                    av.AddParameter("@item_spk", row["item_spk"]);
+                    av.AddParameter("@stockroom", row["stockroom"]);
+                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    av.AddParameter("@loc_no", row["loc_no"]);
+                    av.AddParameter("@item_unit", row["item_unit"]);
+                    av.AddParameter("@trans_qty", row["trans_qty"]);
+                    av.AddParameter("@pre_qty", row["naj_pre_qty"]);
+                    av.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
+                    av.ExecuteNonQuery(StrComm);
+                }
+
+                StrComm = @"INSERT INTO inv_trans_rec
+                                   (kind
+                                   ,web_nbr
+                                   ,web_seq
+                                   ,rec_nbr
+                                   ,rec_seq
+                                   ,Rec_date
+                                   ,item_no
+                                   ,item_name
+                                   ,item_spk
+                                   ,stockroom
+                                   ,lot_nbr
+                                   ,loc_no
+                                   ,item_unit
+                                   ,trans_qty
+                                   ,pre_qty
+                                   ,vendor_id
+                                   ,iqc_qty)
+                             VALUES
+                                   (@kind
+                                   ,@web_nbr
+                                   ,@web_seq
+                                   ,@rec_nbr
+                                   ,@rec_seq
+                                   ,@Rec_date
+                                   ,@item_no
+                                   ,@item_name
+                                   ,@item_spk
+                                   ,@stockroom
+                                   ,@lot_nbr
+                                   ,@loc_no
+                                   ,@item_unit
+                                   ,@trans_qty
+                                   ,@pre_qty
+                                   ,@vendor_id
+                                   ,@iqc_qty)
+                        ";
+                foreach (DataRow row in JITdt.Rows)
+                {
+                    av.ClearParameter();
+                    av.AddParameter("@kind", kind);
+                    av.AddParameter("@web_nbr", web_nbr);
+                    av.AddParameter("@web_seq", "00" + row["web_seq"]);
+                    av.AddParameter("@rec_nbr", row["rec_nbr"]);
+                    av.AddParameter("@rec_seq", row["rec_seq"]);
+                    av.AddParameter("@Rec_date", row["Rec_date"]);
+                    av.AddParameter("@item_no", row["item_no"]);
+                    av.AddParameter("@item_name", row["item_name"]);
+                    av.AddParameter("@item_spk", row["item_spk"]);
+                    av.AddParameter("@stockroom", row["stockroom"]);
+                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    av.AddParameter("@loc_no", row["loc_no"]);
+                    av.AddParameter("@item_unit", row["item_unit"]);
+                    av.AddParameter("@trans_qty", row["trans_qty"]);
+                    av.AddParameter("@pre_qty", row["pre_qty"]);
+                    av.AddParameter("@vendor_id", row["vendor_id"]);
+                    av.AddParameter("@iqc_qty", row["iqc_qty"]);
+                    av.ExecuteNonQuery(StrComm);
+
+                }
+
+                av.Commit();
+                ret_nbr = web_nbr;
+            }
+            catch (Exception e)
+            {
+                av.Rollback();
+                throw e;
+            }
+            return ret_nbr;
+        }
+
+        /// <summary>
+        /// 修改盤點記錄
+        /// </summary>
+        /// <param name="dt">庫存盤點明細資料表</param>
+        /// <param name="userId">修改人</param>
+        /// <param name="orderNo">盤點單號</param>
+        public static bool UpdateRec(DataTable dt, string trandate,
+                                     string kind, string userId, string orderNo,DataTable JITdt)
+        {
+            DateTime tnow = System.DateTime.Now;
+            DateTime ttran = System.DateTime.Now;
+            bool isDateTrye = true;
+            if (trandate.Trim() == "0000-00-00")
+            {
+                isDateTrye = false;
+            }
+
+            if (isDateTrye)
+            {
+                isDateTrye = DateTime.TryParse(trandate, out ttran);
+            }
+
+            DBAccess av = new DBAccess();
+
+            int intAffRows = 0;
+
+            try
+            {
+                av.BeginTransaction();
+                
+                string StrComm = @"UPDATE inv_trans_mst
+                                  SET modifier = @modifier
+                                     ,modify_date = @modify_date
+                                     ,erp_posted_date = @erp_posted_date
+                                WHERE web_nbr = @web_nbr";
+
+                av.AddParameter("@web_nbr", orderNo);
+
+                av.AddParameter("@modifier", userId);
+                av.AddParameter("@modify_date", System.DateTime.Now);
+
+                if (isDateTrye)
+                {
+                    av.AddParameter("@erp_posted_date", trandate);
+                }
+                else
+                {
+                    av.AddParameter("@erp_posted_date", DBNull.Value);
+                }
+                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+
+                StrComm = @"DELETE FROM inv_trans_detail WHERE kind = @kind and web_nbr = @web_nbr";
+                av.ClearParameter();
+                av.AddParameter("@kind", kind);
+                av.AddParameter("@web_nbr", orderNo);
+                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+
+                StrComm = @"INSERT INTO inv_trans_detail
+                                  (kind
+                                  ,web_nbr
+                                  ,web_seq
+                                  ,inv_nbr
+                                  ,inv_seq
+                                  ,item_no
+                                  ,item_name
+                                  ,item_spk
+                                  ,stockroom
+                                  ,lot_nbr
+                                  ,loc_no
+                                  ,item_unit
+                                  ,trans_qty
+                                  ,pre_qty
+                                  ,naj_jit_yn)
+                            VALUES
+                                  (@kind
+                                  ,@web_nbr
+                                  ,@web_seq
+                                  ,@inv_nbr
+                                  ,@inv_seq
+                                  ,@item_no
+                                  ,@item_name
+                                  ,@item_spk
+                                  ,@stockroom
+                                  ,@lot_nbr
+                                  ,@loc_no
+                                  ,@item_unit
+                                  ,@trans_qty
+                                  ,@pre_qty
+                                  ,@naj_jit_yn)";
+                foreach (DataRow row in dt.Rows)
+                {
+                    av.ClearParameter();
+                    av.AddParameter("@kind", kind);
+                    av.AddParameter("@web_nbr", orderNo);
+                    av.AddParameter("@web_seq", "00" + row["index"]);
+                    av.AddParameter("@inv_nbr", row["inv_nbr"]);
+                    av.AddParameter("@inv_seq", row["inv_seq"]);
+                    av.AddParameter("@item_no", row["item_no"]);
+                    av.AddParameter("@item_name", row["item_name"]);
+                    av.AddParameter("@item_spk", row["item_spk"]);
+                    av.AddParameter("@stockroom", row["stockroom"]);
+                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    av.AddParameter("@loc_no", row["loc_no"]);
+                    av.AddParameter("@item_unit", row["item_unit"]);
+                    av.AddParameter("@trans_qty", row["trans_qty"]);
+                    av.AddParameter("@pre_qty", row["naj_pre_qty"]);
+                    av.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
+                    intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+                }
+
+                StrComm = @"DELETE FROM inv_trans_rec WHERE kind = @kind and web_nbr = @web_nbr";
+                av.ClearParameter();
+                av.AddParameter("@kind", kind);
+                av.AddParameter("@web_nbr", orderNo);
+                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+
+                StrComm = @"INSERT INTO inv_trans_rec
+                                   (kind
+                                   ,web_nbr
+                                   ,web_seq
+                                   ,rec_nbr
+                                   ,rec_seq
+                                   ,Rec_date
+                                   ,item_no
+                                   ,item_name
+                                   ,item_spk
+                                   ,stockroom
+                                   ,lot_nbr
+                                   ,loc_no
+                                   ,item_unit
+                                   ,trans_qty
+                                   ,pre_qty
+                                   ,vendor_id
+                                   ,iqc_qty)
+                             VALUES
+                                   (@kind
+                                   ,@web_nbr
+                                   ,@web_seq
+                                   ,@rec_nbr
+                                   ,@rec_seq
+                                   ,@Rec_date
+                                   ,@item_no
+                                   ,@item_name
+                                   ,@item_spk
+                                   ,@stockroom
+                                   ,@lot_nbr
+                                   ,@loc_no
+                                   ,@item_unit
+                                   ,@trans_qty
+                                   ,@pre_qty
+                                   ,@vendor_id
+                                   ,@iqc_qty) ";
+                foreach (DataRow row in JITdt.Rows)
+                {
+                    av.ClearParameter();
+                    av.AddParameter("@kind", kind);
+                    av.AddParameter("@web_nbr", orderNo);
+                    av.AddParameter("@web_seq", "00" + row["web_seq"]);
+                    av.AddParameter("@rec_nbr", row["rec_nbr"]);
+                    av.AddParameter("@rec_seq", row["rec_seq"]);
+                    av.AddParameter("@Rec_date", row["Rec_date"]);
+                    av.AddParameter("@item_no", row["item_no"]);
+                    av.AddParameter("@item_name", row["item_name"]);
+                    av.AddParameter("@item_spk", row["item_spk"]);
+                    av.AddParameter("@stockroom", row["stockroom"]);
+                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    av.AddParameter("@loc_no", row["loc_no"]);
+                    av.AddParameter("@item_unit", row["item_unit"]);
+                    av.AddParameter("@trans_qty", row["trans_qty"]);
+                    av.AddParameter("@pre_qty", row["pre_qty"]);
+                    av.AddParameter("@vendor_id", row["vendor_id"]);
+                    av.AddParameter("@iqc_qty", row["iqc_qty"]);
+                    av.ExecuteNonQuery(StrComm);
+
+                }
+
+                av.Commit();
+            }
+
+            catch (Exception e)
+            {
+                av.Rollback();
+                throw e;
+            }
+
+            if (intAffRows > 0)
+                return true;
+            else
+                return false;
+        }
+
+        /// <summary>
+        /// 依單號類別及盤點日期取得單號
+        /// </summary>
+        public static int GetMstSeq(string kind)
+        {
+
+
+            string Str_web_nbr = "";
+
+            if (kind == "TR03")
+            {
+                Str_web_nbr = string.Format("A{0}", System.DateTime.Now.ToString("yyyyMMdd"));
+            }
+
+            if (kind == "TR04")
+            {
+                Str_web_nbr = string.Format("B{0}", System.DateTime.Now.ToString("yyyyMMdd"));
+            }
+
+            DBAccess xav = new DBAccess();
+            string strComm = @"set rowcount 1 SELECT web_nbr FROM inv_trans_mst
+                           WHERE web_nbr like @web_nbr
+                           ORDER BY web_nbr DESC";
+
+            xav.AddParameter("@web_nbr", string.Format("{0}%", Str_web_nbr));
+            DataTable dt = xav.DBExecuteDataTable(strComm);
+
+            if (dt != null)
+            {
+                if (dt.Rows.Count > 0)
+                {
+                    return int.Parse(dt.Rows[0][0].ToString().Replace(Str_web_nbr, ""));
+                }
+            }
+            return 0;
+
+        }
+
+        /// <summary>
+        /// 撈取JIT/VMI可盤點及庫存可退料資料
+        /// </summary>
+        /// <param name="kind">入庫</param>
+        /// <param name="item_no">料號</param>
+        public static DataTable GetJITRec(string kind, string item_no,string web_seq)
+        {
+            string mystring = "";
+            SybaseAccess av = new SybaseAccess();
+            av.ClearParameter();
+            if (kind == "TR03")
+            {
+                 mystring = string.Format(@"select '{1}' web_seq
+                                ,M.rec_date 
+                            	,D.rec_nbr                
+                            	,D.rec_seq                
+                            	,D.item_no                
+                            	,I.item_name
+                            	,I.item_spk
+                            	,D.stockroom
+                            	,D.lot_nbr
+                            	,D.loc_no
+                            	,D.rec_unit as item_unit
+                            	,D.rec_qty as pre_qty
+                            	,0 as trans_qty
+                                ,M.vendor_id
+                                ,(D.rec_qty- D.iqc_acpt_qty- D.iqc_reject_qty) as iqc_qty
+                            from pur_receive_master M
+                                 , pur_receive_detail D
+                                 , bas_item_master   I
+                            where M.rec_nbr = D.rec_nbr
+                            and D.item_no *= I.item_no
+                            and M.kind = 'RV01'
+                            and D.transaction_code = 'IV05'
+                            and D.item_no = '{0}'
+                            and D.stockroom = 'JIT'
+                            and D.rec_detail_status = 'CL'
+                            and (D.rec_qty- D.iqc_acpt_qty- D.iqc_reject_qty) > 0
+                            order by M.rec_date , D.rec_nbr , D.rec_seq ", item_no.Trim(), web_seq.Trim());
+            }
+
+            if (kind == "TR04")
+            {
+                 mystring = string.Format(@"select '{1}' web_seq
+                                ,M.rec_date 
+                            	,D.rec_nbr                
+                            	,D.rec_seq                
+                            	,D.item_no                
+                            	,I.item_name
+                            	,I.item_spk
+                            	,D.stockroom
+                            	,D.lot_nbr
+                            	,D.loc_no
+                            	,D.rec_unit as item_unit
+                            	,D.rec_qty as pre_qty
+                            	,0 as trans_qty
+                                ,M.vendor_id
+                                ,0 as iqc_qty
+                            from pur_receive_master M
+                                 , pur_receive_detail D
+                                 , bas_item_master   I
+		                         , inv_current   Y
+                            where M.rec_nbr = D.rec_nbr
+                            and D.item_no *= I.item_no
+             	            and M.rec_year = Y.inv_year
+	                        and M.rec_period = Y.period
+            	            and Y.closed = 'N'
+                            and D.rec_qty > 0
+                            and M.kind = 'RV02'
+                            and D.transaction_code = 'IV11'
+                            and D.item_no = '{0}'
+                            and D.stockroom = 'JIT'
+	                        and D.posted_renew = ''
+                            and D.rec_detail_status = 'CL'		
+                            order by M.rec_date , D.rec_nbr , D.rec_seq ", item_no.Trim(), web_seq.Trim());
+            }
+            
+            return av.DBExecuteDataTable(mystring);
+        }
+
+        /// <summary>
+        /// 撈取修改單的JIT/VMI可盤點及庫存可退料資料
+        /// </summary>
+        /// <param name="kind">退料</param>
+        public static DataTable GetJITRecQuery(string kind, string web_nbr, string web_seq)
+        {
+            DBAccess av = new DBAccess();
+            string _SqlComm = @"select * from inv_trans_rec
+                            where kind = @kind
+                              and web_nbr = @web_nbr
+                              and web_seq = @web_seq"; 
+
+            av.ClearParameter();
+            av.AddParameter("@kind", kind.Trim());
+            av.AddParameter("@web_nbr", web_nbr.Trim());
+            av.AddParameter("@web_seq", string.Format("00{0}", web_seq.Trim()));
+
+            return av.DBExecuteDataTable(_SqlComm);
+        }
+
+        /// <summary>
+        /// 取得本地端盤點單
+        /// </summary>
+        /// <param name="SDate">開始日期</param>
+        /// <param name="EDate">結束日期</param>
+        /// <returns>本地端盤點單</returns>
+        public static DataTable GetRecWeb(string SDate, string EDate)
+        {
+            DBAccess xav = new DBAccess();
+            xav.ClearParameter();
+            string strComm = @"SELECT kind
+                                 ,web_nbr
+                                 ,erp_posted_date
+                                 ,modifier
+                                 ,modify_date
+                                 ,posted_flag
+                                 ,posted_user
+                                 ,posted_date
+                                 ,erp_rec_nbr
+                            FROM inv_trans_mst
+                           WHERE DATEDIFF(d, modify_date,@SDate) <=0 
+                             AND DATEDIFF(d, modify_date,@EDate) >=0
+                             order by modify_date desc";
+            xav.AddParameter("@SDate", SDate.Trim());
+            xav.AddParameter("@EDate", EDate.Trim());
+            return xav.DBExecuteDataTable(strComm);
+
+        }
+
+        /// <summary>
+        /// 取得庫存盤點單
+        /// </summary>
+        /// <param name="kind">入庫類型</param>
+        /// <param name="web_nbr">單號</param>
+        /// <returns>單號明細</returns>
+        public static DataTable GetWebOrder(string kind, string web_nbr)
+        {
+            DBAccess xav = new DBAccess();
+            xav.ClearParameter();
+            string strComm = @"select   kind,
+                                	web_nbr,
+                                	web_seq,
+                                	inv_nbr,
+                                	inv_seq,
+                                	item_no,
+                                	item_name,
+                                	item_spk,
+                                	stockroom,
+                                	lot_nbr,
+                                	loc_no,
+                                	item_unit,
+                                	trans_qty,
+                                	pre_qty as naj_pre_qty,
+                                    naj_jit_yn,
+                                    substring(web_seq,3,2) as 'Index'
+                                	from inv_trans_detail
+                                where kind = @kind
+                                  and web_nbr = @web_nbr ";
+            xav.AddParameter("@web_nbr", web_nbr);
+            xav.AddParameter("@kind", kind);
+            return xav.DBExecuteDataTable(strComm);
+        }
+ 
+        /// <summary>
+        /// 日期結帳作業檢查
+        /// </summary>
+        public static string checkclose(string date)
+        {
+            SybaseAccess xav = new SybaseAccess();                    
+            DateTime dt_ = DateTime.Parse(date);            
+
+            string strComm = string.Format(@"SELECT closed FROM inv_current
+                                         WHERE inv_year = '{0}'
+                                           and period = '{1}'",
+                           dt_.Year.ToString(), 
+                           dt_.Month.ToString().Length == 2 ?
+                           dt_.Month.ToString() : '0' + dt_.Month.ToString());
+            string result_ = "N";
+            object xdtRet = xav.DBExecuteScalar(strComm);
+            if (xdtRet != null)
+            {
+                result_ = xdtRet.ToString();
+            }
+
+            return result_;
+        }
+
+        /// <summary>
+        /// 庫存退料單據結帳作業檢查
+        /// </summary>
+        public static DataTable checkOrderClose(string inv_nbr)
+        {
+            SybaseAccess xav = new SybaseAccess();
+            string strComm = string.Format(
+                @"select y.closed,m.inv_date from inv_transaction_master m ,inv_current y
+                                          where m.inv_year = y.inv_year
+                                            and m.inv_period = y.period
+                                            and m.inv_nbr = '{0}' ", inv_nbr.Trim());
+            return xav.DBExecuteDataTable(strComm);
+
+        }
+    }
+}

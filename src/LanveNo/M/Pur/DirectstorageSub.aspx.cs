@@ -25,7 +25,7 @@ namespace LanveNo.M.Pur
         {
             // Throws if "Acunt" is absent from the session. The trimmed account is looked up again
             // on every postback.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

@@ -23,7 +23,7 @@ namespace LanveNo.M.Pur
         {
             // A missing "Acunt" session value makes ToString throw here. The label is refilled on
             // each postback as well.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace LanveNo.M.Pur
         {
             // If "Acunt" is missing from the session, ToString throws. Otherwise the trimmed
             // account is looked up on every request.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

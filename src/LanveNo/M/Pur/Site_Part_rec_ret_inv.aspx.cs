@@ -22,7 +22,7 @@ namespace LanveNo.M.Pur
         {
             // A null "Acunt" session entry makes ToString throw. The label is reset from the
             // trimmed account on every postback.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

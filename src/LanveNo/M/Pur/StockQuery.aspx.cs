@@ -23,7 +23,7 @@ namespace LanveNo.M.Pur
         {
             // Throws when the session lacks "Acunt". The trimmed account is looked up again on
             // each postback.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

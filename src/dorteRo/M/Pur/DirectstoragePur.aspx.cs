@@ -24,7 +24,7 @@ namespace dorteRo.M.Pur
         {
             // Runs on every request, postbacks included. If the session has no "Acunt" entry,
             // ToString throws before the label is set.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
 
         }
     }

@@ -24,7 +24,7 @@ namespace dorteRo.M.Pur
         {
             // Runs on first load and every postback. A session without "Acunt" raises an exception
             // before the label is filled.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
 
         }
     }

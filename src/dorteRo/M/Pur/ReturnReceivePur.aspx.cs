@@ -23,7 +23,7 @@ namespace dorteRo.M.Pur
         {
             // Needs "Acunt" in the session, or ToString throws. Surrounding whitespace is trimmed
             // before the name lookup on each request.
-            lbluser.Text = Table.GetUserName(Session["Acunt"].ToString().Trim());
+            lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Text;
 using System.Web;
 using System.Web.SessionState;
 using dorteRo.BO;
-using dorteRo.BO.DataObj;
 using System.Data.SqlClient;
 using System.Configuration;
 using LanveNo.M.Pur.BO;

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.SessionState;
 using System.Web.Script.Serialization;
 using dorteRo.BO;
-using dorteRo.BO.DataObj;
 using dorteRo.M.BO;
 
 namespace dorteRo.M.ashx

@@ -9,9 +9,6 @@ using System.Web.UI.WebControls;
 using System.Text;
 using dorteRo;
 using dorteRo.BO;
-using dorteRo.Web.UI;
-using LanveNo.M.Beans;
-using LanveNo.M.Pur.DAL;
 using System.Runtime.Serialization.Json;
 
 

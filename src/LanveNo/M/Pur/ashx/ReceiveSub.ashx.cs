@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using System.Data;
 using LanveNo.M.Pur.BO;
 using dorteRo.M.BO;
-using LanveNo.M.KnlSD.BO;
 using System.Web.Security;
 using Newtonsoft.Json;
 

@@ -471,7 +471,7 @@ namespace dorteRo.M.Pur.ashx
         string[] columnKey = { "pur_nbr", "pur_seq" };
         string[] checkBoxFun = { "&nbsp;&nbsp;", "" };
         cont.Response.ContentType = "text/plain";
-        cont.Response.Write(Table.CreateTable(dt, head, subhead, columnKey, tableId, "", checkBoxFun));
+        cont.Response.Write(Table.CreateTable(dt, head, subhead, columnKey, tableId, "", checkBoxFun, null));
       }
     }
     private void QueryPur3Day(string vendorID, DateTime planRecvDate, string tableId, string keyList,string checkAll,string checkeach)
@@ -508,7 +508,7 @@ namespace dorteRo.M.Pur.ashx
       if (dt != null && dt.Rows.Count > 0)
       {
         cont.Response.ContentType = "text/plain";
-        cont.Response.Write(Table.CreateTable(dt, head2, columnKey, tableId, "", checkBoxFun, checkAllBoxFun));
+        cont.Response.Write(Table.CreateTable(dt, head2, columnKey, tableId, "", checkBoxFun, checkAllBoxFun, null, false));
       }
     }
     private void GetRec(string id, string tableId,string checkboxFun,string buttonFun, string endIndex)

@@ -310,7 +310,7 @@ namespace dorteRo.M.Pur.ashx
                     string[] checkBoxData = { "&nbsp;&nbsp;", checkone };
                     string[] checkBoxName = { "全選", checkall };
                     cont.Response.ContentType = "text/plain";
-                    cont.Response.Write(Table.CreateTable(getTable, colname, keyNames, tableId, "", checkBoxData, checkBoxName));
+                    cont.Response.Write(Table.CreateTable(getTable, colname, keyNames, tableId, "", checkBoxData, checkBoxName, null, false));
                 }
             }
         }        

@@ -1,0 +1,6 @@
+namespace dorteRo.BO
+{
+    public class BasePage : System.Web.UI.Page
+    {
+    }
+}

@@ -1,0 +1,217 @@
+// Stand-in (stubs/): part of the DbProviderFactory that replaces SQL Server / Sybase ASE with
+// PostgreSQL here. It turns the T-SQL forms that the project's SQL uses, and that PostgreSQL can't
+// be taught with functions and operators (dialect.sql), into PostgreSQL's.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+namespace SqlDialect
+{
+    public static class Dialect
+    {
+        private enum Kind { Space, Word, Text, Quoted, Number, Symbol }
+
+        private class Token
+        {
+            public Kind Kind;
+            public string Text;
+            public Token(Kind kind, string text) { Kind = kind; Text = text; }
+            public bool Is(string word) { return Kind == Kind.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase); }
+            public override string ToString() { return Text; }
+        }
+
+        private static readonly string[] StatementWords = { "select", "insert", "update", "delete", "drop", "set" };
+        private static readonly string[] JoiningWords = { "union", "all", "except", "intersect", "(", "exists", "in" };
+
+        public static string Translate(string sql)
+        {
+            StringBuilder result = new StringBuilder();
+            foreach (List<Token> statement in Split(Tokenize(sql)))
+            {
+                List<Token> tokens = statement;
+                Names(tokens);
+                if (tokens.Count > 0 && tokens[0].Is("with") && !(tokens.Count > 1 && tokens[1].Is("recursive")))
+                    tokens.Insert(1, new Token(Kind.Word, " recursive"));
+                Top(tokens);
+                foreach (Token token in tokens)
+                    result.Append(token.Text);
+                result.Append(";\n");
+            }
+            return result.ToString();
+        }
+
+        /// <summary> #temp tables, [names], 'quoted' aliases and datediff's unit </summary>
+        private static void Names(List<Token> tokens)
+        {
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                Token token = tokens[i];
+                if (token.Kind == Kind.Word && token.Text.StartsWith("#"))
+                {
+                    token.Text = "tmp_" + token.Text.Substring(1);
+                    int previous = Previous(tokens, i);
+                    if (previous >= 0 && tokens[previous].Is("into"))
+                        token.Text = "temp " + token.Text;
+                }
+                else if (token.Kind == Kind.Quoted && token.Text.StartsWith("["))
+                {
+                    token.Text = "\"" + token.Text.Substring(1, token.Text.Length - 2).ToLowerInvariant() + "\"";
+                }
+                else if (token.Kind == Kind.Text && Previous(tokens, i) >= 0 && tokens[Previous(tokens, i)].Is("as"))
+                {
+                    token.Text = "\"" + token.Text.Substring(1, token.Text.Length - 2) + "\"";
+                }
+                else if (token.Is("datediff"))
+                {
+                    int open = Next(tokens, i);
+                    int unit = Next(tokens, open);
+                    if (open > 0 && tokens[open].Text == "(" && unit > 0 && tokens[unit].Kind == Kind.Word)
+                        tokens[unit].Text = "'" + tokens[unit].Text.ToLowerInvariant() + "'";
+                }
+            }
+        }
+
+        /// <summary> SELECT TOP n … becomes SELECT … LIMIT n, at the end of its own (sub)query </summary>
+        private static void Top(List<Token> tokens)
+        {
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                if (!tokens[i].Is("top") || Previous(tokens, i) < 0 || !tokens[Previous(tokens, i)].Is("select"))
+                    continue;
+                int number = Next(tokens, i);
+                string count = tokens[number].Text;
+                tokens[i].Text = "";
+                tokens[number].Text = "";
+                int depth = 0, end = number + 1;
+                for (; end < tokens.Count; end++)
+                {
+                    if (tokens[end].Text == "(") depth++;
+                    if (tokens[end].Text == ")" && depth-- == 0) break;
+                }
+                tokens.Insert(end, new Token(Kind.Word, " limit " + count + " "));
+            }
+        }
+
+        /// <summary> A batch of statements, with or without ';' between them </summary>
+        private static List<List<Token>> Split(List<Token> tokens)
+        {
+            List<List<Token>> statements = new List<List<Token>>();
+            List<Token> current = new List<Token>();
+            int depth = 0;
+            bool mainSeen = false;
+            Token last = null;
+            foreach (Token token in tokens)
+            {
+                if (token.Text == ";" && depth == 0)
+                {
+                    Add(statements, current);
+                    current = new List<Token>();
+                    last = null;
+                    continue;
+                }
+                if (depth == 0 && token.Kind == Kind.Word && Array.IndexOf(StatementWords, token.Text.ToLowerInvariant()) >= 0 && last != null)
+                {
+                    Token first = current.Find(t => t.Kind != Kind.Space);
+                    bool joined = Array.Exists(JoiningWords, w => last.Is(w) || last.Text == w)
+                        || (first.Is("with") && !mainSeen)
+                        || (first.Is("insert") && token.Is("select") && !mainSeen)
+                        || (first.Is("update") && token.Is("set") && !mainSeen);
+                    if (joined)
+                    {
+                        mainSeen = true;
+                    }
+                    else
+                    {
+                        Add(statements, current);
+                        current = new List<Token>();
+                        mainSeen = false;
+                    }
+                }
+                if (token.Text == "(") depth++;
+                if (token.Text == ")") depth--;
+                current.Add(token);
+                if (token.Kind != Kind.Space)
+                    last = token;
+            }
+            Add(statements, current);
+            return statements;
+        }
+
+        private static void Add(List<List<Token>> statements, List<Token> statement)
+        {
+            while (statement.Count > 0 && statement[0].Kind == Kind.Space)
+                statement.RemoveAt(0);
+            if (statement.Count > 0)
+                statements.Add(statement);
+        }
+
+        private static int Previous(List<Token> tokens, int i)
+        {
+            for (i--; i >= 0; i--)
+                if (tokens[i].Kind != Kind.Space) return i;
+            return -1;
+        }
+
+        private static int Next(List<Token> tokens, int i)
+        {
+            for (i++; i < tokens.Count; i++)
+                if (tokens[i].Kind != Kind.Space) return i;
+            return -1;
+        }
+
+        private static List<Token> Tokenize(string sql)
+        {
+            List<Token> tokens = new List<Token>();
+            int i = 0;
+            while (i < sql.Length)
+            {
+                char c = sql[i];
+                int start = i;
+                Kind kind;
+                if (char.IsWhiteSpace(c))
+                {
+                    while (i < sql.Length && char.IsWhiteSpace(sql[i])) i++;
+                    kind = Kind.Space;
+                }
+                else if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
+                {
+                    while (i < sql.Length && sql[i] != '\n') i++;
+                    kind = Kind.Space;
+                }
+                else if (c == '\'')
+                {
+                    for (i++; i < sql.Length; i++)
+                    {
+                        if (sql[i] == '\'' && i + 1 < sql.Length && sql[i + 1] == '\'') i++;
+                        else if (sql[i] == '\'') break;
+                    }
+                    i++;
+                    kind = Kind.Text;
+                }
+                else if (c == '[' || c == '"')
+                {
+                    i = sql.IndexOf(c == '[' ? ']' : '"', i + 1) + 1;
+                    kind = Kind.Quoted;
+                }
+                else if (char.IsLetter(c) || c == '_' || c == '@' || c == '#')
+                {
+                    while (i < sql.Length && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@' || sql[i] == '#' || sql[i] == '$')) i++;
+                    kind = Kind.Word;
+                }
+                else if (char.IsDigit(c))
+                {
+                    while (i < sql.Length && (char.IsDigit(sql[i]) || sql[i] == '.')) i++;
+                    kind = Kind.Number;
+                }
+                else
+                {
+                    i++;
+                    kind = Kind.Symbol;
+                }
+                tokens.Add(new Token(kind, sql.Substring(start, i - start)));
+            }
+            return tokens;
+        }
+    }
+}

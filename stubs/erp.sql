@@ -1,0 +1,8 @@
+-- Stand-in (stubs/): the ERP's database (Sybase ASE in production), in PostgreSQL's dialect:
+-- the tables and columns that the project's SQL reads there.
+CREATE TABLE IF NOT EXISTS naj_bas_action_print (
+  user_id varchar(20),
+  print_id varchar(20),
+  print_def varchar(1),
+  print_desc varchar(60)
+);

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BRALALIN.M.App.ashx.Upgrade" %>

@@ -27,10 +27,21 @@ namespace SqlDialect
         public static string Translate(string sql)
         {
             StringBuilder result = new StringBuilder();
-            foreach (List<Token> statement in Split(Tokenize(sql)))
+            string rowcount = null;
+            foreach (List<Token> tokens in Split(Tokenize(sql)))
             {
-                List<Token> tokens = statement;
+                // set rowcount n: a LIMIT on the SELECTs that follow it in the batch
+                if (tokens[0].Is("set") && tokens[Next(tokens, 0)].Is("rowcount"))
+                {
+                    rowcount = tokens[Next(tokens, Next(tokens, 0))].Text;
+                    rowcount = rowcount == "0" ? null : rowcount;
+                    continue;
+                }
+                if (rowcount != null && tokens[0].Is("select"))
+                    tokens.Add(new Token(Kind.Word, " limit " + rowcount));
                 Names(tokens);
+                Convert(tokens);
+                Identity(tokens);
                 if (tokens.Count > 0 && tokens[0].Is("with") && !(tokens.Count > 1 && tokens[1].Is("recursive")))
                     tokens.Insert(1, new Token(Kind.Word, " recursive"));
                 Top(tokens);
@@ -70,6 +81,51 @@ namespace SqlDialect
                         tokens[unit].Text = "'" + tokens[unit].Text.ToLowerInvariant() + "'";
                 }
             }
+        }
+
+        /// <summary> convert(type, x[, style]) becomes a cast, or to_char for the date styles used (111 yyyy/mm/dd, 112 yyyymmdd) </summary>
+        private static void Convert(List<Token> tokens)
+        {
+            for (int i = tokens.Count - 1; i >= 0; i--)
+            {
+                int open = Next(tokens, i);
+                if (!tokens[i].Is("convert") || open < 0 || tokens[open].Text != "(")
+                    continue;
+                List<StringBuilder> args = new List<StringBuilder> { new StringBuilder() };
+                int depth = 0, end = open + 1;
+                for (; end < tokens.Count; end++)
+                {
+                    string text = tokens[end].Text;
+                    if (text == ")" && depth-- == 0) break;
+                    if (text == "(") depth++;
+                    if (text == "," && depth == 0) args.Add(new StringBuilder());
+                    else args[args.Count - 1].Append(text);
+                }
+                string type = args[0].ToString().Trim(), value = args[1].ToString().Trim();
+                string style = args.Count > 2 ? args[2].ToString().Trim() : null;
+                string converted = style == "111" ? "to_char(" + value + ", 'YYYY/MM/DD')"
+                    : style == "112" ? "to_char(" + value + ", 'YYYYMMDD')"
+                    : "cast(" + value + " as " + (type.Equals("char", StringComparison.OrdinalIgnoreCase) ? "varchar" : type) + ")";
+                tokens.RemoveRange(i, end - i + 1);
+                tokens.Insert(i, new Token(Kind.Word, converted));
+            }
+        }
+
+        /// <summary> name=IDENTITY(n) in SELECT … INTO numbers the rows in the statement's ORDER BY order </summary>
+        private static void Identity(List<Token> tokens)
+        {
+            int identity = tokens.FindIndex(t => t.Is("identity"));
+            if (identity < 0)
+                return;
+            int order = tokens.FindIndex(t => t.Is("order"));
+            StringBuilder orderBy = new StringBuilder();
+            for (int i = Next(tokens, order) + 1; order >= 0 && i < tokens.Count; i++)
+                orderBy.Append(tokens[i].Text);
+            int equals = Previous(tokens, identity), name = Previous(tokens, equals);
+            int close = Next(tokens, Next(tokens, Next(tokens, identity)));
+            string column = tokens[name].Text;
+            tokens.RemoveRange(name, close - name + 1);
+            tokens.Insert(name, new Token(Kind.Word, "row_number() over (order by " + orderBy.ToString().Trim() + ") as " + column));
         }
 
         /// <summary> SELECT TOP n … becomes SELECT … LIMIT n, at the end of its own (sub)query </summary>

@@ -41,3 +41,40 @@ CREATE TABLE IF NOT EXISTS sysLog (
   Message text,
   Log_Time timestamp
 );
+CREATE TABLE IF NOT EXISTS sub_recm (
+  kind varchar(4),
+  rec_nbr varchar(20) PRIMARY KEY,
+  keyin_date timestamp,
+  document_ctl varchar(1),
+  vendor_id varchar(20),
+  vendor_name varchar(60),
+  modifier varchar(20),
+  modify_date timestamp,
+  naj_offcut_weight numeric,
+  posted_flag varchar(1)
+);
+CREATE TABLE IF NOT EXISTS sub_recd (
+  kind varchar(4),
+  rec_nbr varchar(20),
+  rec_seq varchar(10),
+  Barcode varchar(40),
+  so_nbr varchar(20),
+  so_seq varchar(10),
+  doc_nbr varchar(20),
+  doc_seq varchar(10),
+  item_no varchar(40),
+  item_name varchar(120),
+  item_spk varchar(200),
+  stockroom varchar(20),
+  loc_no varchar(20),
+  lot_nbr varchar(40),
+  rec_unit varchar(10),
+  rec_qty numeric,
+  so_qty numeric,
+  wait_qty numeric,
+  modifier varchar(20),
+  modify_date timestamp,
+  naj_bar_qty numeric,
+  naj_steel_no varchar(40),
+  naj_offcut_share numeric
+);

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" MasterPageFile="~/M/Mobile.master" Inherits="LanveNo.M.Pur.ReceiveSub" %>
+<asp:Content ContentPlaceHolderID="MainContent" runat="server">
+  <asp:Label ID="lbluser" runat="server" />
+  <asp:DropDownList ID="ddlprint" runat="server" />
+</asp:Content>

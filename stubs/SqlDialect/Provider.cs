@@ -84,7 +84,10 @@ namespace SqlDialect
             foreach (DataTable table in dataTables)
                 foreach (DataColumn column in table.Columns)
                 {
-                    Match spelled = Regex.Match(command.CommandText, @"(?<![\w@#])" + Regex.Escape(column.ColumnName) + @"(?!\w)", RegexOptions.IgnoreCase);
+                    // an alias after AS names the column, before any other spelling of that word
+                    Match spelled = Regex.Match(command.CommandText, @"(?<=\bas\s+'?)" + Regex.Escape(column.ColumnName) + @"(?!\w)", RegexOptions.IgnoreCase);
+                    if (!spelled.Success)
+                        spelled = Regex.Match(command.CommandText, @"(?<![\w@#])" + Regex.Escape(column.ColumnName) + @"(?!\w)", RegexOptions.IgnoreCase);
                     if (spelled.Success)
                         column.ColumnName = spelled.Value;
                 }

@@ -11,7 +11,9 @@ CREATE TABLE IF NOT EXISTS bas_item_master (
   item_name varchar(120),
   item_unit varchar(10),
   item_status varchar(1),
-  safety_qty numeric
+  safety_qty numeric,
+  item_spk varchar(200),
+  lot_ctl varchar(1)
 );
 CREATE TABLE IF NOT EXISTS inv_item_balance (
   item_no varchar(40),
@@ -69,4 +71,53 @@ CREATE TABLE IF NOT EXISTS bas_stockroom (
   stockroom varchar(10),
   stockroom_name varchar(60),
   loc_ctl varchar(1)
+);
+CREATE TABLE IF NOT EXISTS sub_sof (
+  so_nbr varchar(20),
+  so_nbr_step varchar(10),
+  item_no varchar(40),
+  vendor_id varchar(20),
+  so_status varchar(2),
+  so_required_date timestamp,
+  so_qty numeric,
+  so_um varchar(10),
+  rec_qty numeric,
+  iqc_reject_qty numeric,
+  rec_reject_qty numeric,
+  fin_ware varchar(20),
+  lot_nbr varchar(40),
+  naj_steel_no varchar(40),
+  naj_bar_qty numeric
+);
+CREATE TABLE IF NOT EXISTS sub_ctl (
+  naj_offcut_share_yn varchar(1),
+  noissue_inv_yn varchar(1),
+  noissue_extend_qty numeric
+);
+CREATE TABLE IF NOT EXISTS sub_soi (
+  so_nbr varchar(20),
+  so_nbr_step varchar(10),
+  item_no varchar(40),
+  so_qty numeric,
+  issue_qty numeric,
+  pack_item_yn varchar(1)
+);
+CREATE TABLE IF NOT EXISTS naj_pps_pad (
+  bar_code varchar(40),
+  finish_yn varchar(1)
+);
+CREATE TABLE IF NOT EXISTS inv_bom (
+  assy_no varchar(40),
+  item_no varchar(40),
+  qty_per numeric
+);
+CREATE TABLE IF NOT EXISTS bas_item_planned (
+  item_no varchar(40),
+  issure_type varchar(1)
+);
+CREATE TABLE IF NOT EXISTS bas_item_loc (
+  item_no varchar(40),
+  stockroom varchar(20),
+  loc_no varchar(20),
+  loc_default varchar(1)
 );

@@ -49,15 +49,16 @@ namespace Web.Tests
         [Fact]
         public void CheckAccountAnswersTheMenuForAValidAccountOnly()
         {
-            string account = Site.Unique("u");
+            string account = Site.Unique("u"), menu = Site.Unique("F");
             Site.AddUser(account, "secret");
+            Site.Sql("eai", "INSERT INTO MenuM VALUES (@f, NULL, @f, NULL, 1, '#')", ("f", menu));
             Site site = new Site();
 
             var ok = JsonDocument.Parse(site.Text("/eAIServer/ashx/CheckAccount.ashx", ("Account", account), ("Password", "secret"))).RootElement;
             var refused = JsonDocument.Parse(site.Text("/eAIServer/ashx/CheckAccount.ashx", ("Account", account), ("Password", "wrong"))).RootElement;
 
             Assert.True(ok.GetProperty("Auth").GetBoolean());
-            Assert.Equal(JsonValueKind.Array, JsonDocument.Parse(ok.GetProperty("Menu").GetString()).RootElement.ValueKind);
+            Assert.Contains("\"Name\":\"" + menu + "\"", ok.GetProperty("Menu").GetString());
             Assert.False(refused.GetProperty("Auth").GetBoolean());
             Assert.Equal("Hello World", site.Text("/eAIServer/ashx/Hello.ashx"));
         }

@@ -17,9 +17,9 @@ namespace Web.Tests
         private static (string vendor, string so, string item) Order()
         {
             string vendor = Site.Unique("V"), so = Site.Unique("SO"), item = Site.Unique("I"), ware = Site.Unique("W");
-            Site.Sql("erp", "INSERT INTO bas_item_master VALUES (@i, 'Bolt', 'M8x20', 'Y')", ("i", item));
-            Site.Sql("erp", "INSERT INTO bas_stockroom VALUES (@w, 'Y')", ("w", ware));
-            Site.Sql("erp", "INSERT INTO bas_item_loc VALUES (@i, @w, 'L-01', 'Y')", ("i", item), ("w", ware));
+            Site.Sql("erp", "INSERT INTO bas_item_master (item_no, item_name, item_spk, lot_ctl) VALUES (@i, 'Bolt', 'M8x20', 'Y')", ("i", item));
+            Site.Sql("erp", "INSERT INTO bas_stockroom (stockroom, loc_ctl) VALUES (@w, 'Y')", ("w", ware));
+            Site.Sql("erp", "INSERT INTO bas_item_loc (item_no, stockroom, loc_no, loc_default) VALUES (@i, @w, 'L-01', 'Y')", ("i", item), ("w", ware));
             Site.Sql("erp", @"INSERT INTO sub_sof (so_nbr, so_nbr_step, item_no, vendor_id, so_status, so_required_date, so_qty, so_um,
                                   rec_qty, iqc_reject_qty, rec_reject_qty, fin_ware, lot_nbr, naj_steel_no, naj_bar_qty)
                               VALUES (@s, '01', @i, @v, 'OP', now() - interval '1 day', 100, 'PCS', 60, 5, 0, @w, 'LOT1', 'COIL1', 7),

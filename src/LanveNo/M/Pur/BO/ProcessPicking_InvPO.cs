@@ -499,7 +499,7 @@ namespace LanveNo.M.Pur.BO
                         vdba.AddParameter("@loc_no", r["loc_no"]);
                         vdba.AddParameter("@item_unit", r["item_unit"]);
                         vdba.AddParameter("@trans_qty", r["trans_qty"]);
-                        vdba.AddParameter("@real_qty ", r["real_qty"]);
+                        vdba.AddParameter("@real_qty", r["real_qty"]);
                         vdba.AddParameter("@vendor_id", r["vendor_id"]);
                         vdba.AddParameter("@iqc_qty", r["iqc_qty"]);
                         vdba.ExecuteNonQuery(sql);

@@ -296,7 +296,7 @@ namespace LanveNo.M.Pur.ashx
                         .AppendFormat
                         (
                             "         <td >{0}</td> ",
-                            dr["posted_flag"] == DBNull.Value ? "" : HtmlText(dr["modify_date"])
+                            dr["posted_flag"] == DBNull.Value ? "" : HtmlText(dr["posted_user"])
                         )
                         .Append
                         (
@@ -305,7 +305,7 @@ namespace LanveNo.M.Pur.ashx
                         .AppendFormat
                         (
                             "         <td >{0}</td> ",
-                            HtmlText(dr["posted_user"])
+                            HtmlText(dr["posted_date"])
                         )
                         .Append
                         (
@@ -594,7 +594,7 @@ namespace LanveNo.M.Pur.ashx
                     if (kind == "TR03")
                     {
                         iv_on_hand = LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.checktrans_qty(dr["item_no"].ToString().Trim(),
-                            dr["stockroom"].ToString().Trim(), dr["loc_no"].ToString().Trim(), dr["inv_nbr"].ToString().Trim());
+                            dr["stockroom"].ToString().Trim(), dr["loc_no"].ToString().Trim(), dr["lot_nbr"].ToString().Trim());
                         if (iv_on_hand < decimal.Parse(dr["trans_qty"].ToString()))
                         {
                             dr["trans_qty"] = iv_on_hand;
@@ -725,7 +725,7 @@ namespace LanveNo.M.Pur.ashx
                             {"序號","inv_seq","7%"},
                             {"料品名稱","item_name","30%"},
                             {"廠庫","stockroom","10%"},
-                            {"批號","inv_nbr","15%"},
+                            {"批號","lot_nbr","15%"},
                             {"JIT料號","naj_jit_yn","15%"}                                              
 
              };

@@ -6,3 +6,151 @@ CREATE TABLE IF NOT EXISTS naj_bas_action_print (
   print_def varchar(1),
   print_desc varchar(60)
 );
+CREATE TABLE IF NOT EXISTS sfc_issm (
+  doc_nbr varchar(20),
+  doc_date timestamp,
+  doc_type varchar(1),
+  head_status varchar(2),
+  mo_nbr varchar(20),
+  mo_nbr_step varchar(10),
+  process_seq varchar(10),
+  process_id varchar(20),
+  work_center varchar(20)
+);
+CREATE TABLE IF NOT EXISTS sfc_issd (
+  doc_nbr varchar(20),
+  doc_seq varchar(10),
+  item_no varchar(40),
+  stockroom varchar(20),
+  loc_no varchar(20),
+  tran_qty numeric,
+  lot_nbr varchar(40),
+  aux_qty numeric
+);
+CREATE TABLE IF NOT EXISTS sfc_mo_pro (
+  mo_nbr varchar(20),
+  mo_nbr_step varchar(10),
+  process_seq varchar(10),
+  process_id varchar(20),
+  work_center varchar(20),
+  mo_qty numeric,
+  release_qty numeric,
+  finish_qty numeric
+);
+CREATE TABLE IF NOT EXISTS sfc_mo_bom (
+  mo_nbr varchar(20),
+  mo_nbr_step varchar(10),
+  process_seq varchar(10),
+  process_id varchar(20),
+  work_center varchar(20),
+  item_no varchar(40),
+  issue_qty numeric,
+  paid_iss_qty numeric
+);
+CREATE TABLE IF NOT EXISTS bas_wrk (
+  work_center varchar(20),
+  work_center_name varchar(60)
+);
+CREATE TABLE IF NOT EXISTS bas_item_master (
+  item_no varchar(40),
+  item_name varchar(120),
+  item_spk varchar(200),
+  item_unit varchar(10),
+  lot_ctl varchar(1),
+  aux_unit varchar(10)
+);
+CREATE TABLE IF NOT EXISTS bas_item_planned (
+  item_no varchar(40),
+  naj_jit_yn varchar(1)
+);
+CREATE TABLE IF NOT EXISTS bas_stockroom (
+  stockroom varchar(20),
+  stockroom_name varchar(60),
+  loc_ctl varchar(1)
+);
+CREATE TABLE IF NOT EXISTS bas_stockroom_loc (
+  stockroom varchar(20),
+  loc_no varchar(20),
+  loc_desc varchar(60)
+);
+CREATE TABLE IF NOT EXISTS bas_item_loc (
+  item_no varchar(40),
+  stockroom varchar(20),
+  loc_no varchar(20),
+  loc_default varchar(1),
+  loc_desc varchar(60)
+);
+CREATE TABLE IF NOT EXISTS inv_stockroom_balance (
+  stockroom varchar(20),
+  item_no varchar(40),
+  oh_qty numeric
+);
+CREATE TABLE IF NOT EXISTS inv_loc_balance (
+  stockroom varchar(20),
+  item_no varchar(40),
+  loc_no varchar(20),
+  oh_qty numeric
+);
+CREATE TABLE IF NOT EXISTS inv_lot_balance (
+  stockroom varchar(20),
+  item_no varchar(40),
+  lot_nbr varchar(40),
+  oh_qty numeric
+);
+CREATE TABLE IF NOT EXISTS inv_lot_master (
+  item_no varchar(40),
+  lot_nbr varchar(40),
+  lot_spk_1 varchar(60),
+  lot_spk_2 varchar(60),
+  lot_spk_3 varchar(60),
+  io_date timestamp,
+  expire_date timestamp
+);
+CREATE TABLE IF NOT EXISTS pur_receive_master (
+  rec_nbr varchar(20),
+  rec_date timestamp,
+  kind varchar(4),
+  vendor_id varchar(20),
+  rec_year varchar(4),
+  rec_period varchar(2)
+);
+CREATE TABLE IF NOT EXISTS pur_receive_detail (
+  rec_nbr varchar(20),
+  rec_seq varchar(10),
+  item_no varchar(40),
+  stockroom varchar(20),
+  lot_nbr varchar(40),
+  loc_no varchar(20),
+  rec_unit varchar(10),
+  rec_qty numeric,
+  iqc_acpt_qty numeric,
+  iqc_reject_qty numeric,
+  transaction_code varchar(4),
+  rec_detail_status varchar(2),
+  posted_renew varchar(1)
+);
+CREATE TABLE IF NOT EXISTS inv_current (
+  inv_year varchar(4),
+  period varchar(2),
+  closed varchar(1)
+);
+CREATE TABLE IF NOT EXISTS inv_transaction_master (
+  inv_nbr varchar(20),
+  kind varchar(4),
+  inv_date timestamp,
+  inv_head_status varchar(2),
+  dept_no varchar(20),
+  inv_year varchar(4),
+  inv_period varchar(2)
+);
+CREATE TABLE IF NOT EXISTS inv_transaction_detail (
+  inv_nbr varchar(20),
+  inv_seq varchar(10),
+  kind varchar(4),
+  item_no varchar(40),
+  item_unit varchar(10),
+  stockroom varchar(20),
+  loc_no varchar(20),
+  lot_nbr varchar(40),
+  naj_pre_qty numeric
+);

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="LanveNo.M.Pur.ashx.ProcessPicking_Inv" %>

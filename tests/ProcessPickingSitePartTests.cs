@@ -51,18 +51,18 @@ namespace Web.Tests
         {
             string u = Site.Unique("");
             Slip s = new Slip { U = u, Doc = "PK" + u, Item = "A" + u, Jit = "J" + u, Stockroom = "S" + u };
-            Site.Sql("erp", @"INSERT INTO sfc_issm VALUES (@d, '2026-03-10', '1', 'NA', 'M' || @u, '1', '10', 'P10', 'W' || @u);
-                INSERT INTO bas_wrk VALUES ('W' || @u, 'Line ' || @u);
-                INSERT INTO sfc_mo_pro VALUES ('M' || @u, '1', '10', 'P10', 'W' || @u, 100, 90, 20);
-                INSERT INTO sfc_issd VALUES (@d, '001', @a, @s, '', 50, '', 2), (@d, '002', @j, 'JIT', '', 30, '', 0);
-                INSERT INTO bas_item_master VALUES (@a, 'Item A', 'spec A', 'PCS', 'N', 'BOX'), (@j, 'Item J', 'spec J', 'PCS', 'N', 'BOX');
-                INSERT INTO bas_item_planned VALUES (@a, 'N'), (@j, 'Y');
-                INSERT INTO bas_stockroom VALUES (@s, 'Store ' || @u, 'N');
+            Site.Sql("erp", @"INSERT INTO sfc_issm (doc_nbr, doc_date, doc_type, head_status, mo_nbr, mo_nbr_step, process_seq, process_id, work_center) VALUES (@d, '2026-03-10', '1', 'NA', 'M' || @u, '1', '10', 'P10', 'W' || @u);
+                INSERT INTO bas_wrk (work_center, work_center_name) VALUES ('W' || @u, 'Line ' || @u);
+                INSERT INTO sfc_mo_pro (mo_nbr, mo_nbr_step, process_seq, process_id, work_center, mo_qty, release_qty, finish_qty) VALUES ('M' || @u, '1', '10', 'P10', 'W' || @u, 100, 90, 20);
+                INSERT INTO sfc_issd (doc_nbr, doc_seq, item_no, stockroom, loc_no, tran_qty, lot_nbr, aux_qty) VALUES (@d, '001', @a, @s, '', 50, '', 2), (@d, '002', @j, 'JIT', '', 30, '', 0);
+                INSERT INTO bas_item_master (item_no, item_name, item_spk, item_unit, lot_ctl, aux_unit) VALUES (@a, 'Item A', 'spec A', 'PCS', 'N', 'BOX'), (@j, 'Item J', 'spec J', 'PCS', 'N', 'BOX');
+                INSERT INTO bas_item_planned (item_no, naj_jit_yn) VALUES (@a, 'N'), (@j, 'Y');
+                INSERT INTO bas_stockroom (stockroom, stockroom_name, loc_ctl) VALUES (@s, 'Store ' || @u, 'N');
                 INSERT INTO bas_stockroom SELECT 'JIT', 'JIT', 'N' WHERE NOT EXISTS (SELECT 1 FROM bas_stockroom WHERE stockroom = 'JIT');
-                INSERT INTO sfc_mo_bom VALUES ('M' || @u, '1', '10', 'P10', 'W' || @u, @a, 60, 10), ('M' || @u, '1', '10', 'P10', 'W' || @u, @j, 30, 0);
-                INSERT INTO inv_stockroom_balance VALUES (@s, @a, 40), ('JIT', @j, 25);
-                INSERT INTO pur_receive_master VALUES ('N' || @u, '2026-02-01', 'RV01', 'V1', '2026', '02'), ('O' || @u, '2026-01-05', 'RV01', 'V2', '2026', '01');
-                INSERT INTO pur_receive_detail VALUES ('N' || @u, '1', @j, 'JIT', '', '', 'PCS', 20, 0, 0, 'IV05', 'CL', ''),
+                INSERT INTO sfc_mo_bom (mo_nbr, mo_nbr_step, process_seq, process_id, work_center, item_no, issue_qty, paid_iss_qty) VALUES ('M' || @u, '1', '10', 'P10', 'W' || @u, @a, 60, 10), ('M' || @u, '1', '10', 'P10', 'W' || @u, @j, 30, 0);
+                INSERT INTO inv_stockroom_balance (stockroom, item_no, oh_qty) VALUES (@s, @a, 40), ('JIT', @j, 25);
+                INSERT INTO pur_receive_master (rec_nbr, rec_date, kind, vendor_id, rec_year, rec_period) VALUES ('N' || @u, '2026-02-01', 'RV01', 'V1', '2026', '02'), ('O' || @u, '2026-01-05', 'RV01', 'V2', '2026', '01');
+                INSERT INTO pur_receive_detail (rec_nbr, rec_seq, item_no, stockroom, lot_nbr, loc_no, rec_unit, rec_qty, iqc_acpt_qty, iqc_reject_qty, transaction_code, rec_detail_status, posted_renew) VALUES ('N' || @u, '1', @j, 'JIT', '', '', 'PCS', 20, 0, 0, 'IV05', 'CL', ''),
                                                       ('O' || @u, '1', @j, 'JIT', '', '', 'PCS', 15, 5, 0, 'IV05', 'CL', '')",
                 ("u", u), ("d", s.Doc), ("a", s.Item), ("j", s.Jit), ("s", s.Stockroom));
             return s;
@@ -127,8 +127,8 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             Slip s = PickingSlip();
-            Site.Sql("erp", @"INSERT INTO bas_item_loc VALUES (@a, @s, 'B' || @u, 'Y', 'Bin ' || @u);
-                INSERT INTO inv_lot_master VALUES (@a, 'L' || @u, 'x', 'y', 'z', '2026-01-01', '2027-01-01')", ("a", s.Item), ("s", s.Stockroom), ("u", s.U));
+            Site.Sql("erp", @"INSERT INTO bas_item_loc (item_no, stockroom, loc_no, loc_default, loc_desc) VALUES (@a, @s, 'B' || @u, 'Y', 'Bin ' || @u);
+                INSERT INTO inv_lot_master (item_no, lot_nbr, lot_spk_1, lot_spk_2, lot_spk_3, io_date, expire_date) VALUES (@a, 'L' || @u, 'x', 'y', 'z', '2026-01-01', '2027-01-01')", ("a", s.Item), ("s", s.Stockroom), ("u", s.U));
 
             Assert.Contains("StockroomBack('" + s.Stockroom + "', 'Store " + s.U + "', 'N',true);", Pick(site, "QueryStockroom").GetProperty("html").GetString());
             Assert.Contains("LocNoback('B" + s.U + "', true);", Pick(site, "QueryLocNo", ("Stockroom", s.Stockroom), ("item_no", s.Item)).GetProperty("html").GetString());
@@ -142,7 +142,7 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             Slip s = PickingSlip();
-            Site.Sql("erp", "INSERT INTO inv_loc_balance VALUES (@s, @a, 'B1', 12); INSERT INTO inv_lot_balance VALUES (@s, @a, 'L1', 7)", ("s", s.Stockroom), ("a", s.Item));
+            Site.Sql("erp", "INSERT INTO inv_loc_balance (stockroom, item_no, loc_no, oh_qty) VALUES (@s, @a, 'B1', 12); INSERT INTO inv_lot_balance (stockroom, item_no, lot_nbr, oh_qty) VALUES (@s, @a, 'L1', 7)", ("s", s.Stockroom), ("a", s.Item));
             string OnHand(string loc, string lot, string bin = "false") => Pick(site, "getoh_Qty", ("stockroom", s.Stockroom), ("loc_ctl", loc), ("loc_no", "B1"),
                 ("lot_ctl", lot), ("lot_nbr", "L1"), ("boolStockroom", bin), ("item_no", s.Item)).GetProperty("json").GetString();
 
@@ -154,7 +154,7 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             Slip s = PickingSlip();
-            Site.Sql("erp", "INSERT INTO bas_stockroom_loc VALUES (@s, 'B1', 'bin')", ("s", s.Stockroom));
+            Site.Sql("erp", "INSERT INTO bas_stockroom_loc (stockroom, loc_no, loc_desc) VALUES (@s, 'B1', 'bin')", ("s", s.Stockroom));
             JsonElement Check(string id, string value, string oh = "40", string notIssued = "50") => Pick(site, "checkinputData", ("id", id), ("value", value),
                 ("itemNo", s.Item), ("Stockroom", s.Stockroom), ("oh_qty", oh), ("No_iss_qty", notIssued));
 
@@ -252,15 +252,15 @@ namespace Web.Tests
         {
             string u = Site.Unique("");
             Slip s = new Slip { U = u, Doc = "T" + u, Item = "A" + u, Jit = "J" + u, Stockroom = "S" + u };
-            Site.Sql("erp", @"INSERT INTO inv_transaction_master VALUES (@d, @k, '2026-03-05', 'OP', 'D' || @u, '2026', '03');
-                INSERT INTO inv_transaction_detail VALUES (@d, '01', @k, @a, 'PCS', @s, '', 'L' || @u, 9), (@d, '02', @k, @j, 'PCS', 'JIT', '', '', 8),
+            Site.Sql("erp", @"INSERT INTO inv_transaction_master (inv_nbr, kind, inv_date, inv_head_status, dept_no, inv_year, inv_period) VALUES (@d, @k, '2026-03-05', 'OP', 'D' || @u, '2026', '03');
+                INSERT INTO inv_transaction_detail (inv_nbr, inv_seq, kind, item_no, item_unit, stockroom, loc_no, lot_nbr, naj_pre_qty) VALUES (@d, '01', @k, @a, 'PCS', @s, '', 'L' || @u, 9), (@d, '02', @k, @j, 'PCS', 'JIT', '', '', 8),
                                                           (@d, '03', @k, @a, 'PCS', @s, 'B' || @u, '', 5);
-                INSERT INTO bas_item_master VALUES (@a, 'Item A', 'spec A', 'PCS', 'Y', 'BOX'), (@j, 'Item J', 'spec J', 'PCS', 'N', 'BOX');
-                INSERT INTO bas_item_planned VALUES (@a, 'N'), (@j, 'Y');
-                INSERT INTO inv_lot_balance VALUES (@s, @a, 'L' || @u, 7);
-                INSERT INTO inv_loc_balance VALUES (@s, @a, 'B' || @u, 12);
-                INSERT INTO pur_receive_master VALUES ('R' || @u, '2026-01-05', 'RV01', 'V1', '2026', '01');
-                INSERT INTO pur_receive_detail VALUES ('R' || @u, '1', @j, 'JIT', '', '', 'PCS', 6, 2, 0, 'IV05', 'CL', '')",
+                INSERT INTO bas_item_master (item_no, item_name, item_spk, item_unit, lot_ctl, aux_unit) VALUES (@a, 'Item A', 'spec A', 'PCS', 'Y', 'BOX'), (@j, 'Item J', 'spec J', 'PCS', 'N', 'BOX');
+                INSERT INTO bas_item_planned (item_no, naj_jit_yn) VALUES (@a, 'N'), (@j, 'Y');
+                INSERT INTO inv_lot_balance (stockroom, item_no, lot_nbr, oh_qty) VALUES (@s, @a, 'L' || @u, 7);
+                INSERT INTO inv_loc_balance (stockroom, item_no, loc_no, oh_qty) VALUES (@s, @a, 'B' || @u, 12);
+                INSERT INTO pur_receive_master (rec_nbr, rec_date, kind, vendor_id, rec_year, rec_period) VALUES ('R' || @u, '2026-01-05', 'RV01', 'V1', '2026', '01');
+                INSERT INTO pur_receive_detail (rec_nbr, rec_seq, item_no, stockroom, lot_nbr, loc_no, rec_unit, rec_qty, iqc_acpt_qty, iqc_reject_qty, transaction_code, rec_detail_status, posted_renew) VALUES ('R' || @u, '1', @j, 'JIT', '', '', 'PCS', 6, 2, 0, 'IV05', 'CL', '')",
                 ("u", u), ("d", s.Doc), ("k", kind), ("a", s.Item), ("j", s.Jit), ("s", s.Stockroom));
             return s;
         }
@@ -286,7 +286,7 @@ namespace Web.Tests
             Slip s = InvSlip("TR03");
             DateTime closed = ClosedMonth();
             string late = "C" + s.U;
-            Site.Sql("erp", "INSERT INTO inv_transaction_master VALUES (@n, 'TR03', @date, 'OP', 'D', @y, '05')", ("n", late), ("date", closed), ("y", closed.Year.ToString()));
+            Site.Sql("erp", "INSERT INTO inv_transaction_master (inv_nbr, kind, inv_date, inv_head_status, dept_no, inv_year, inv_period) VALUES (@n, 'TR03', @date, 'OP', 'D', @y, '05')", ("n", late), ("date", closed), ("y", closed.Year.ToString()));
 
             string list = Part(site, "QueryQrder", ("TotxtID", "txtS"), ("Kind", "TR03"), ("Sval", s.Doc), ("Eval", s.Doc), ("Stime", "2026-03-01"), ("Etime", "2026-03-31"));
             Assert.Contains("$('#txtS').val('" + s.Doc + "');", list);
@@ -343,10 +343,10 @@ namespace Web.Tests
             Slip s = InvSlip("TR03");
             string year = new Random().Next(6000, 9000).ToString();
             Site.Sql("erp", @"INSERT INTO inv_current SELECT @y, '01', 'N' WHERE NOT EXISTS (SELECT 1 FROM inv_current WHERE inv_year = @y AND period = '01');
-                INSERT INTO inv_current VALUES (@y, '02', 'Y');
-                INSERT INTO pur_receive_master VALUES ('Q' || @u, '2026-01-02', 'RV01', 'V2', '2026', '01'),
+                INSERT INTO inv_current (inv_year, period, closed) VALUES (@y, '02', 'Y');
+                INSERT INTO pur_receive_master (rec_nbr, rec_date, kind, vendor_id, rec_year, rec_period) VALUES ('Q' || @u, '2026-01-02', 'RV01', 'V2', '2026', '01'),
                     ('X' || @u, '2026-02-02', 'RV02', 'V1', @y, '01'), ('W' || @u, '2026-01-02', 'RV02', 'V1', @y, '01'), ('Z' || @u, '2026-01-01', 'RV02', 'V1', @y, '02');
-                INSERT INTO pur_receive_detail VALUES ('Q' || @u, '1', @j, 'JIT', '', '', 'PCS', 3, 0, 0, 'IV05', 'CL', ''),
+                INSERT INTO pur_receive_detail (rec_nbr, rec_seq, item_no, stockroom, lot_nbr, loc_no, rec_unit, rec_qty, iqc_acpt_qty, iqc_reject_qty, transaction_code, rec_detail_status, posted_renew) VALUES ('Q' || @u, '1', @j, 'JIT', '', '', 'PCS', 3, 0, 0, 'IV05', 'CL', ''),
                     ('X' || @u, '1', @j, 'JIT', '', '', 'PCS', 5, 0, 0, 'IV11', 'CL', ''), ('W' || @u, '1', @j, 'JIT', '', '', 'PCS', 2, 0, 0, 'IV11', 'CL', ''),
                     ('Z' || @u, '1', @j, 'JIT', '', '', 'PCS', 9, 0, 0, 'IV11', 'CL', '')", ("y", year), ("u", s.U), ("j", s.Jit));
             JsonElement Draws(string kind) => Rows(JsonDocument.Parse(Part(site, "GetJITRec", ("kind", kind), ("item_no", s.Jit), ("pre_qty", "6"), ("web_seq", "2"))).RootElement, "json");

@@ -47,7 +47,7 @@ namespace Web.Tests
             Site site = Site.SignedIn(out _);
             string item = Site.Unique("Q").ToUpper();
             Site.Sql("erp", "INSERT INTO bas_item_master (item_no, item_name, item_unit, item_status, safety_qty) VALUES (@i, 'Bolt', 'PCS', 'A', 1234.5)", ("i", item));
-            Site.Sql("erp", "INSERT INTO inv_item_balance VALUES (@i, 50, 1, 10, 15, 5, 2, 20, 3)", ("i", item));
+            Site.Sql("erp", "INSERT INTO inv_item_balance (item_no, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, reserved_qty) VALUES (@i, 50, 1, 10, 15, 5, 2, 20, 3)", ("i", item));
 
             var row = Assert.Single(JsonDocument.Parse(site.Text(Handler, ("FunType", "getOneItem_No"), ("item_no", item))).RootElement.EnumerateArray());
 
@@ -63,7 +63,7 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             string room = Site.Unique("S");
-            Site.Sql("erp", "INSERT INTO bas_stockroom VALUES (@s, 'Main store', 'Y')", ("s", room));
+            Site.Sql("erp", "INSERT INTO bas_stockroom (stockroom, stockroom_name, loc_ctl) VALUES (@s, 'Main store', 'Y')", ("s", room));
 
             string html = site.Text(Handler, ("FunType", "QueryStockroom"), ("toStockroom", "txtStockrooms"));
 
@@ -76,10 +76,10 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             string item = Site.Unique("Q").ToUpper(), s = Site.Unique("S");
-            Site.Sql("erp", "INSERT INTO bas_stockroom VALUES (@s || '1', 'One', 'Y'), (@s || '2', 'Two', 'N')", ("s", s));
-            Site.Sql("erp", "INSERT INTO inv_stockroom_balance VALUES (@i, @s || '1', 40, 0, 0, 10, 0, 0, 5, 0, 0), (@i, @s || '2', 10, 0, 10, 0, 5, 2, 15, 0, 3)", ("i", item), ("s", s));
-            Site.Sql("erp", "INSERT INTO inv_loc_balance VALUES (@i, @s || '1', 'L-01', 40, 0, 0, 10, 0, 0, 5, 0, 0)", ("i", item), ("s", s));
-            Site.Sql("erp", "INSERT INTO inv_lot_balance VALUES (@i, @s || '2', 'LOT9', 10, 0, 10, 0, 5, 2, 15, 0, 3)", ("i", item), ("s", s));
+            Site.Sql("erp", "INSERT INTO bas_stockroom (stockroom, stockroom_name, loc_ctl) VALUES (@s || '1', 'One', 'Y'), (@s || '2', 'Two', 'N')", ("s", s));
+            Site.Sql("erp", "INSERT INTO inv_stockroom_balance (item_no, stockroom, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s || '1', 40, 0, 0, 10, 0, 0, 5, 0, 0), (@i, @s || '2', 10, 0, 10, 0, 5, 2, 15, 0, 3)", ("i", item), ("s", s));
+            Site.Sql("erp", "INSERT INTO inv_loc_balance (item_no, stockroom, loc_no, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s || '1', 'L-01', 40, 0, 0, 10, 0, 0, 5, 0, 0)", ("i", item), ("s", s));
+            Site.Sql("erp", "INSERT INTO inv_lot_balance (item_no, stockroom, lot_nbr, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s || '2', 'LOT9', 10, 0, 10, 0, 5, 2, 15, 0, 3)", ("i", item), ("s", s));
 
             string html = site.Text(Handler, ("FunType", "GetStockQuery"), ("item_no", item), ("Stockrooms", ""), ("Stockroome", ""));
 
@@ -94,7 +94,7 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             string item = Site.Unique("Q").ToUpper(), s = Site.Unique("S");
-            Site.Sql("erp", "INSERT INTO bas_stockroom VALUES (@s || '1', 'a', 'N'), (@s || '2', 'b', 'N'), (@s || '3', 'c', 'N'), (@s || '4', 'd', 'N')", ("s", s));
+            Site.Sql("erp", "INSERT INTO bas_stockroom (stockroom, stockroom_name, loc_ctl) VALUES (@s || '1', 'a', 'N'), (@s || '2', 'b', 'N'), (@s || '3', 'c', 'N'), (@s || '4', 'd', 'N')", ("s", s));
             Site.Sql("erp", @"INSERT INTO inv_stockroom_balance (item_no, stockroom, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES
                 (@i, @s || '1', 1, 0, 0, 0, 0, 0, 0, 0, 0), (@i, @s || '2', 0, 0, 0, 0, 0, 0, 0, 7, 0),
                 (@i, @s || '3', 0, 0, 0, 0, 0, 0, 0, 0, 0), (@i, @s || '4', 1, 0, 0, 0, 0, 0, 0, 0, 0)", ("i", item), ("s", s));

@@ -32,7 +32,7 @@ namespace Web.Tests
         /// <summary> The ERP's one row of subcontract settings; the allowance noissue_extend_qty is 5 </summary>
         private static void SubCtl(string offcutShare, string noissueInv)
         {
-            Site.Sql("erp", "DELETE FROM sub_ctl; INSERT INTO sub_ctl VALUES (@o, @n, 5)", ("o", offcutShare), ("n", noissueInv));
+            Site.Sql("erp", "DELETE FROM sub_ctl; INSERT INTO sub_ctl (naj_offcut_share_yn, noissue_inv_yn, noissue_extend_qty) VALUES (@o, @n, 5)", ("o", offcutShare), ("n", noissueInv));
         }
 
         private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
@@ -209,7 +209,7 @@ namespace Web.Tests
             Site site = Site.SignedIn(out _);
             var (vendor, so, _) = Order();
             string open = so + "00" + "01" + "0007", done = so + "00" + "02" + "0008", closed = so + "00" + "03" + "0009";
-            Site.Sql("erp", "INSERT INTO naj_pps_pad VALUES (@o, 'N'), (@d, 'Y'), (@c, 'N')", ("o", open), ("d", done), ("c", closed));
+            Site.Sql("erp", "INSERT INTO naj_pps_pad (bar_code, finish_yn) VALUES (@o, 'N'), (@d, 'Y'), (@c, 'N')", ("o", open), ("d", done), ("c", closed));
             JsonElement Scan(string barcode) => Json(site.Text(Sv14, ("FunType", "BarCode"), ("BarCode", barcode), ("TableID", "tbRec"),
                 ("CheckBoxFun", "cb(\"{0}\")"), ("ButtonFun", "bt(\"{0}\")"), ("EndIndex", "01"), ("vendorId", vendor)));
 
@@ -232,9 +232,9 @@ namespace Web.Tests
             var (_, so, item) = Order();
             string part = Site.Unique("C");
             // 2 a piece, 150 issued, 5 allowance (sub_ctl), 60 received already: up to 17.5 more may come in
-            Site.Sql("erp", "INSERT INTO sub_soi VALUES (@s, '01', @c, 200, 150, 'N')", ("s", so), ("c", part));
-            Site.Sql("erp", "INSERT INTO inv_bom VALUES (@i, @c, 2)", ("i", item), ("c", part));
-            Site.Sql("erp", "INSERT INTO bas_item_planned VALUES (@c, 'D')", ("c", part));
+            Site.Sql("erp", "INSERT INTO sub_soi (so_nbr, so_nbr_step, item_no, so_qty, issue_qty, pack_item_yn) VALUES (@s, '01', @c, 200, 150, 'N')", ("s", so), ("c", part));
+            Site.Sql("erp", "INSERT INTO inv_bom (assy_no, item_no, qty_per) VALUES (@i, @c, 2)", ("i", item), ("c", part));
+            Site.Sql("erp", "INSERT INTO bas_item_planned (item_no, issure_type) VALUES (@c, 'D')", ("c", part));
             string Check(string qty) => site.Text(Sv14, ("FunType", "fw_check_noissue"), ("cde_wait_qty", qty), ("so_nbr", so), ("so_nbr_step", "01"));
 
             SubCtl("Y", "N");

@@ -353,12 +353,12 @@ namespace dorteRo.M.Pur.BO
         /// </summary>
         public static DataTable GetRec(string vendorId, string purNbr, DateTime planRecvDate, string keyList)
         {
-            return GetRec(vendorId, purNbr, planRecvDate.ToString("yyyy/MM/dd hh:mm:ss"), keyList, "", "", "");
+            return GetRec(vendorId, purNbr, planRecvDate.ToString("yyyy/MM/dd HH:mm:ss"), keyList, "", "", "");
         }
 
         public static DataTable GetRec(string vendorId, DateTime planRecvDate, string keyList)
         {
-            return GetRec(vendorId, "", planRecvDate.ToString("yyyy/MM/dd hh:mm:ss"), keyList, "", "", "");
+            return GetRec(vendorId, "", planRecvDate.ToString("yyyy/MM/dd HH:mm:ss"), keyList, "", "", "");
         }
 
         public static DataTable GetRec(string vendorId, string purNbr, string purSeq)

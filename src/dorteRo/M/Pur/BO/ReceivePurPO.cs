@@ -453,9 +453,10 @@ namespace dorteRo.M.Pur.BO
             }
 
             // The sort text is placed directly into the SQL. So it is used only when it is a comma
-            // list of column names, each with an optional asc or desc. Anything else falls back to
+            // list of column names, each with an optional asc or desc, or the handlers' CASE of
+            // column names WHEN 'quoted key' THEN whole number. Anything else falls back to
             // order number descending, then line.
-            if (string.IsNullOrEmpty(sort) || !Regex.IsMatch(sort, @"^\s*[A-Za-z_][A-Za-z0-9_.]*(\s+(asc|desc))?(\s*,\s*[A-Za-z_][A-Za-z0-9_.]*(\s+(asc|desc))?)*\s*$", RegexOptions.IgnoreCase))
+            if (string.IsNullOrEmpty(sort) || !Regex.IsMatch(sort, @"^\s*([A-Za-z_][A-Za-z0-9_.]*(\s+(asc|desc))?(\s*,\s*[A-Za-z_][A-Za-z0-9_.]*(\s+(asc|desc))?)*|CASE\s+[A-Za-z_][A-Za-z0-9_.]*(\s*\+\s*[A-Za-z_][A-Za-z0-9_.]*)*(\s+WHEN\s+'([^']|'')*'\s+THEN\s+\d+)+\s+ELSE\s+\d+\s+END)\s*$", RegexOptions.IgnoreCase))
             {
                 sql.Append("   ) AAA order by pur_nbr desc,pur_seq ");
             }

@@ -651,6 +651,9 @@ namespace dorteRo.M.Pur.BO
         private static bool IsSortExpression(string sort)
         {
             const string ident = @"[A-Za-z_][A-Za-z0-9_]*(\.[A-Za-z_][A-Za-z0-9_]*)?";
+            // or the handler's CASE of such names WHEN 'quoted key' THEN whole number
+            if (Regex.IsMatch(sort, @"^\s*CASE\s+" + ident + @"(\s*\+\s*" + ident + @")*(\s+WHEN\s+'([^']|'')*'\s+THEN\s+\d+)+\s+ELSE\s+\d+\s+END\s*$", RegexOptions.IgnoreCase))
+                return true;
             // The pattern is anchored with ^ and $, so a term passes only if the whole term
             // matches. Example: "pur_receive_detail.rec_nbr DESC, item_no" passes, while "rec_nbr;
             // drop" fails.

@@ -180,11 +180,11 @@ namespace dorteRo.M.Pur.ashx
                 int sortIndex = 0;
                 foreach (DataRow dr in dt.Rows)
                 {
-                    sortStr.AppendFormat(" WHEN '{0}' THEN '{1}'", dr["Key"].ToString().Replace("'", "''"), sortIndex);
+                    sortStr.AppendFormat(" WHEN '{0}' THEN {1}", dr["Key"].ToString().Replace("'", "''"), sortIndex);
                     sortIndex++;
                 }
 
-                sortStr.Append(" ELSE '999' END ");
+                sortStr.Append(" ELSE 999 END ");
             }
 
             DataTable dtSource = ReceivePurPO.GetRec(id, sortStr.ToString());

@@ -529,10 +529,10 @@ namespace dorteRo.M.Pur.ashx
             int i = 0;
             foreach (DataRow dr in tmp1.Rows)
             {
-                sortSql.AppendFormat(" WHEN '{0}' THEN '{1}'", dr["Key"].ToString().Replace("'", "''"), i);
+                sortSql.AppendFormat(" WHEN '{0}' THEN {1}", dr["Key"].ToString().Replace("'", "''"), i);
                 i++;
             }
-            sortSql.Append(" ELSE '999' END ");
+            sortSql.Append(" ELSE 999 END ");
         }
 
         DataTable dt = ReceivePurPO.GetRec(id,sortSql.ToString());

@@ -262,10 +262,10 @@ namespace dorteRo.M.Pur.ashx
                 int i = 0;
                 foreach (DataRow dr in ordertable.Rows)
                 {
-                    orderbystr.AppendFormat(" WHEN '{0}' THEN '{1}'", dr["Key"].ToString().Replace("'", "''"), i);
+                    orderbystr.AppendFormat(" WHEN '{0}' THEN {1}", dr["Key"].ToString().Replace("'", "''"), i);
                     i++;
                 }
-                orderbystr.Append(" ELSE '999' END ");
+                orderbystr.Append(" ELSE 999 END ");
             }
 
             DataTable recTable = ReturnReceivePurPO.GetRec(id, orderbystr.ToString());

@@ -23,7 +23,7 @@ namespace Web.Tests
         public void GetprintListsTheUsersPrintersDefaultFirst()
         {
             Site site = Site.SignedIn(out string account);
-            Site.Sql("erp", "INSERT INTO naj_bas_action_print VALUES (@u, 'P1', 'N', 'second'), (@u, 'P2', 'Y', 'default')", ("u", account));
+            Site.Sql("erp", "INSERT INTO naj_bas_action_print (user_id, print_id, print_def, print_desc) VALUES (@u, 'P1', 'N', 'second'), (@u, 'P2', 'Y', 'default')", ("u", account));
 
             var printers = JsonDocument.Parse(site.Text("/M/ashx/Common.ashx", ("FunType", "Getprint"))).RootElement;
 
@@ -37,7 +37,7 @@ namespace Web.Tests
             Site.Sql("eai", "DELETE FROM sysUser WHERE Acunt = 'admin'");
             Site.AddUser("admin", "pw");
             Site.Sql("erp", "DELETE FROM naj_bas_action_print WHERE user_id IN ('pcadmin', 'admin')");
-            Site.Sql("erp", "INSERT INTO naj_bas_action_print VALUES ('pcadmin', 'PC', 'Y', 'pcadmin'), ('admin', 'AD', 'Y', 'admin')");
+            Site.Sql("erp", "INSERT INTO naj_bas_action_print (user_id, print_id, print_def, print_desc) VALUES ('pcadmin', 'PC', 'Y', 'pcadmin'), ('admin', 'AD', 'Y', 'admin')");
             Site site = new Site();
             site.Get("/M/MLogin.aspx?Account=admin&Password=pw");
 
@@ -51,7 +51,7 @@ namespace Web.Tests
         {
             string account = Site.Unique("u"), menu = Site.Unique("F");
             Site.AddUser(account, "secret");
-            Site.Sql("eai", "INSERT INTO MenuM VALUES (@f, NULL, @f, NULL, 1, '#')", ("f", menu));
+            Site.Sql("eai", "INSERT INTO MenuM (Function_ID, Parent_ID, Name, Pic_Path, Seq, Path) VALUES (@f, NULL, @f, NULL, 1, '#')", ("f", menu));
             Site site = new Site();
 
             var ok = JsonDocument.Parse(site.Text("/eAIServer/ashx/CheckAccount.ashx", ("Account", account), ("Password", "secret"))).RootElement;

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" MasterPageFile="~/M/Mobile.master" Inherits="dorteRo.M.Pur.ReturnReceivePur" %>
+<asp:Content ContentPlaceHolderID="MainContent" runat="server">
+  <asp:Label ID="lbluser" runat="server" />
+  <asp:DropDownList ID="ddlprint" runat="server" />
+</asp:Content>

@@ -41,3 +41,36 @@ CREATE TABLE IF NOT EXISTS sysLog (
   Message text,
   Log_Time timestamp
 );
+CREATE TABLE IF NOT EXISTS pur_rec_mst (
+  kind varchar(10) NOT NULL,
+  rec_nbr varchar(20) NOT NULL,
+  keyin_date timestamp,
+  document_ctl varchar(1),
+  vendor_id varchar(20),
+  vendor_name varchar(100),
+  modifier varchar(20),
+  modify_date timestamp,
+  PRIMARY KEY (kind, rec_nbr)
+);
+CREATE TABLE IF NOT EXISTS pur_rec_detail (
+  kind varchar(10) NOT NULL,
+  rec_nbr varchar(20) NOT NULL,
+  rec_seq varchar(10) NOT NULL,
+  pur_nbr varchar(20),
+  pur_seq varchar(10),
+  doc_nbr varchar(20),
+  doc_seq varchar(10),
+  item_no varchar(40),
+  item_name varchar(100),
+  item_spk varchar(200),
+  stockroom varchar(10),
+  loc_no varchar(20),
+  rec_unit varchar(10),
+  rec_qty numeric,
+  pur_qty numeric,
+  wait_qty numeric,
+  modifier varchar(20),
+  modify_date timestamp,
+  lot_nbr varchar(30),
+  PRIMARY KEY (kind, rec_nbr, rec_seq)
+);

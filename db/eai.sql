@@ -195,7 +195,8 @@ CREATE TABLE IF NOT EXISTS pur_rec_mst (
   vendor_name varchar(100),
   modifier varchar(20),
   modify_date timestamp,
-  posted_flag varchar(1)
+  posted_flag varchar(1),
+  PRIMARY KEY (kind, rec_nbr)
 );
 CREATE TABLE IF NOT EXISTS pur_rec_detail (
   kind varchar(4),
@@ -216,5 +217,6 @@ CREATE TABLE IF NOT EXISTS pur_rec_detail (
   pur_qty numeric,
   wait_qty numeric,
   modifier varchar(20),
-  modify_date timestamp
+  modify_date timestamp,
+  PRIMARY KEY (kind, rec_nbr, rec_seq)
 );

@@ -190,7 +190,9 @@ CREATE TABLE IF NOT EXISTS pur_receive_master (
   kind varchar(4),
   vendor_id varchar(20),
   rec_year varchar(4),
-  rec_period varchar(2)
+  rec_period varchar(2),
+  rec_class varchar(1),
+  rec_type varchar(1)
 );
 CREATE TABLE IF NOT EXISTS pur_receive_detail (
   rec_nbr varchar(20),
@@ -205,7 +207,11 @@ CREATE TABLE IF NOT EXISTS pur_receive_detail (
   iqc_reject_qty numeric,
   transaction_code varchar(4),
   rec_detail_status varchar(2),
-  posted_renew varchar(1)
+  posted_renew varchar(1),
+  kind varchar(10),
+  rs_type varchar(1),
+  pur_nbr varchar(20),
+  pur_seq varchar(10)
 );
 CREATE TABLE IF NOT EXISTS inv_current (
   inv_year varchar(4),

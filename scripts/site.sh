@@ -27,12 +27,14 @@ run=/tmp/eai-site-$port
 mkdir -p "$run"
 web=$top/web
 if [ "$eai$erp" != eaierp ]; then
-  # a copy of the web root whose web.config names these databases
+  # a copy of the web root whose web.config names these databases and this port
   web=$run/web
   mkdir -p "$web" && cp -r "$top"/web/. "$web"/
-  sed -i "s/Database=eai;/Database=$eai;/; s/Database=erp;/Database=$erp;/" "$web/web.config"
+  sed -i "s/Database=eai;/Database=$eai;/; s/Database=erp;/Database=$erp;/; s|//127.0.0.1:8080/|//127.0.0.1:$port/|" "$web/web.config"
   export WEB_ROOT=$web
 fi
+# the stand-in of the ERP's SOAP service (web.config's client endpoint)
+mkdir -p "$web/stubs" && cp stubs/ERP.asmx "$web/stubs/"
 for pidfile in "$run"/fastcgi.pid "$run"/nginx.pid; do
   [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
 done

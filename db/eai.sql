@@ -41,3 +41,31 @@ CREATE TABLE IF NOT EXISTS sysLog (
   Message text,
   Log_Time timestamp
 );
+CREATE TABLE IF NOT EXISTS pur_rec_mst (
+  rec_nbr varchar(20) PRIMARY KEY,
+  kind varchar(4),
+  posted_flag varchar(1),
+  erp_rec_nbr varchar(20),
+  keyin_date timestamp,
+  vendor_id varchar(20),
+  vendor_name varchar(60),
+  modifier varchar(20),
+  modify_date timestamp
+);
+CREATE TABLE IF NOT EXISTS sub_recm (
+  rec_nbr varchar(20) PRIMARY KEY,
+  kind varchar(4),
+  posted_flag varchar(1),
+  erp_rec_nbr varchar(20),
+  keyin_date timestamp,
+  vendor_id varchar(20),
+  vendor_name varchar(60),
+  modifier varchar(20),
+  modify_date timestamp
+);
+CREATE TABLE IF NOT EXISTS inv_trans_mst (
+  web_nbr varchar(20) PRIMARY KEY,
+  kind varchar(4),
+  posted_flag varchar(1),
+  erp_rec_nbr varchar(20)
+);

@@ -6,3 +6,13 @@ CREATE TABLE IF NOT EXISTS naj_bas_action_print (
   print_def varchar(1),
   print_desc varchar(60)
 );
+CREATE TABLE IF NOT EXISTS sys_job_log (
+  user_id varchar(20),
+  win_name varchar(40),
+  proc_date timestamp,
+  description varchar(400)
+);
+CREATE TABLE IF NOT EXISTS pc_user_def (
+  user_id varchar(20) PRIMARY KEY,
+  encrypt_password varchar(100)
+);

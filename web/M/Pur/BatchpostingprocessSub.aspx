@@ -1,0 +1,4 @@
+<%@ Page Language="C#" MasterPageFile="~/M/Mobile.master" Inherits="LanveNo.M.Pur.BatchpostingprocessSub" %>
+<asp:Content ContentPlaceHolderID="MainContent" runat="server">
+  <asp:Label ID="lbluser" runat="server" />
+</asp:Content>

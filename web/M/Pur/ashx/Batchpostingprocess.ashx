@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="LanveNo.M.Pur.ashx.Batchpostingprocess" %>

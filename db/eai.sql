@@ -51,7 +51,8 @@ CREATE TABLE IF NOT EXISTS sub_recm (
   modifier varchar(20),
   modify_date timestamp,
   naj_offcut_weight numeric,
-  posted_flag varchar(1)
+  posted_flag varchar(1),
+  erp_rec_nbr varchar(20)
 );
 CREATE TABLE IF NOT EXISTS sub_recd (
   kind varchar(4),
@@ -196,6 +197,7 @@ CREATE TABLE IF NOT EXISTS pur_rec_mst (
   modifier varchar(20),
   modify_date timestamp,
   posted_flag varchar(1),
+  erp_rec_nbr varchar(20),
   PRIMARY KEY (kind, rec_nbr)
 );
 CREATE TABLE IF NOT EXISTS pur_rec_detail (

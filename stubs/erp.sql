@@ -282,3 +282,13 @@ CREATE TABLE IF NOT EXISTS bas_calendar_detail (
 CREATE TABLE IF NOT EXISTS pps_ctl (
   std_calendar_id varchar(10)
 );
+CREATE TABLE IF NOT EXISTS sys_job_log (
+  user_id varchar(20),
+  win_name varchar(40),
+  proc_date timestamp,
+  description varchar(400)
+);
+CREATE TABLE IF NOT EXISTS pc_user_def (
+  user_id varchar(20) PRIMARY KEY,
+  encrypt_password varchar(100)
+);

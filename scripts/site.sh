@@ -46,7 +46,7 @@ sed "s|@WEB@|$web|; s|@RUN@|$run|; s|@PORT@|$port|; s|@FCGI@|$fcgi|" scripts/ngi
 nginx -c "$run/nginx.conf" -p "$run"
 
 for i in $(seq 60); do
-  curl -s -o /dev/null http://127.0.0.1:$port/eAIServer/ashx/Hello.ashx && break
+  curl -sf -o /dev/null http://127.0.0.1:$port/eAIServer/ashx/Hello.ashx && break
   sleep 1
 done
 echo "site on http://127.0.0.1:$port/M/MLogin.aspx"

@@ -288,7 +288,7 @@ namespace Web.Tests
         public void SlipNumbersRunAPlusTheDatePlusThreeDigitsWithinADay()
         {
             string day = DateTime.Now.ToString("yyyyMMdd");
-            Site.Sql("eai", "INSERT INTO pur_rec_mst (kind, rec_nbr, keyin_date, modify_date, posted_flag) VALUES ('RV11', @n, now(), now(), 'P')", ("n", "A" + DateTime.Now.AddDays(-1).ToString("yyyyMMdd") + "900"));
+            Site.Sql("eai", "INSERT INTO pur_rec_mst (kind, rec_nbr, keyin_date, modify_date, posted_flag) VALUES ('RV11', @n, now(), now(), 'P') ON CONFLICT DO NOTHING", ("n", "A" + DateTime.Now.AddDays(-1).ToString("yyyyMMdd") + "900"));
             Order o = new Order();
             o.Line("1", 10, Today);
             Site site = Site.SignedIn(out _);

@@ -62,20 +62,21 @@ namespace Web.Tests
 
         public static int Sql(string db, string sql, params (string, object)[] parameters)
         {
-            using NpgsqlConnection connection = Open(db);
-            using NpgsqlCommand command = new NpgsqlCommand(sql, connection);
-            foreach ((string name, object value) in parameters)
-                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-            return command.ExecuteNonQuery();
+            return Run(db, sql, parameters, command => command.ExecuteNonQuery());
         }
 
         public static object Scalar(string db, string sql, params (string, object)[] parameters)
+        {
+            return Run(db, sql, parameters, command => command.ExecuteScalar());
+        }
+
+        private static T Run<T>(string db, string sql, (string, object)[] parameters, Func<NpgsqlCommand, T> execute)
         {
             using NpgsqlConnection connection = Open(db);
             using NpgsqlCommand command = new NpgsqlCommand(sql, connection);
             foreach ((string name, object value) in parameters)
                 command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-            return command.ExecuteScalar();
+            return execute(command);
         }
 
         private static NpgsqlConnection Open(string db)

@@ -1,5 +1,8 @@
 -- The web database (SQL Server in production), in PostgreSQL's dialect: the tables and columns
 -- that the project's SQL uses.
+-- SQL Server's default collation compares text without case; a column whose comparison the code
+-- leaves to that uses case_blind (PostgreSQL 15 can't LIKE such a column; none is LIKE'd).
+CREATE COLLATION IF NOT EXISTS case_blind (provider = icu, locale = 'und-u-ks-level2', deterministic = false);
 CREATE TABLE IF NOT EXISTS sysGroup (
   Group_ID varchar(20) PRIMARY KEY,
   Parent_Group_ID varchar(20),
@@ -90,7 +93,7 @@ CREATE TABLE IF NOT EXISTS sfc_issm (
   work_center varchar(20),
   modifier varchar(20),
   modify_date timestamp,
-  posted_flag varchar(1),
+  posted_flag varchar(1) COLLATE case_blind,
   posted_user varchar(20),
   posted_date timestamp,
   mo_qty numeric,

@@ -1,7 +1,6 @@
 -- Stand-in (stubs/): the SQL Server / Sybase ASE functions and operators that the project's SQL
 -- uses, taught to PostgreSQL. Loaded into both databases, eai and erp, by scripts/site.sh.
 -- What PostgreSQL can't be taught this way is rewritten by SqlDialect/Dialect.cs.
--- Note: "*=" below joins like "=": rows without a partner drop out, where ASE kept them with NULLs.
 CREATE EXTENSION IF NOT EXISTS pgcrypto;
 
 CREATE OR REPLACE FUNCTION isnull(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
@@ -23,13 +22,4 @@ CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS integer 
 CREATE OR REPLACE FUNCTION textplus(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1 || $2';
 DO $$ BEGIN
   CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textplus);
-EXCEPTION WHEN duplicate_function THEN NULL; END $$;
-
--- '*=', the old outer join: as an operator it joins like '=' (an inner join), so a row of the
--- left table without a partner on the right drops out instead of keeping NULLs
-CREATE OR REPLACE FUNCTION outer_eq(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2';
-CREATE OR REPLACE FUNCTION outer_eq(numeric, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2';
-DO $$ BEGIN
-  CREATE OPERATOR *= (LEFTARG = text, RIGHTARG = text, FUNCTION = outer_eq);
-  CREATE OPERATOR *= (LEFTARG = numeric, RIGHTARG = numeric, FUNCTION = outer_eq);
 EXCEPTION WHEN duplicate_function THEN NULL; END $$;

@@ -123,6 +123,20 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void GetErpOrdersingListsALineWithoutPlanningOrBomRow()
+        {
+            Site site = Site.SignedIn(out _);
+            Slip s = PickingSlip();
+            Site.Sql("erp", "DELETE FROM bas_item_planned WHERE item_no = @a; DELETE FROM sfc_mo_bom WHERE item_no = @a", ("a", s.Item));
+
+            JsonElement[] lines = Rows(Pick(site, "GetErpOrdersing", ("orderNo", s.Doc), ("date", "2026-03-10")), "json2").EnumerateArray().ToArray();
+
+            JsonElement line = Assert.Single(lines, l => l.GetProperty("item_no").GetString() == s.Item);
+            Assert.Equal(JsonValueKind.Null, line.GetProperty("issue_qty").ValueKind);
+            Assert.Equal(40m, Qty(line, "oh_qty"));
+        }
+
+        [Fact]
         public void LookupsAnswerStockroomsBinsAndLots()
         {
             Site site = Site.SignedIn(out _);
@@ -215,6 +229,21 @@ namespace Web.Tests
             Assert.Contains("JITOPEN('" + s.Doc + "','002','" + s.Jit + "',25,30);", order.GetProperty("html2").GetString());
             string draws = Pick(site, "GetJITRecQuery", ("doc_nbr", s.Doc), ("doc_seq", "002")).GetProperty("html").GetString();
             Assert.Contains("id=\"jreal_qty_N" + s.U + "1\" value=\"15.000\"", draws);
+        }
+
+        [Fact]
+        public void GetWebOrderListLeavesOutSlipsPostedInEitherCase()
+        {
+            Site site = Site.SignedIn(out _);
+            string u = Site.Unique("W");
+            Site.Sql("eai", @"INSERT INTO sfc_issm (web_nbr, erp_posted_date, modifier, modify_date, posted_flag)
+                              VALUES (@u || 'P', now(), 'm', now(), 'P'), (@u || 'L', now(), 'm', now(), 'p'), (@u || 'N', now(), 'm', now(), NULL)", ("u", u));
+
+            string html = Pick(site, "GetWebOrderList").GetProperty("html").GetString();
+
+            Assert.Contains("GetWebOrder('" + u + "N');", html);
+            Assert.DoesNotContain("GetWebOrder('" + u + "P');", html);
+            Assert.DoesNotContain("GetWebOrder('" + u + "L');", html);
         }
 
         [Fact]

@@ -59,6 +59,19 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void GetOneItemNoAnswersAnItemWithoutBalanceWithEmptyBalanceColumns()
+        {
+            Site site = Site.SignedIn(out _);
+            string item = Site.Unique("Q").ToUpper();
+            Site.Sql("erp", "INSERT INTO bas_item_master (item_no, item_name, item_unit, item_status) VALUES (@i, 'Washer', 'PCS', 'A')", ("i", item));
+
+            var row = Assert.Single(JsonDocument.Parse(site.Text(Handler, ("FunType", "getOneItem_No"), ("item_no", item))).RootElement.EnumerateArray());
+
+            Assert.Equal("Washer", row.GetProperty("item_name").GetString());
+            Assert.Equal(JsonValueKind.Null, row.GetProperty("oh_qty").ValueKind);
+        }
+
+        [Fact]
         public void QueryStockroomListsTheStockroomsForTheNamedField()
         {
             Site site = Site.SignedIn(out _);

@@ -120,6 +120,20 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void Sv11ShowsTheDefaultBinOfTheLinesOwnStockroom()
+        {
+            Site site = Site.SignedIn(out _);
+            var (_, so, item) = Order();
+            string other = Site.Unique("W");
+            Site.Sql("erp", @"INSERT INTO bas_stockroom (stockroom, loc_ctl) VALUES (@w, 'Y');
+                              INSERT INTO bas_item_loc (item_no, stockroom, loc_no, loc_default) VALUES (@i, @w, 'X-09', 'Y')", ("i", item), ("w", other));
+
+            var data = Json(site.Text(Sv11, ("FunType", "Queryso_nbrData"), ("id", $"'{so}01'")));
+
+            Assert.Equal("L-01", Assert.Single(data.EnumerateArray()).GetProperty("loc_no").GetString());
+        }
+
+        [Fact]
         public void Sv11OffcutSharingFollowsSubCtl()
         {
             Site site = Site.SignedIn(out _);

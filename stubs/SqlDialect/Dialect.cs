@@ -39,6 +39,7 @@ namespace SqlDialect
                 }
                 if (rowcount != null && tokens[0].Is("select"))
                     tokens.Add(new Token(Kind.Word, " limit " + rowcount));
+                OuterJoins(tokens);
                 Names(tokens);
                 Convert(tokens);
                 Identity(tokens);
@@ -50,6 +51,64 @@ namespace SqlDialect
                 result.Append(";\n");
             }
             return result.ToString();
+        }
+
+        /// <summary>
+        /// Sybase's outer join: FROM a, b WHERE a.x *= b.x becomes FROM a LEFT JOIN b ON a.x = b.x, each
+        /// *= condition left in WHERE as 1 = 1; the tables never on the right of *= come first, by CROSS JOIN
+        /// </summary>
+        private static void OuterJoins(List<Token> tokens)
+        {
+            int from = -1, where = -1, depth = 0;
+            for (int i = 0; i < tokens.Count && where < 0; i++)
+            {
+                if (tokens[i].Text == "(") depth++;
+                if (tokens[i].Text == ")") depth--;
+                if (depth == 0 && from < 0 && tokens[i].Is("from")) from = i;
+                if (depth == 0 && from >= 0 && tokens[i].Is("where")) where = i;
+            }
+            if (where < 0)
+                return;
+            // each FROM entry (table [as] [alias]) and the name that the conditions call it by
+            List<string> entries = new List<string>(), names = new List<string>();
+            StringBuilder entry = new StringBuilder();
+            for (int i = from + 1; i <= where; i++)
+            {
+                if (i == where || tokens[i].Text == ",")
+                {
+                    entries.Add(entry.ToString().Trim());
+                    names.Add(tokens[Previous(tokens, i)].Text);
+                    entry.Clear();
+                }
+                else
+                    entry.Append(tokens[i].Kind == Kind.Space ? " " : tokens[i].Text);
+            }
+            Dictionary<int, List<string>> on = new Dictionary<int, List<string>>();
+            for (int i = where; i + 1 < tokens.Count; i++)
+            {
+                if (tokens[i].Text != "*" || tokens[i + 1].Text != "=")
+                    continue;
+                int leftColumn = Previous(tokens, i), leftTable = Previous(tokens, Previous(tokens, leftColumn));
+                int rightTable = Next(tokens, i + 1), rightColumn = Next(tokens, Next(tokens, rightTable));
+                int inner = names.FindIndex(name => tokens[rightTable].Is(name));
+                if (!on.ContainsKey(inner))
+                    on[inner] = new List<string>();
+                on[inner].Add(tokens[leftTable].Text + "." + tokens[leftColumn].Text + " = " + tokens[rightTable].Text + "." + tokens[rightColumn].Text);
+                tokens.RemoveRange(leftTable, rightColumn - leftTable + 1);
+                tokens.Insert(leftTable, new Token(Kind.Word, "1 = 1"));
+                i = leftTable;
+            }
+            if (on.Count == 0)
+                return;
+            StringBuilder joins = new StringBuilder();
+            for (int e = 0; e < entries.Count; e++)
+                if (!on.ContainsKey(e))
+                    joins.Append(joins.Length > 0 ? " cross join " : " ").Append(entries[e]);
+            for (int e = 0; e < entries.Count; e++)
+                if (on.ContainsKey(e))
+                    joins.Append(" left join ").Append(entries[e]).Append(" on ").Append(string.Join(" and ", on[e]));
+            tokens.RemoveRange(from + 1, where - from - 1);
+            tokens.Insert(from + 1, new Token(Kind.Word, joins.Append(' ').ToString()));
         }
 
         /// <summary> #temp tables, [names], 'quoted' aliases and datediff's unit </summary>

@@ -149,6 +149,7 @@ namespace LanveNo.M.Pur.BO
     		                           ,(select loc_ctl from bas_stockroom where bas_stockroom.stockroom = sub_sof.fin_ware) as stockroom_loc_ctl  --判斷是否要輸入儲位
 	                                   ,( SELECT bas_item_loc.loc_no FROM bas_item_loc ,bas_stockroom
                                            WHERE bas_item_loc.item_no = sub_sof.item_no AND bas_item_loc.stockroom = bas_stockroom.stockroom 
+                                             AND sub_sof.fin_ware = bas_item_loc.stockroom
                                              AND bas_item_loc.loc_default ='Y' AND bas_stockroom.loc_ctl = 'Y' ) as loc_no   --儲位
                                        ,sub_sof.naj_steel_no --鋼捲號
                                        ,0 as naj_bar_qty --條數

@@ -7,6 +7,11 @@ CREATE OR REPLACE FUNCTION isnull(text, text) RETURNS text LANGUAGE sql IMMUTABL
 CREATE OR REPLACE FUNCTION isnull(numeric, numeric) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
 CREATE OR REPLACE FUNCTION isnull(timestamp, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
 
+CREATE OR REPLACE FUNCTION len(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT length(rtrim($1))';
+
+-- sp_getapplock(resource, mode), called by Dialect.cs for EXEC: a lock that the transaction holds until it ends
+CREATE OR REPLACE FUNCTION sp_getapplock(text, text) RETURNS integer LANGUAGE sql AS 'SELECT pg_advisory_xact_lock(hashtext($1)); SELECT 0';
+
 CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT localtimestamp';
 
 -- datediff(unit, start, end): the unit arrives quoted by Dialect.cs

@@ -74,6 +74,18 @@ namespace Web.Tests
 
             Assert.Equal("1.10.0", version.GetProperty("VerName").GetString());
             Assert.Equal("eAI-Mobile_1.10.0.apk", version.GetProperty("ApkName").GetString());
+
+            // a version with more parts than another that it starts with is the newer
+            string longer = Path.Combine(folder, "eAI-Mobile_1.10.0.1.apk");
+            File.WriteAllText(longer, "");
+            try
+            {
+                Assert.Equal("1.10.0.1", JsonDocument.Parse(new Site().Text("/M/App/ashx/Upgrade.ashx")).RootElement.GetProperty("VerName").GetString());
+            }
+            finally
+            {
+                File.Delete(longer);
+            }
         }
     }
 }

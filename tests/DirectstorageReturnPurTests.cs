@@ -178,6 +178,10 @@ namespace Web.Tests
 
             Assert.Matches("^" + letter + Today + @"\d{3}$", first);
             Assert.Equal(letter + Today + (int.Parse(first.Substring(9)) + 1).ToString("000"), second);
+
+            string[] together = Site.AtOnce(4, s => s.Text(handler, ("FunType", "SaveRec"), ("RecJson", "[]"), ("VendorID", "V"), ("VendorName", "V")));
+            Assert.All(together, number => Assert.Matches("^" + letter + Today + @"\d{3}$", number));
+            Assert.Equal(4, together.Distinct().Count());
         }
 
         [Fact]

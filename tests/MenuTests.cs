@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http;
 using System.Text.Json;
 using Xunit;
 
@@ -38,6 +40,11 @@ namespace Web.Tests
             Assert.Contains(parent, panel);
             Assert.Contains("gotoUrl(\"/M/Mdefault.aspx\");", panel);
             Assert.DoesNotContain(hidden, panel);
+
+            // without a session the menus send the visitor to the sign-in's landing page
+            HttpResponseMessage signedOut = new Site().Post("/M/ashx/Function.ashx", ("FunType", "MainMenu"));
+            Assert.Equal(HttpStatusCode.Redirect, signedOut.StatusCode);
+            Assert.EndsWith("/M/index.html", signedOut.Headers.Location.ToString());
         }
 
         [Fact]

@@ -298,6 +298,10 @@ namespace Web.Tests
             Assert.Matches("^A" + day + @"\d{3}$", first);
             Assert.True(int.Parse(first.Substring(9)) < 900);
             Assert.Equal(int.Parse(first.Substring(9)) + 1, int.Parse(second.Substring(9)));
+
+            string[] together = Site.AtOnce(4, s => Save(s, o, "1"));
+            Assert.All(together, number => Assert.Matches("^A" + day + @"\d{3}$", number));
+            Assert.Equal(4, together.Distinct().Count());
         }
 
         [Fact]

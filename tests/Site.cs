@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Npgsql;
@@ -32,6 +33,13 @@ namespace Web.Tests
             Site site = new Site();
             site.Get("/M/MLogin.aspx?Account=" + account + "&Password=pw");
             return site;
+        }
+
+        /// <summary> The same call made at once by n users, each on his own session, as saves of the same moment </summary>
+        public static string[] AtOnce(int n, Func<Site, string> call)
+        {
+            Site[] sites = Enumerable.Range(0, n).Select(i => SignedIn(out _)).ToArray();
+            return sites.AsParallel().WithDegreeOfParallelism(n).Select(call).ToArray();
         }
 
         public static void AddUser(string account, string password, string group = null, bool onWork = true)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -158,6 +159,9 @@ namespace Web.Tests
             string prefix = "B" + DateTime.Now.ToString("yyyyMMdd");
             Assert.Matches("^" + prefix + @"\d{3}$", first);
             Assert.Equal(prefix + (int.Parse(first.Substring(9)) + 1).ToString("000"), second);
+            string[] together = Site.AtOnce(4, s => Slip(s, Sv11, rows, vendor, ("naj_offcut_weight", "1")));
+            Assert.All(together, number => Assert.Matches("^" + prefix + @"\d{3}$", number));
+            Assert.Equal(4, together.Distinct().Count());
             Assert.Equal("SV11 Vendor " + vendor + " " + account + " 12.5", Site.Scalar("eai",
                 "SELECT kind || ' ' || vendor_name || ' ' || modifier || ' ' || naj_offcut_weight FROM sub_recm WHERE rec_nbr = @r", ("r", first)));
             Assert.Equal("0001 40 7 COIL1|0002 50 0 COIL2", Site.Scalar("eai",
@@ -271,6 +275,9 @@ namespace Web.Tests
             string prefix = "A" + DateTime.Now.ToString("yyyyMMdd");
             Assert.Matches("^" + prefix + @"\d{3}$", first);
             Assert.Equal(prefix + (int.Parse(first.Substring(9)) + 1).ToString("000"), second);
+            string[] together = Site.AtOnce(4, s => Slip(s, Sv14, rows, vendor));
+            Assert.All(together, number => Assert.Matches("^" + prefix + @"\d{3}$", number));
+            Assert.Equal(4, together.Distinct().Count());
             Assert.Equal("SV14 0001 " + so + "00010007 LOT1 45", Site.Scalar("eai",
                 "SELECT kind || ' ' || rec_seq || ' ' || Barcode || ' ' || lot_nbr || ' ' || rec_qty FROM sub_recd WHERE rec_nbr = @r", ("r", first)));
 

@@ -37,6 +37,13 @@ namespace SqlDialect
                     rowcount = rowcount == "0" ? null : rowcount;
                     continue;
                 }
+                // EXEC proc a, b: the procedure's function in dialect.sql, as SELECT proc(a, b)
+                if (tokens[0].Is("exec"))
+                {
+                    tokens[0].Text = "select";
+                    tokens.Insert(Next(tokens, 0) + 1, new Token(Kind.Symbol, "("));
+                    tokens.Add(new Token(Kind.Symbol, ")"));
+                }
                 if (rowcount != null && tokens[0].Is("select"))
                     tokens.Add(new Token(Kind.Word, " limit " + rowcount));
                 OuterJoins(tokens);

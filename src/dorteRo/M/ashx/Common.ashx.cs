@@ -67,6 +67,10 @@ namespace dorteRo.M.ashx
                 }
 
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("Common.ashx", ex.Message);

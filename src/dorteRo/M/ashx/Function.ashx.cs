@@ -43,6 +43,10 @@ namespace dorteRo.M.ashx
                         break;
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("Function.ashx", ex.Message);

@@ -35,7 +35,7 @@ namespace BRALALIN.M.App.ashx
         {
             Version version = null;
 
-            foreach (string apk in Directory.GetFileSystemEntries(HttpContext.Current.Server.MapPath("~/M/App/upgrade")))
+            foreach (string apk in Directory.GetFiles(HttpContext.Current.Server.MapPath("~/M/App/upgrade"), AppName + "*.apk"))
             {
                 if (version == null)
                     version = new Version(Path.GetFileNameWithoutExtension(apk).Replace(AppName, ""), Path.GetFileName(apk));
@@ -54,7 +54,7 @@ namespace BRALALIN.M.App.ashx
             string[] first = firstVersion.VerName.Split('.');
             string[] second = secondVersion.VerName.Split('.');
 
-            for (int i = 0; i < first.Length; i++)
+            for (int i = 0; i < first.Length && i < second.Length; i++)
             {
                 if (int.Parse(first[i]) > int.Parse((second[i])))
                     return firstVersion;
@@ -63,7 +63,7 @@ namespace BRALALIN.M.App.ashx
                     return secondVersion;
             }
 
-            return firstVersion;
+            return second.Length > first.Length ? secondVersion : firstVersion;
         }
 
         public bool IsReusable

@@ -274,11 +274,12 @@ namespace LanveNo.M.Pur.BO {
             string orderNo = string.Empty;
             try
             {
-                // The next number is read before the transaction starts and outside it. Two saves
-                // on the same day can therefore compute the same number.
+                // The next number is read inside the transaction, under a lock that it holds
+                // until Commit or Rollback, so two saves on the same day take turns.
+                db.BeginTransaction();
+                db.ExecuteNonQuery("EXEC sp_getapplock 'sub_recm', 'Exclusive'");
                 int nSeq = GetMstSeq();
                 nSeq++;
-                db.BeginTransaction();
 
                 // The number is "A" + yyyyMMdd + a sequence padded to 3 digits, e.g. the 7th
                 // document on 2 Mar 2024 is A20240302007. From 1000 on the sequence is 4 digits
@@ -553,7 +554,7 @@ namespace LanveNo.M.Pur.BO {
             DBAccess db = new DBAccess();
             string sqlCmd = @"set rowcount 1 SELECT rec_nbr FROM sub_recm
                            WHERE rec_nbr like @rec_nbr
-                           ORDER BY rec_nbr DESC";
+                           ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
             db.AddParameter("@rec_nbr", string.Format("{0}%", strOrderNo));
             DataTable dt = db.DBExecuteDataTable(sqlCmd);
             if (dt != null && dt.Rows.Count > 0)

@@ -229,11 +229,12 @@ namespace LanveNo.M.Pur.BO
 
             try
             {
-                // The last sequence is read before the transaction begins, and the new number is
-                // built from it plus one.
+                // The last sequence is read inside the transaction, under a lock that it holds
+                // until Commit or Rollback, and the new number is built from it plus one.
+                db.BeginTransaction();
+                db.ExecuteNonQuery("EXEC sp_getapplock 'sub_recm', 'Exclusive'");
                 int seq = GetMstSeq();
                 seq++;
-                db.BeginTransaction();
                 // Example: a previous sequence of 11 gives seq 12 and number B + yyyyMMdd + "012".
                 // PadLeft only pads, so a sequence above 999 produces four digits.
                 orderNo = string.Format("B{0}{1}", DateTime.Now.ToString("yyyyMMdd"), seq.ToString().PadLeft(3, '0'));
@@ -523,7 +524,7 @@ namespace LanveNo.M.Pur.BO
             // receipt number for today's prefix comes back.
             string strSQL = @"set rowcount 1 SELECT rec_nbr FROM sub_recm
                            WHERE rec_nbr like @rec_nbr
-                           ORDER BY rec_nbr DESC";
+                           ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
             db.AddParameter("@rec_nbr", string.Format("{0}%", dtNow));
             DataTable dt = db.DBExecuteDataTable(strSQL);

@@ -303,8 +303,9 @@ namespace LanveNo.M.Pur.BO
             try
             {
 
-                int intMstSeq = GetMstSeq(kind);
                 av.BeginTransaction();
+                av.ExecuteNonQuery("EXEC sp_getapplock 'inv_trans_mst', 'Exclusive'");
+                int intMstSeq = GetMstSeq(kind);
                 intMstSeq = intMstSeq + 1;
 
                 string web_nbr = "";
@@ -690,7 +691,7 @@ namespace LanveNo.M.Pur.BO
             DBAccess xav = new DBAccess();
             string strComm = @"set rowcount 1 SELECT web_nbr FROM inv_trans_mst
                            WHERE web_nbr like @web_nbr
-                           ORDER BY web_nbr DESC";
+                           ORDER BY len(web_nbr) DESC, web_nbr DESC";
 
             xav.AddParameter("@web_nbr", string.Format("{0}%", Str_web_nbr));
             DataTable dt = xav.DBExecuteDataTable(strComm);

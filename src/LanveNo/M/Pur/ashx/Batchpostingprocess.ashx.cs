@@ -41,6 +41,10 @@ namespace LanveNo.M.Pur.ashx
                         break;
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("Batchpostingprocess.ashx", ex.Message);

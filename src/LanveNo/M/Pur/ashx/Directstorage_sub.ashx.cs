@@ -87,6 +87,10 @@ namespace LanveNo.M.Pur.ashx
                 }
 
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 dorteRo.M.BO.Table.log("DirectstorageSub.ashx", ex.Message);

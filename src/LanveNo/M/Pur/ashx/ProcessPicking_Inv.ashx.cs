@@ -86,6 +86,10 @@ namespace LanveNo.M.Pur.ashx
 
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 dorteRo.M.BO.Table.log("ProcessPicking_Inv.ashx", ex.Message);

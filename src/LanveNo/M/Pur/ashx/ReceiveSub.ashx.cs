@@ -66,6 +66,8 @@ namespace LanveNo.M.Pur.ashx
                         checknaj_bar_qty(context.Request.Form["id"]);
                         break;
                 }
+            } catch (System.Threading.ThreadAbortException) {
+                throw;
             } catch (Exception ex) {
                 Table.log("ReceiveSub.ashx", ex.Message);
                 throw new HttpException(500, ex.Message);

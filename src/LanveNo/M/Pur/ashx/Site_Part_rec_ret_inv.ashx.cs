@@ -114,6 +114,10 @@ namespace LanveNo.M.Pur.ashx
                         break;
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("Site_Part_rec_ret_inv.ashx", ex.Message);

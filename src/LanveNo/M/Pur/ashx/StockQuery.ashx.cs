@@ -54,6 +54,10 @@ namespace LanveNo.M.Pur.ashx
                 }
 
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 dorteRo.M.BO.Table.log("StockQuery.ashx", ex.Message);

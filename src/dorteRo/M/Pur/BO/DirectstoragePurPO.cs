@@ -28,11 +28,12 @@ namespace dorteRo.M.Pur.BO
 
             try
             {
+                dba.BeginTransaction();
+
                 //获取当天最大流水号
+                dba.ExecuteNonQuery("EXEC sp_getapplock 'pur_rec_mst', 'Exclusive'");
                 int iSeq = GetMstSeq();
                 iSeq++;
-
-                dba.BeginTransaction();
 
                 //订单号
                 string OrderNo = string.Format("B{0}{1}", DateTime.Now.ToString("yyyyMMdd"), iSeq.ToString().PadLeft(3, '0'));
@@ -298,7 +299,7 @@ namespace dorteRo.M.Pur.BO
             //不能用top 9999 要不然out of range报错
             string Sql = @"set rowcount 1 SELECT rec_nbr FROM pur_rec_mst
                            WHERE rec_nbr like @rec_nbr
-                           ORDER BY rec_nbr DESC";
+                           ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
             dba.AddParameter("@rec_nbr", string.Format("{0}%", Acunt));
 

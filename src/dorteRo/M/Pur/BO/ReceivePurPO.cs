@@ -498,11 +498,11 @@ namespace dorteRo.M.Pur.BO
             DBAccess db = new DBAccess();
             try
             {
-                //取得採購收料單號 
-                int code = GetMstSeq();                
-
-
                 db.BeginTransaction();
+
+                //取得採購收料單號 
+                db.ExecuteNonQuery("EXEC sp_getapplock 'pur_rec_mst', 'Exclusive'");
+                int code = GetMstSeq();
 
                 code++;
                 //pur_rec_mst
@@ -811,7 +811,7 @@ namespace dorteRo.M.Pur.BO
             //僅查詢 1 筆資料
             string s = @"set rowcount 1 SELECT rec_nbr FROM pur_rec_mst
                            WHERE rec_nbr like @rec_nbr
-                           ORDER BY rec_nbr DESC";
+                           ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
             db.AddParameter("@rec_nbr", String.Format("{0}%", yyyyMMdd));
 

@@ -28,8 +28,9 @@ namespace dorteRo.M.Pur.BO
 
                 #region 寫入mst
 
-                // The number is read on a separate DBAccess object, outside this transaction. Two
-                // saves running at the same moment can read the same maximum.
+                // The number is read under a lock that this transaction holds until Commit or
+                // Rollback, so two saves running at the same moment take turns.
+                db.ExecuteNonQuery("EXEC sp_getapplock 'pur_rec_mst', 'Exclusive'");
                 number = GetMstSeq();
                 number++;
                 // The suffix is padded to at least 3 digits. After 999, the number grows to 4
@@ -314,15 +315,15 @@ namespace dorteRo.M.Pur.BO
         public static int GetMstSeq()
         {
             // The prefix is "C" followed by today's date as yyyyMMdd. Document numbers for the
-            // same day share this prefix, so the highest one sorts last.
+            // same day share this prefix, so the highest one is the longest, then the last in order.
             string headStr = String.Format("C{0}",
                                          System.DateTime.Now.ToString("yyyyMMdd"));
             dorteRo.BO.DBAccess db = new dorteRo.BO.DBAccess();
             // "set rowcount 1" is Sybase's way of returning only the first row. With DESC
-            // ordering, that row is today's highest document number.
+            // ordering by length, then by number, that row is today's highest document number.
             string sql = @"set rowcount 1 SELECT rec_nbr FROM pur_rec_mst
                            WHERE rec_nbr like @rec_nbr
-                           ORDER BY rec_nbr DESC";
+                           ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
             db.AddParameter("@rec_nbr", String.Format("{0}%", headStr));
 

@@ -57,6 +57,10 @@ namespace dorteRo.M.Pur.ashx
                         break;
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("DirectstoragePur.ashx", ex.Message);

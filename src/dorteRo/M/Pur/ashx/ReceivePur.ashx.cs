@@ -139,6 +139,10 @@ namespace dorteRo.M.Pur.ashx
             break;
         }
        }
+      catch (System.Threading.ThreadAbortException)
+      {
+        throw;
+      }
       catch (Exception err)
       {
         Table.log("ReceivePur.ashx", err.Message);

@@ -78,6 +78,10 @@ namespace dorteRo.M.Pur.ashx
                         break;
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Table.log("ReturnReceiverPur.ashx", ex.Message);

@@ -42,6 +42,19 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void GetitemnoEncodesTheItemsNumberNameAndUnit()
+        {
+            Site site = Site.SignedIn(out _);
+            string p = Site.Unique("Q").ToUpper();
+            Site.Sql("erp", "INSERT INTO bas_item_master (item_no, item_name, item_unit, item_status) VALUES (@p || '''<B>', 'Nut <b>', 'P<S', 'A')", ("p", p));
+
+            string html = site.Text(Handler, ("FunType", "Getitemno"), ("item_no", p), ("StartRow", "1"), ("EndRow", "1"));
+
+            Assert.Contains("$('#txtitem_no').val('" + p + "\\u0027\\u003cB\\u003e')", html);
+            Assert.Contains("<td style='width:30%'>" + p + "&#39;&lt;B&gt;</td><td style='width:60%'>Nut &lt;b&gt;</td><td style='width:10%'>P&lt;S</td>", html);
+        }
+
+        [Fact]
         public void GetOneItemNoAnswersTheBalanceWithOnOrderAndUsableSums()
         {
             Site site = Site.SignedIn(out _);
@@ -100,6 +113,18 @@ namespace Web.Tests
             Assert.Equal(new[] { "&nbsp;", "&nbsp;", "儲:L-01", "批:LOT9" }, Cells(html, "left\" colspan=\"2\">([^<]*)<"));
             // on-hand, on order (onmom + onpur + onsub), allocated, usable (on order + on hand - allocated) of stockroom 2
             Assert.Equal(new[] { "10", "15", "15", "10" }, Cells(html, "<td align=\"right\">([^<&]*)<").Skip(7).Take(4));
+        }
+
+        [Fact]
+        public void StockroomNamesAreEncodedInTheListAndTheBalances()
+        {
+            Site site = Site.SignedIn(out _);
+            string item = Site.Unique("Q").ToUpper(), room = Site.Unique("S");
+            Site.Sql("erp", "INSERT INTO bas_stockroom (stockroom, stockroom_name, loc_ctl) VALUES (@s, 'Main <b>', 'N')", ("s", room));
+            Site.Sql("erp", "INSERT INTO inv_stockroom_balance (item_no, stockroom, oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s, 1, 0, 0, 0, 0, 0, 0, 0, 0)", ("i", item), ("s", room));
+
+            Assert.Contains("<td style='width:50%'>Main &lt;b&gt;</td>", site.Text(Handler, ("FunType", "QueryStockroom"), ("toStockroom", "txtStockrooms")));
+            Assert.Contains("<td align=\"left\">Main &lt;b&gt;</td>", site.Text(Handler, ("FunType", "GetStockQuery"), ("item_no", item), ("Stockrooms", ""), ("Stockroome", "")));
         }
 
         [Fact]

@@ -134,8 +134,8 @@ namespace LanveNo.M.Pur.ashx
             else
                 strHtml.AppendFormat("          <tr style=\" background-color:{0}; \">     ", color);
 
-            strHtml.AppendFormat("        <td align=\"left\">{0}</td>", dr["stockroom"].ToString().Trim())
-                .AppendFormat("        <td align=\"left\">{0}</td>", dr["stockroom_name"].ToString().Trim())
+            strHtml.AppendFormat("        <td align=\"left\">{0}</td>", HttpUtility.HtmlEncode(dr["stockroom"].ToString().Trim()))
+                .AppendFormat("        <td align=\"left\">{0}</td>", HttpUtility.HtmlEncode(dr["stockroom_name"].ToString().Trim()))
                 .AppendFormat("        <td align=\"right\">{0}</td>", decimal.Parse(dr["oh_qty"].ToString()).ToString("###,###,##0.###"))
                 .AppendFormat("        <td align=\"right\">{0}</td>", decimal.Parse(dr["on_order_qty"].ToString()).ToString("###,###,##0.###"))
                 .AppendFormat("        <td align=\"right\">{0}</td>", decimal.Parse(dr["allocated_qty"].ToString()).ToString("###,###,##0.###"))
@@ -233,12 +233,12 @@ namespace LanveNo.M.Pur.ashx
 
                 foreach (DataRow dr in dt.Rows)
                 {
-                    sb.AppendFormat("<li onclick=\"$('#txtitem_no').val('{0}'); $('#txtitem_no').change();  $('#lstitem_no').empty();  $('#btnDataClear').hide(); $('#pullUp').hide();         ToolbarShow();\">", dr["item_no"].ToString().Trim());
+                    sb.AppendFormat("<li onclick=\"$('#txtitem_no').val('{0}'); $('#txtitem_no').change();  $('#lstitem_no').empty();  $('#btnDataClear').hide(); $('#pullUp').hide();         ToolbarShow();\">", HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(dr["item_no"].ToString().Trim())));
                     sb.Append("<table style='width:100%'><tr><td>");
                     sb.Append("   <table style='width:100%'><tr>");
-                    sb.AppendFormat("<td style='width:30%'>{0}</td>", dr["item_no"].ToString().Trim());
-                    sb.AppendFormat("<td style='width:60%'>{0}</td>", dr["item_name"].ToString().Trim());
-                    sb.AppendFormat("<td style='width:10%'>{0}</td>", dr["item_unit"].ToString().Trim());
+                    sb.AppendFormat("<td style='width:30%'>{0}</td>", HttpUtility.HtmlEncode(dr["item_no"].ToString().Trim()));
+                    sb.AppendFormat("<td style='width:60%'>{0}</td>", HttpUtility.HtmlEncode(dr["item_name"].ToString().Trim()));
+                    sb.AppendFormat("<td style='width:10%'>{0}</td>", HttpUtility.HtmlEncode(dr["item_unit"].ToString().Trim()));
                     sb.Append("   </tr></table> ");
                     sb.Append("</td></tr></table></li>");
                 }
@@ -282,8 +282,8 @@ namespace LanveNo.M.Pur.ashx
                             HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(toStockroom)),
                             HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(dr["stockroom"].ToString().Trim())))
                         .AppendFormat("     <table style='width:100%'><tr>")
-                        .AppendFormat("       <td style='width:50%'>{0}</td> ", dr["stockroom"].ToString().Trim())
-                        .AppendFormat("       <td style='width:50%'>{0}</td> ", dr["stockroom_name"].ToString().Trim())
+                        .AppendFormat("       <td style='width:50%'>{0}</td> ", HttpUtility.HtmlEncode(dr["stockroom"].ToString().Trim()))
+                        .AppendFormat("       <td style='width:50%'>{0}</td> ", HttpUtility.HtmlEncode(dr["stockroom_name"].ToString().Trim()))
                         .Append("       </tr></table></li>");
                 }
                 con.Response.ContentType = "text/plain";

@@ -23,11 +23,12 @@ namespace Web.Tests
         [Theory]
         [InlineData("wrong")]
         [InlineData(null)]
-        public void WrongPasswordOrUnknownAccountSignsNobodyIn(string password)
+        [InlineData("secret", false)]
+        public void WrongPasswordUnknownOrDisabledAccountSignsNobodyIn(string password, bool onWork = true)
         {
             string account = Site.Unique("u");
             if (password != null)
-                Site.AddUser(account, "secret");
+                Site.AddUser(account, "secret", onWork: onWork);
             Site site = new Site();
 
             var response = site.Get("/M/MLogin.aspx?Account=" + account + "&Password=" + (password ?? "secret"));

@@ -45,7 +45,7 @@ namespace dorteRo.Mobile
 
                     if (dt != null && dt.Rows.Count > 0)
                     {
-                        if (Security.Decryptor(dt.Rows[0]["Password"].ToString()) == Request["Password"])
+                        if (bool.Parse(dt.Rows[0]["On_Work_Flag"].ToString().Trim()) && Security.Decryptor(dt.Rows[0]["Password"].ToString()) == Request["Password"])
                         {
                             Session["App"] = true;
                             LoginAction(dt);

@@ -272,9 +272,11 @@ namespace Web.Tests
             o.Line("2", 10, Today.AddDays(4));
             o.Line("3", 10, Today.AddDays(4), item: other);
             Site site = Site.SignedIn(out _);
-            (string, string)[] form = { ("VendorID", o.Vendor), ("PlanRecvDate", Date(Today.AddDays(10))), ("TableID", "tbPur"), ("KeyList", ""), ("checkAll", "all(\"{0}\")"), ("checkeach", "one(\"{0}\")") };
+            (string, string)[] form = { ("VendorID", o.Vendor), ("PlanRecvDate", Date(Today.AddDays(10))), ("TableID", "tbPur"), ("KeyList", ""), ("checkAll", "all('{0}')"), ("checkeach", "one(\"{0}\")") };
 
             string table = Call(site, "QueryPur3Day", form);
+            // the select-all script keeps its quotes inside the single-quoted onclick
+            Assert.Contains("<input id='tbPur_all' type='checkbox' onclick='all(&#39;tbPur&#39;)'>", table);
             Assert.Contains(">true<", Row(table, "tbPur", o.Pur + "1"));
             Assert.Contains(">false<", Row(table, "tbPur", o.Pur + "2"));
             Assert.Contains(">true<", Row(table, "tbPur", o.Pur + "3"));

@@ -239,7 +239,7 @@ namespace dorteRo.M.BO
                 {
                     html.AppendFormat("<th class='{0}_checkbox' rowspan='{1}' style='width: 6.5em; text-align: center; vertical-align: middle'> ", tableId, rows.Count);
                     html.AppendFormat("    <div class='eAIbutton''>", tableId);
-                    html.AppendFormat("          <input id='{0}_all' type='checkbox' onclick='{1}'> ", tableId, string.Format(checkboxall[1], tableId));
+                    html.AppendFormat("          <input id='{0}_all' type='checkbox' onclick='{1}'> ", tableId, ScriptAttribute(checkboxall[1], tableId));
                     html.AppendFormat("          <label id='{0}_Lall' class=\"eAIcheckbox\" for='{0}_all'>&nbsp;{1}</label>", tableId, checkboxall[0]);
                     html.AppendFormat("     </div>  ");
                     html.AppendFormat("</th>");

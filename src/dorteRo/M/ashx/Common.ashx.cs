@@ -96,6 +96,7 @@ namespace dorteRo.M.ashx
             foreach (DataRow dr in dt.Rows)
             {
                 _User = dr["modifier"].ToString().Trim();
+                _Password = "";
                 if (_User == "admin" || _User == "systemadmin")
                     _User = "pcadmin";
                 DataTable dtERPUser = Table.getUserInfo(_User);
@@ -108,8 +109,16 @@ namespace dorteRo.M.ashx
                 }
                 //呼叫ERP過帳
                 DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-                _ErrMsg = wsco.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
-                wsco.Close();
+                try
+                {
+                    _ErrMsg = wsco.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
+                    wsco.Close();
+                }
+                catch
+                {
+                    wsco.Abort();
+                    throw;
+                }
 
                 if (!string.IsNullOrEmpty(_ErrMsg))
                 {
@@ -164,8 +173,16 @@ namespace dorteRo.M.ashx
             }
             //呼叫ERP列印
             DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            _ErrMsg = wsco.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
-            wsco.Close();
+            try
+            {
+                _ErrMsg = wsco.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
+                wsco.Close();
+            }
+            catch
+            {
+                wsco.Abort();
+                throw;
+            }
             if (!string.IsNullOrEmpty(_ErrMsg))
             {
                 throw new Exception(_ErrMsg);
@@ -198,8 +215,16 @@ namespace dorteRo.M.ashx
             }
             //呼叫ERP過帳
             DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            _ErrMsg = wsco.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
-            wsco.Close();
+            try
+            {
+                _ErrMsg = wsco.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
+                wsco.Close();
+            }
+            catch
+            {
+                wsco.Abort();
+                throw;
+            }
             if (!string.IsNullOrEmpty(_ErrMsg.Trim()))
             {
                 throw new Exception(_ErrMsg.Trim());

@@ -103,7 +103,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void GetStockQueryKeepsStockroomsStrictlyBetweenTheBoundsThatHoldAQuantity()
+        public void GetStockQueryKeepsStockroomsFromTheStartToTheEndBoundThatHoldAQuantity()
         {
             Site site = Site.SignedIn(out _);
             string item = Site.Unique("Q").ToUpper(), s = Site.Unique("S");
@@ -114,7 +114,21 @@ namespace Web.Tests
 
             string html = site.Text(Handler, ("FunType", "GetStockQuery"), ("item_no", item), ("Stockrooms", s + "1"), ("Stockroome", s + "4"));
 
-            Assert.Equal(new[] { s + "2" }, Cells(html, "<td align=\"left\">(" + s + "\\d)<"));
+            Assert.Equal(new[] { s + "1", s + "2", s + "4" }, Cells(html, "<td align=\"left\">(" + s + "\\d)<"));
+        }
+
+        [Fact]
+        public void GetStockQueryFromAStockroomToItselfListsItsStockBinsAndLots()
+        {
+            Site site = Site.SignedIn(out _);
+            string item = Site.Unique("Q").ToUpper(), s = Site.Unique("S");
+            string q = "oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s, ", z = "3, 0, 0, 0, 0, 0, 0, 0, 0)";
+            Site.Sql("erp", $@"INSERT INTO inv_stockroom_balance (item_no, stockroom, {q}{z}; INSERT INTO inv_loc_balance (item_no, stockroom, loc_no, {q}'L-01', {z};
+                INSERT INTO inv_lot_balance (item_no, stockroom, lot_nbr, {q}'LOT1', {z}", ("i", item), ("s", s));
+
+            string html = site.Text(Handler, ("FunType", "GetStockQuery"), ("item_no", item), ("Stockrooms", s), ("Stockroome", s));
+
+            Assert.Equal(new[] { "&nbsp;", "儲:L-01", "批:LOT1" }, Cells(html, "left\" colspan=\"2\">([^<]*)<"));
         }
     }
 }

@@ -120,16 +120,15 @@ namespace LanveNo.M.Pur.BO
             // NullReferenceException. Callers must pass an empty string when they want no bound.
             if (!string.IsNullOrEmpty(stockrooms.Trim()))
             {
-                // The lower bound uses a strict greater-than, so the named start stockroom is
-                // itself left out. With a start of A01, only stockrooms that sort after A01 are
-                // returned.
-                sqlstr = string.Format("{0} and inv_stockroom_balance.stockroom > '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
+                // The lower bound includes the named start stockroom. With a start of A01, A01 and
+                // the stockrooms that sort after it are returned.
+                sqlstr = string.Format("{0} and inv_stockroom_balance.stockroom >= '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
             }
             if (!string.IsNullOrEmpty(stockroome.Trim()))
             {
-                // The upper bound uses a strict less-than, so the named end stockroom is left out
-                // as well. If the start and end are the same value, the query returns no rows.
-                sqlstr = string.Format("{0} and inv_stockroom_balance.stockroom < '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
+                // The upper bound includes the named end stockroom as well. If the start and end
+                // are the same value, the query returns that stockroom.
+                sqlstr = string.Format("{0} and inv_stockroom_balance.stockroom <= '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
             }
             return dbsybase.DBExecuteDataTable(sqlstr);
         }
@@ -170,11 +169,11 @@ namespace LanveNo.M.Pur.BO
 
             if (!string.IsNullOrEmpty(stockrooms.Trim()))
             {
-                sqlstr = string.Format("{0} and inv_loc_balance.stockroom > '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
+                sqlstr = string.Format("{0} and inv_loc_balance.stockroom >= '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
             }
             if (!string.IsNullOrEmpty(stockroome.Trim()))
             {
-                sqlstr = string.Format("{0} and inv_loc_balance.stockroom < '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
+                sqlstr = string.Format("{0} and inv_loc_balance.stockroom <= '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
             }
             return dbsybase.DBExecuteDataTable(sqlstr);
         }
@@ -216,11 +215,11 @@ namespace LanveNo.M.Pur.BO
 
             if (!string.IsNullOrEmpty(stockrooms.Trim()))
             {
-                sqlstr = string.Format("{0} and inv_lot_balance.stockroom > '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
+                sqlstr = string.Format("{0} and inv_lot_balance.stockroom >= '{1}' ", sqlstr, SqlQuote(stockrooms.Trim()));
             }
             if (!string.IsNullOrEmpty(stockroome.Trim()))
             {
-                sqlstr = string.Format("{0} and inv_lot_balance.stockroom < '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
+                sqlstr = string.Format("{0} and inv_lot_balance.stockroom <= '{1}' ", sqlstr, SqlQuote(stockroome.Trim()));
             }
             return dbsybase.DBExecuteDataTable(sqlstr);
         }

@@ -277,9 +277,9 @@ namespace Web.Tests
 
         /// <summary> An open ERP slip of the kind (2026-03-05, a department of its own): 01 a lot line (9 asked, 7 of the lot
         /// on hand), 02 a JIT line (8 asked), 03 a bin line (5 asked, 12 in the bin); the JIT item has a receipt of 4 in inspection </summary>
-        private static Slip InvSlip(string kind)
+        private static Slip InvSlip(string kind, string u = null)
         {
-            string u = Site.Unique("");
+            u = u ?? Site.Unique("");
             Slip s = new Slip { U = u, Doc = "T" + u, Item = "A" + u, Jit = "J" + u, Stockroom = "S" + u };
             Site.Sql("erp", @"INSERT INTO inv_transaction_master (inv_nbr, kind, inv_date, inv_head_status, dept_no, inv_year, inv_period) VALUES (@d, @k, '2026-03-05', 'OP', 'D' || @u, '2026', '03');
                 INSERT INTO inv_transaction_detail (inv_nbr, inv_seq, kind, item_no, item_unit, stockroom, loc_no, lot_nbr, naj_pre_qty) VALUES (@d, '01', @k, @a, 'PCS', @s, '', 'L' || @u, 9), (@d, '02', @k, @j, 'PCS', 'JIT', '', '', 8),
@@ -363,6 +363,32 @@ namespace Web.Tests
             Assert.Equal("領料量8 不可> 庫存在手量7 !!", Check("8", "", "L" + s.U));
             Assert.Equal("", Check("7", "", "L" + s.U));
             Assert.Equal("領料量13 不可> 庫存在手量12 !!", Check("13", "B" + s.U, ""));
+        }
+
+        [Fact]
+        public void ChecktransQtyWithoutBinOrLotTakesTheStockroomsOnHand()
+        {
+            Site site = Site.SignedIn(out _);
+            Slip s = InvSlip("TR03");
+            Site.Sql("erp", "INSERT INTO inv_stockroom_balance (stockroom, item_no, oh_qty) VALUES (@s, @a, 20)", ("s", s.Stockroom), ("a", s.Item));
+
+            Assert.Equal("領料量21 不可> 庫存在手量20 !!", Part(site, "checktrans_qty", ("item_no", s.Item), ("trans_qty", "21"), ("stockroom", s.Stockroom), ("loc_no", ""), ("lot_nbr", "")));
+        }
+
+        [Fact]
+        public void ASlipWhoseNumbersHoldAQuoteIsListedReadAndChecked()
+        {
+            Site site = Site.SignedIn(out _);
+            Slip s = InvSlip("TR03", "'" + Site.Unique("").Substring(1));
+            string Draws(string kind) => Part(site, "GetJITRec", ("kind", kind), ("item_no", s.Jit), ("pre_qty", "8"), ("web_seq", "2"));
+
+            Assert.Contains("2026-03-05", Part(site, "QueryQrder", ("TotxtID", "txtS"), ("Kind", "TR03"), ("Sval", s.Doc), ("Eval", s.Doc), ("Stime", "2026-03-01"), ("Etime", "2026-03-31")));
+            Assert.Equal(new[] { 7m, 0m, 5m }, Rows(GetRec(site, s, "TR03"), "json").EnumerateArray().Select(r => Qty(r, "trans_qty")));
+            Assert.Equal(2, Regex.Matches(Part(site, "Queryinv", ("TableID", "tb"), ("kind", "TR03"), ("SDate", "2026-03-01"), ("EDate", "2026-03-31"),
+                ("SDept", "D" + s.U), ("EDept", "D" + s.U), ("KeyList", "'" + s.Doc + "03','x'")), "<tr ").Count);
+            Assert.Equal("R" + s.U, Assert.Single(Rows(JsonDocument.Parse(Draws("TR03")).RootElement, "json").EnumerateArray()).GetProperty("rec_nbr").GetString());
+            Assert.Equal("", Draws("TR04"));
+            Assert.StartsWith("[", Part(site, "checkOrderClose", ("inv_nbr", s.Doc)));
         }
 
         [Fact]

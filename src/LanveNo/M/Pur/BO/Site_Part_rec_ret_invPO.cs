@@ -25,31 +25,31 @@ namespace LanveNo.M.Pur.BO
         {
             SybaseAccess av = new SybaseAccess();
             StringBuilder sqlComm = new StringBuilder();
-            sqlComm.AppendFormat(@"select inv_nbr, inv_date 
+            sqlComm.Append(@"select inv_nbr, inv_date 
   from inv_transaction_master
                                                       where inv_head_status = 'OP'
-                                                        and kind = '{0}'"
-               , kind);
+                                                        and kind = @kind");
+            av.AddParameter("@kind", kind);
             if (!string.IsNullOrEmpty(Sdate))
             {
-                sqlComm.AppendFormat(" and inv_date >= '{0}' "
-                                                      , Sdate);
+                sqlComm.Append(" and inv_date >= @Sdate ");
+                av.AddParameter("@Sdate", Sdate);
             }
             if (!string.IsNullOrEmpty(Edate))
             {
-                sqlComm.AppendFormat(" and inv_date <= '{0}' "
-                                                      , Edate);
+                sqlComm.Append(" and inv_date <= @Edate ");
+                av.AddParameter("@Edate", Edate);
             }
 
             if (!string.IsNullOrEmpty(EOrderNo))
             {
-                sqlComm.AppendFormat(" and inv_nbr <= '{0}' "
-                                                      , EOrderNo);
+                sqlComm.Append(" and inv_nbr <= @EOrderNo ");
+                av.AddParameter("@EOrderNo", EOrderNo);
             }
             if (!string.IsNullOrEmpty(SOrderNo))
             {
-                sqlComm.AppendFormat(" and inv_nbr >= '{0}' "
-                                                      , SOrderNo);
+                sqlComm.Append(" and inv_nbr >= @SOrderNo ");
+                av.AddParameter("@SOrderNo", SOrderNo);
             }
 
             sqlComm.Append(" order by inv_nbr, inv_date ");
@@ -129,56 +129,56 @@ namespace LanveNo.M.Pur.BO
 
             if (!string.IsNullOrEmpty(kind))
             {
-                sqlComm.AppendFormat(" AND M.kind  =  '{0}' "
-                              , kind);
+                sqlComm.Append(" AND M.kind  =  @kind ");
+                av.AddParameter("@kind", kind);
             }
 
             if (!string.IsNullOrEmpty(SDept))
             {
-                sqlComm.AppendFormat(" AND M.dept_no  >= '{0}'"
-                              , SDept);
+                sqlComm.Append(" AND M.dept_no  >= @SDept");
+                av.AddParameter("@SDept", SDept);
             }
 
             if (!string.IsNullOrEmpty(EDept))
             {
-                sqlComm.AppendFormat(" AND M.dept_no  <= '{0}'"
-                              , EDept);
+                sqlComm.Append(" AND M.dept_no  <= @EDept");
+                av.AddParameter("@EDept", EDept);
             }
 
             if (!string.IsNullOrEmpty(SDate))
             {
-                sqlComm.AppendFormat(" AND M.inv_date >= '{0}'"
-                              , SDate);
+                sqlComm.Append(" AND M.inv_date >= @SDate");
+                av.AddParameter("@SDate", SDate);
             }
 
             if (!string.IsNullOrEmpty(EDate))
             {
-                sqlComm.AppendFormat(" AND M.inv_date <= '{0}'"
-                              , EDate);
+                sqlComm.Append(" AND M.inv_date <= @EDate");
+                av.AddParameter("@EDate", EDate);
             }
 
             if (!string.IsNullOrEmpty(EOrder))
             {
-                sqlComm.AppendFormat(" and M.inv_nbr <= '{0}' "
-                              , EOrder.Trim());
+                sqlComm.Append(" and M.inv_nbr <= @EOrder ");
+                av.AddParameter("@EOrder", EOrder.Trim());
             }
 
             if (!string.IsNullOrEmpty(SOrder))
             {
-                sqlComm.AppendFormat(" and M.inv_nbr >= '{0}' "
-                              , SOrder.Trim());
+                sqlComm.Append(" and M.inv_nbr >= @SOrder ");
+                av.AddParameter("@SOrder", SOrder.Trim());
             }
 
             if (!string.IsNullOrEmpty(KeyList))
             {
                 sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq not in ({0}) "
-                              , KeyList);
+                              , AddListParameters(av, "key_", KeyList));
             }
 
             if (!string.IsNullOrEmpty(ids))
             {
                 sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq in ({0}) "
-                              , ids);
+                              , AddListParameters(av, "id_", ids));
             }
 
             sqlComm.AppendFormat(" order by inv_nbr,inv_seq ");
@@ -198,6 +198,32 @@ namespace LanveNo.M.Pur.BO
         }
 
         /// <summary>
+        /// 清單 'A','B' 的每個值各作一個參數
+        /// </summary>
+        /// <returns>參數名稱清單 @key_0,@key_1</returns>
+        private static string AddListParameters(SybaseAccess av, string prefix, string list)
+        {
+            StringBuilder names = new StringBuilder();
+            string[] items = list.Split(',');
+            for (int i = 0; i < items.Length; i++)
+            {
+                string item = items[i].Trim();
+                if (item.Length >= 2 && item.StartsWith("'") && item.EndsWith("'"))
+                {
+                    item = item.Substring(1, item.Length - 2).Replace("''", "'");
+                }
+                string name = string.Format("@{0}{1}", prefix, i);
+                av.AddParameter(name, item);
+                if (i > 0)
+                {
+                    names.Append(",");
+                }
+                names.Append(name);
+            }
+            return names.ToString();
+        }
+
+        /// <summary>
         /// 庫存小於零檢驗
         /// </summary>
         /// <param name="item_no">料號</param>
@@ -211,50 +237,49 @@ namespace LanveNo.M.Pur.BO
 
             decimal merRet = 0;
 
-            string xsqlComm = string.Format(@" SELECT oh_qty
+            string xsqlComm = @" SELECT oh_qty
                                             FROM inv_stockroom_balance
-                                           WHERE item_no = '{0}'
-                                             AND stockroom = '{1}' "
-                                            , item_no, stockroom);
+                                           WHERE item_no = @item_no
+                                             AND stockroom = @stockroom ";
 
             if (!string.IsNullOrEmpty(loc_no) && string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = string.Format(@" SELECT oh_qty
+                xsqlComm = @" SELECT oh_qty
                                          FROM inv_loc_balance
-                                        WHERE item_no = '{0}'
-                                          AND stockroom = '{1}'
-                                          AND loc_no = '{2}' "
-                                        , item_no, stockroom, loc_no);
+                                        WHERE item_no = @item_no
+                                          AND stockroom = @stockroom
+                                          AND loc_no = @loc_no ";
             }
             if (string.IsNullOrEmpty(loc_no) && !string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = string.Format(@" SELECT oh_qty 
+                xsqlComm = @" SELECT oh_qty 
                                          FROM inv_lot_balance
-                                        WHERE item_no = '{0}'
-                                          AND stockroom = '{1}'
-                                          AND lot_nbr = '{2}'  "
-                                        , item_no, stockroom, lot_nbr);
+                                        WHERE item_no = @item_no
+                                          AND stockroom = @stockroom
+                                          AND lot_nbr = @lot_nbr  ";
 
             }
-            if (string.IsNullOrEmpty(loc_no) && string.IsNullOrEmpty(lot_nbr))
+            if (!string.IsNullOrEmpty(loc_no) && !string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = string.Format(@" SELECT oh_qty
+                xsqlComm = @" SELECT oh_qty
                                          FROM inv_loc_balance
-                                        WHERE item_no = '{0}'
-                                          AND stockroom = '{1}'
-                                          AND loc_no = '{2}' 
+                                        WHERE item_no = @item_no
+                                          AND stockroom = @stockroom
+                                          AND loc_no = @loc_no 
                                         UNION ALL
                                        SELECT oh_qty 
                                          FROM inv_lot_balance
-                                        WHERE item_no = '{3}'
-                                          AND stockroom = '{4}'
-                                          AND lot_nbr = '{5}'
-                                            ",
-                                        item_no, stockroom, loc_no,
-                                        item_no, stockroom, lot_nbr);
+                                        WHERE item_no = @item_no
+                                          AND stockroom = @stockroom
+                                          AND lot_nbr = @lot_nbr
+                                            ";
             }
             SybaseAccess av = new SybaseAccess();
             av.ClearParameter();
+            av.AddParameter("@item_no", item_no);
+            av.AddParameter("@stockroom", stockroom);
+            av.AddParameter("@loc_no", loc_no);
+            av.AddParameter("@lot_nbr", lot_nbr);
             DataTable xdtRead = av.DBExecuteDataTable(xsqlComm);
 
             foreach (DataRow Row in xdtRead.Rows)
@@ -716,9 +741,11 @@ namespace LanveNo.M.Pur.BO
             string mystring = "";
             SybaseAccess av = new SybaseAccess();
             av.ClearParameter();
+            av.AddParameter("@item_no", item_no.Trim());
+            av.AddParameter("@web_seq", web_seq.Trim());
             if (kind == "TR03")
             {
-                 mystring = string.Format(@"select '{1}' web_seq
+                 mystring = @"select @web_seq web_seq
                                 ,M.rec_date 
                             	,D.rec_nbr                
                             	,D.rec_seq                
@@ -740,16 +767,16 @@ namespace LanveNo.M.Pur.BO
                             and D.item_no *= I.item_no
                             and M.kind = 'RV01'
                             and D.transaction_code = 'IV05'
-                            and D.item_no = '{0}'
+                            and D.item_no = @item_no
                             and D.stockroom = 'JIT'
                             and D.rec_detail_status = 'CL'
                             and (D.rec_qty- D.iqc_acpt_qty- D.iqc_reject_qty) > 0
-                            order by M.rec_date , D.rec_nbr , D.rec_seq ", item_no.Trim(), web_seq.Trim());
+                            order by M.rec_date , D.rec_nbr , D.rec_seq ";
             }
 
             if (kind == "TR04")
             {
-                 mystring = string.Format(@"select '{1}' web_seq
+                 mystring = @"select @web_seq web_seq
                                 ,M.rec_date 
                             	,D.rec_nbr                
                             	,D.rec_seq                
@@ -776,11 +803,11 @@ namespace LanveNo.M.Pur.BO
                             and D.rec_qty > 0
                             and M.kind = 'RV02'
                             and D.transaction_code = 'IV11'
-                            and D.item_no = '{0}'
+                            and D.item_no = @item_no
                             and D.stockroom = 'JIT'
 	                        and D.posted_renew = ''
                             and D.rec_detail_status = 'CL'		
-                            order by M.rec_date , D.rec_nbr , D.rec_seq ", item_no.Trim(), web_seq.Trim());
+                            order by M.rec_date , D.rec_nbr , D.rec_seq ";
             }
             
             return av.DBExecuteDataTable(mystring);
@@ -860,7 +887,7 @@ namespace LanveNo.M.Pur.BO
                                 	trans_qty,
                                 	pre_qty as naj_pre_qty,
                                     naj_jit_yn,
-                                    substring(web_seq,3,2) as 'Index'
+                                    substring(web_seq,3,8) as 'Index'
                                 	from inv_trans_detail
                                 where kind = @kind
                                   and web_nbr = @web_nbr ";
@@ -899,11 +926,12 @@ namespace LanveNo.M.Pur.BO
         public static DataTable checkOrderClose(string inv_nbr)
         {
             SybaseAccess xav = new SybaseAccess();
-            string strComm = string.Format(
+            string strComm =
                 @"select y.closed,m.inv_date from inv_transaction_master m ,inv_current y
                                           where m.inv_year = y.inv_year
                                             and m.inv_period = y.period
-                                            and m.inv_nbr = '{0}' ", inv_nbr.Trim());
+                                            and m.inv_nbr = @inv_nbr ";
+            xav.AddParameter("@inv_nbr", inv_nbr.Trim());
             return xav.DBExecuteDataTable(strComm);
 
         }

@@ -371,8 +371,8 @@ namespace LanveNo.M.Pur.BO {
                     db.AddParameter("@rec_nbr", orderNo.Trim());
 
 		            // rec_seq is "00" followed by the row's index, e.g. index 5 gives "005".
-		            // getOrderDetailOrderSV14 reads two characters from position 3 back as Index,
-		            // so the round trip only holds for indexes of one or two digits.
+		            // getOrderDetailOrderSV14 reads the characters from position 3 on back as Index,
+		            // so the round trip holds for indexes of up to eight digits.
 		            db.AddParameter("@rec_seq", "00" + dr["index"].ToString().Trim());
 		            db.AddParameter("@Barcode", dr["BarCode"].ToString().Trim());
 		            db.AddParameter("@so_nbr", dr["so_nbr"].ToString().Trim());
@@ -609,7 +609,7 @@ namespace LanveNo.M.Pur.BO {
 	                             ,loc_no   --儲位
                                  ,isnull(Barcode,'') as BarCode --條碼
                                  ,isnull(SUBSTRING(Barcode,15,4),'') as BatchNo --籠號
-                                 ,SUBSTRING(rec_seq,3,2) as 'Index'   --序號
+                                 ,SUBSTRING(rec_seq,3,8) as 'Index'   --序號
                                  ,(select vendor_id from sub_recm where sub_recm.rec_nbr = sub_recd.rec_nbr) as vendor_id
                           from sub_recd 
                           where rec_nbr = @rec_nbr";

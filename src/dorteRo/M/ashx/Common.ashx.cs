@@ -113,16 +113,8 @@ namespace dorteRo.M.ashx
                 }
                 //呼叫ERP過帳
                 DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-                try
-                {
-                    _ErrMsg = wsco.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
-                    wsco.Close();
-                }
-                catch
-                {
-                    wsco.Abort();
-                    throw;
-                }
+                _ErrMsg = wsco.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
+                wsco.Close();
 
                 if (!string.IsNullOrEmpty(_ErrMsg))
                 {
@@ -177,16 +169,8 @@ namespace dorteRo.M.ashx
             }
             //呼叫ERP列印
             DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            try
-            {
-                _ErrMsg = wsco.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
-                wsco.Close();
-            }
-            catch
-            {
-                wsco.Abort();
-                throw;
-            }
+            _ErrMsg = wsco.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
+            wsco.Close();
             if (!string.IsNullOrEmpty(_ErrMsg))
             {
                 throw new Exception(_ErrMsg);
@@ -219,16 +203,8 @@ namespace dorteRo.M.ashx
             }
             //呼叫ERP過帳
             DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            try
-            {
-                _ErrMsg = wsco.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
-                wsco.Close();
-            }
-            catch
-            {
-                wsco.Abort();
-                throw;
-            }
+            _ErrMsg = wsco.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
+            wsco.Close();
             if (!string.IsNullOrEmpty(_ErrMsg.Trim()))
             {
                 throw new Exception(_ErrMsg.Trim());

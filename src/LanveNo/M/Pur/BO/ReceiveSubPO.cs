@@ -35,7 +35,7 @@ namespace LanveNo.M.Pur.BO
                                  ,naj_steel_no--鋼捲號
                                  ,naj_bar_qty --條數                                 
                                  ,naj_offcut_share --邊料分攤
-                                 ,SUBSTRING(rec_seq,3,2) as 'Index'   --序號
+                                 ,SUBSTRING(rec_seq,3,8) as 'Index'   --序號
                                  ,(select vendor_id from sub_recm where sub_recm.rec_nbr = sub_recd.rec_nbr) as vendor_id
                                  ,(select naj_offcut_weight from sub_recm where sub_recm.rec_nbr = sub_recd.rec_nbr) as naj_offcut_weight
                           from sub_recd 
@@ -330,8 +330,8 @@ namespace LanveNo.M.Pur.BO
                     db.AddParameter("@kind", "SV11");
                     db.AddParameter("@rec_nbr", orderNo.Trim() );
                     // rec_seq is "00" plus the row index, so index "01" is stored as "0001".
-                    // getOrderDetailOrder reads back SUBSTRING(rec_seq,3,2), which returns "01",
-                    // so the index must stay two characters for the round trip to hold.
+                    // getOrderDetailOrder reads back SUBSTRING(rec_seq,3,8), which returns "01",
+                    // so the round trip holds for indexes of up to eight characters.
                     db.AddParameter("@rec_seq", "00" + dr["index"].ToString().Trim());
                     db.AddParameter("@so_nbr", dr["so_nbr"].ToString().Trim());
                     db.AddParameter("@so_seq", dr["so_nbr_step"].ToString().Trim());
@@ -467,7 +467,7 @@ namespace LanveNo.M.Pur.BO
                     db.AddParameter("@kind", "SV11");
                     db.AddParameter("@rec_nbr", orderNo);
                     // Same "00" + index rule as SaveRec, so getOrderDetailOrder can recover the
-                    // two-digit index.
+                    // index.
                     db.AddParameter("@rec_seq", "00" + dr["index"]);
                     db.AddParameter("@so_nbr", dr["so_nbr"]);
                     db.AddParameter("@so_seq", dr["so_nbr_step"]);

@@ -468,7 +468,7 @@ namespace dorteRo.M.Pur.BO
             return db.DBExecuteDataTable(sql.ToString());
         }
 
-        private static string AddListParameters(SybaseAccess db, string prefix, string list)
+        internal static string AddListParameters(SybaseAccess db, string prefix, string list)
         {
             StringBuilder names = new StringBuilder();
             string[] items = list.Split(',');

@@ -600,7 +600,7 @@ namespace dorteRo.M.Pur.BO
                     db.AddParameter("@kind", "RV11");
                     db.AddParameter("@rec_nbr", recNo);
                     // rec_seq is "00" plus the row's index column. The getOrderDetail queries read
-                    // it back with SUBSTRING(rec_seq,3,2), so index 5 is stored as "005" and read
+                    // it back with SUBSTRING(rec_seq,3,8), so index 5 is stored as "005" and read
                     // back as "5", and index 12 is stored as "0012" and read back as "12".
                     db.AddParameter("@rec_seq", "00" + dr["index"]);
                     db.AddParameter("@pur_nbr", dr["pur_nbr"]);
@@ -909,7 +909,7 @@ namespace dorteRo.M.Pur.BO
                                   rec_qty as O_rec_qty,
                                   loc_no,
                                   lot_nbr as lot_nbr,
-                                  SUBSTRING(rec_seq,3,2) as 'Index'
+                                  SUBSTRING(rec_seq,3,8) as 'Index'
                                   ,(select vendor_id from pur_rec_mst where pur_rec_mst.rec_nbr = pur_rec_detail.rec_nbr) as vendor_id
                             from pur_rec_detail 
                            where rec_nbr = @rec_nbr";
@@ -941,7 +941,7 @@ namespace dorteRo.M.Pur.BO
                                   wait_qty as O_rec_qty,
                                   loc_no,
                                   lot_nbr,
-                                  SUBSTRING(rec_seq,3,2) as 'Index'
+                                  SUBSTRING(rec_seq,3,8) as 'Index'
                                   ,(select vendor_id from pur_rec_mst where pur_rec_mst.rec_nbr = pur_rec_detail.rec_nbr) as vendor_id
                             from pur_rec_detail 
                            where rec_nbr = @rec_nbr";
@@ -972,7 +972,7 @@ namespace dorteRo.M.Pur.BO
                                   wait_qty as check_qty,
 	                              rec_qty as return_qty ,
 	                              loc_no, 
-	                              SUBSTRING(rec_seq,3,2) as 'Index'
+	                              SUBSTRING(rec_seq,3,8) as 'Index'
                                   ,(select vendor_id from pur_rec_mst where pur_rec_mst.rec_nbr = pur_rec_detail.rec_nbr) as vendor_id
                             from pur_rec_detail 
                            where rec_nbr = @rec_nbr";

@@ -23,7 +23,7 @@ namespace LanveNo.M.Pur.ashx
         }
         #endregion
         #region 程式進入點
-        HttpContext con;
+        HttpContext cont;
         public void ProcessRequest(HttpContext context)
         {
             try
@@ -31,7 +31,7 @@ namespace LanveNo.M.Pur.ashx
                 if (context.Request.Form["FunType"] == null) context.Response.End();
                 dorteRo.BO.UserAuth.KeepSessionLife();
                 if (context.Session["User"] == null) context.Response.End();
-                con = context;
+                cont = context;
                 switch (context.Request.Form["FunType"])
                 {
                     ////根據條件取得單據資料
@@ -114,8 +114,8 @@ namespace LanveNo.M.Pur.ashx
             {
                 result.msg = "查詢不到資料!";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
 
         }
         private void GetWebOrder(string doc_nbr)
@@ -131,8 +131,8 @@ namespace LanveNo.M.Pur.ashx
                 result.json3 = JsonConvert.SerializeObject(ds.Tables[2]);
                 result.html2 = DetailHtml(ds.Tables[1], true);
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void GetWebOrderList()
         {
@@ -166,8 +166,8 @@ namespace LanveNo.M.Pur.ashx
             else {
                 result.msg = "無未過帳單據!";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void SaveRec(string HeadJson, string DetailJson, string JITJson, string hissue_date) {
             Data result = new Data();
@@ -197,11 +197,11 @@ namespace LanveNo.M.Pur.ashx
                 {
                     JITTable = JsonConvert.DeserializeObject<DataTable>(JITJson);
                 }
-                result.msg  = ProcessPicking_InvPO.SaveRec((string)con.Session["Acunt"], HeadTable, DetailTable, JITTable, hissue_date);
+                result.msg  = ProcessPicking_InvPO.SaveRec((string)cont.Session["Acunt"], HeadTable, DetailTable, JITTable, hissue_date);
                 result.result = result.msg.Trim() == "";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void UpdateRec(string HeadJson, string DetailJson, string JITJson, string hissue_date)
         {
@@ -219,11 +219,11 @@ namespace LanveNo.M.Pur.ashx
 
             if (result.result) {
                 DataTable HeadTable = JsonConvert.DeserializeObject<DataTable>(HeadJson);
-                result.msg = ProcessPicking_InvPO.UpdateRec((string)con.Session["Acunt"], HeadTable, hissue_date);
+                result.msg = ProcessPicking_InvPO.UpdateRec((string)cont.Session["Acunt"], HeadTable, hissue_date);
                 result.result = result.msg.Trim() == "";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void GetJITRec(string kind, string item_no, Decimal oh_qty, Decimal No_iss_qty, string web_nbr, string web_seq)
         {
@@ -269,8 +269,8 @@ namespace LanveNo.M.Pur.ashx
                 result.result = false;
                 result.msg = "尋找不到收料單";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void JITRecHTML(string kind, ref StringBuilder html, DataTable dt,bool querymode) {
             if (kind == "TR03")
@@ -386,16 +386,16 @@ namespace LanveNo.M.Pur.ashx
                 }
 
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void getoh_Qty(string stockroom, string loc_ctl, string loc_no, string lot_ctl, string lot_nbr, string boolStockroom, string item_no)
         {
             Data result = new Data();
             result.result = true;
             result.json =  ProcessPicking_InvPO.getoh_Qty(stockroom, loc_ctl, loc_no, lot_ctl, lot_nbr, boolStockroom, item_no);
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void checkDateMonth(string date)
         {
@@ -405,8 +405,8 @@ namespace LanveNo.M.Pur.ashx
             {
                 result.msg = string.Format("單據日期:{0} 已月結!", date);
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void Querylotnbr(string itemNo)
         {
@@ -455,8 +455,8 @@ namespace LanveNo.M.Pur.ashx
                 result.result = false;
                 result.msg = "查詢不到資料!";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void QueryLocNo(string Stockroom, string item_no)
         {
@@ -498,8 +498,8 @@ namespace LanveNo.M.Pur.ashx
                 result.result = false;
                 result.msg = "查詢不到資料!";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void QueryStockroom()
         {
@@ -534,8 +534,8 @@ namespace LanveNo.M.Pur.ashx
                 result.result = false;
                 result.msg = "查詢不到資料!";
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void GetErpOrder(string Sdate, string Edate, string SOrder, string EOrder)
         {
@@ -605,8 +605,8 @@ namespace LanveNo.M.Pur.ashx
                     result.msg = "查無資料";
                 }
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private void GetErpOrderlist(string Sdate, string Edate, string SOrder, string EOrder, string objID)
         {
@@ -664,8 +664,8 @@ namespace LanveNo.M.Pur.ashx
                     result.msg = "查無資料";
                 }
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private static string ScriptAttr(string value)
         {
@@ -718,8 +718,8 @@ namespace LanveNo.M.Pur.ashx
                     result.msg = "資料不存在或資料存取異常!";
                 }        
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(result));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(result));
         }
         private string DetailHtml(DataTable dt ,bool QueryMode) {
             StringBuilder sbText = new StringBuilder();

@@ -16,7 +16,7 @@ namespace LanveNo.M.Pur.ashx
     /// </summary>
     public class Site_Part_rec_ret_inv : IHttpHandler, IRequiresSessionState
     {   
-        HttpContext con;
+        HttpContext cont;
         public void ProcessRequest(HttpContext context)
         {
             try
@@ -27,46 +27,46 @@ namespace LanveNo.M.Pur.ashx
                 {
                     context.Response.End();
                 }                                
-                con = context;
+                cont = context;
 
                 switch (context.Request.Form["FunType"])
                 {
                     case "QueryQrder":      //查詢單號
-                        QueryQrder(con.Request.Form["TotxtID"],
-                            con.Request.Form["Kind"], //單據類別
-                            con.Request.Form["Sval"],//查詢起訖範圍	
-                            con.Request.Form["Eval"],
-                            con.Request.Form["Stime"],
-                            con.Request.Form["Etime"]);
+                        QueryQrder(cont.Request.Form["TotxtID"],
+                            cont.Request.Form["Kind"], //單據類別
+                            cont.Request.Form["Sval"],//查詢起訖範圍	
+                            cont.Request.Form["Eval"],
+                            cont.Request.Form["Stime"],
+                            cont.Request.Form["Etime"]);
                         break;
                     case "Queryinv":        //查詢料號                      
-                        Queryinv(con.Request.Form["TableID"],   //table id
-                            con.Request.Form["kind"],           //單據類別
-                            con.Request.Form["SDate"],//查詢起訖範圍	
-                            con.Request.Form["EDate"],
-                            con.Request.Form["SDept"],
-                            con.Request.Form["EDept"],
-                            con.Request.Form["KeyList"]);
+                        Queryinv(cont.Request.Form["TableID"],   //table id
+                            cont.Request.Form["kind"],           //單據類別
+                            cont.Request.Form["SDate"],//查詢起訖範圍	
+                            cont.Request.Form["EDate"],
+                            cont.Request.Form["SDept"],
+                            cont.Request.Form["EDept"],
+                            cont.Request.Form["KeyList"]);
                         break;
                     case "GetRec":          //檢料結果查詢
-                        GetRec(con.Request.Form["PurIDs"],   //PurIDs  
-                            con.Request.Form["kind"],              //單據類別
-                            con.Request.Form["TableID"],           //TableID 
-                            con.Request.Form["SDate"],//查詢起訖範圍	
-                            con.Request.Form["EDate"],
-                            con.Request.Form["SOrder"],
-                            con.Request.Form["EOrder"],
-                            con.Request.Form["CheckBoxFun"],
-                            con.Request.Form["ButtonFun"],
-                            con.Request.Form["EndIndex"]);
+                        GetRec(cont.Request.Form["PurIDs"],   //PurIDs  
+                            cont.Request.Form["kind"],              //單據類別
+                            cont.Request.Form["TableID"],           //TableID 
+                            cont.Request.Form["SDate"],//查詢起訖範圍	
+                            cont.Request.Form["EDate"],
+                            cont.Request.Form["SOrder"],
+                            cont.Request.Form["EOrder"],
+                            cont.Request.Form["CheckBoxFun"],
+                            cont.Request.Form["ButtonFun"],
+                            cont.Request.Form["EndIndex"]);
                         break;
                     case "checktrans_qty":   //是否夠領料量
                         checktrans_qty(
-                            con.Request.Form["item_no"],   //item_no
-                            con.Request.Form["trans_qty"],      //領料量                        
-                            con.Request.Form["stockroom"],           //倉庫
-                            con.Request.Form["loc_no"],             //儲位  
-                            con.Request.Form["lot_nbr"]           //批號  
+                            cont.Request.Form["item_no"],   //item_no
+                            cont.Request.Form["trans_qty"],      //領料量                        
+                            cont.Request.Form["stockroom"],           //倉庫
+                            cont.Request.Form["loc_no"],             //儲位  
+                            cont.Request.Form["lot_nbr"]           //批號  
                             );
                         break;
                     case "SaveRec":       //確認   
@@ -110,7 +110,7 @@ namespace LanveNo.M.Pur.ashx
                         checkclose(context.Request.Form["Post_date"]);  // //交易日期                                                                               
                         break;
                     case "checkOrderClose":        //是否已關帳
-                        checkOrderClose(con.Request.Form["inv_nbr"]);
+                        checkOrderClose(cont.Request.Form["inv_nbr"]);
                         break;
                 }
             }
@@ -143,8 +143,8 @@ namespace LanveNo.M.Pur.ashx
                 dt.Rows.Add(dr);                
             }
 
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(dt));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(dt));
         }
 
         /// <summary>
@@ -152,8 +152,8 @@ namespace LanveNo.M.Pur.ashx
         /// </summary>
         private void checkclose(string Post_date)
         {
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(Site_Part_rec_ret_invPO.checkclose(Post_date));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(Site_Part_rec_ret_invPO.checkclose(Post_date));
         }
 
         /// <summary>
@@ -167,8 +167,8 @@ namespace LanveNo.M.Pur.ashx
                 Data webData = new Data();
                 contextShow(ref webData.html, webOrder,kind,"tbRec");
                 webData.json = JsonConvert.SerializeObject(webOrder); //(HTML 字串, 資料 JSon字串）                                              
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(webData));
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(webData));
             }            
         }
         /// <summary>
@@ -324,8 +324,8 @@ namespace LanveNo.M.Pur.ashx
                         "       </div> "
                         );                    
                 }
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(webOrderSB.ToString());
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(webOrderSB.ToString());
             }
         }
        
@@ -476,8 +476,8 @@ namespace LanveNo.M.Pur.ashx
             if (po != null && po.Rows.Count > 0)
             {
                 JITRecHTML(kind,ref html, po);
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(html.ToString());
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(html.ToString());
             }
         }
         /// <summary>
@@ -519,8 +519,8 @@ namespace LanveNo.M.Pur.ashx
                 Data poWebData = new Data();
                 poWebData.html = html.ToString();
                 poWebData.json = JsonConvert.SerializeObject(po); //(HTML 字串, 資料 JSon字串）                                              
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(poWebData));
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(poWebData));
             }
         }
         //儲存
@@ -537,8 +537,8 @@ namespace LanveNo.M.Pur.ashx
                 JIT_rec = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Data.DataTable>(JITJson);
             }
             
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.SaveRec(dt_rec, trandate, kind, (string)con.Session["Acunt"],JIT_rec));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.SaveRec(dt_rec, trandate, kind, (string)cont.Session["Acunt"],JIT_rec));
         }
         //修改
         private void UpdateRec(string recJson, //收料單 Json物件                          
@@ -554,8 +554,8 @@ namespace LanveNo.M.Pur.ashx
             {
                 JIT_rec = Newtonsoft.Json.JsonConvert.DeserializeObject<DataTable>(JITJson);
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(JsonConvert.SerializeObject(LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.UpdateRec(dt_rec, trandate, kind, (string)con.Session["Acunt"], orderNo, JIT_rec)));
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(JsonConvert.SerializeObject(LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.UpdateRec(dt_rec, trandate, kind, (string)cont.Session["Acunt"], orderNo, JIT_rec)));
         }
         /// <summary>
         /// 檢查是否足夠領料(JIT 不用,JIT是庫存為0 在去查找)
@@ -576,8 +576,8 @@ namespace LanveNo.M.Pur.ashx
             {
                 rean = string.Format("領料量{0} 不可> 庫存在手量{1} !!", out_qty, iv_on_hand);
             }
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(rean);
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(rean);
         }          
         /// <summary>
         /// 檢料結果查詢
@@ -611,8 +611,8 @@ namespace LanveNo.M.Pur.ashx
                 Data poData = new Data();
                 contextShow(ref poData.html, po, kind, tableId , CheckBoxFun,ButtonFun,EndIndex,false);//(dt,kind,table id , option 檢查CheckBox,鍵函數,結束Index)
                 poData.json = JsonConvert.SerializeObject(po); //(HTML 字串, 資料 JSon字串）                                              
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(poData));
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(poData));
             }
         }
         private void Queryinv(string TableID, string kind, string SDate, string Edate, string SDept, string EDept, string KeyList)
@@ -629,8 +629,8 @@ namespace LanveNo.M.Pur.ashx
             {
                 Data poData = new Data();
                 contextShow(ref poData.html, po, kind, TableID," checkBoxSub(id)","", (string)null,true);//(dt,kind,table id , option 檢查CheckBox,鍵函數,結束Index)                
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(poData.html);
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(poData.html);
             }
         }
         private void QueryQrder(string TotxtID, string kind, string SOrderNo, string EOrderNo, string Sdate, string Edate)
@@ -659,8 +659,8 @@ namespace LanveNo.M.Pur.ashx
                     poSB.Append("       </tr></table></li>");
                 }
                                 
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(poSB.ToString());
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(poSB.ToString());
             }
         }
         private void contextShow(ref string html, DataTable dt, string kind, string tableId, string checkboxFun, string buttonFun, string endIndex, bool Query)

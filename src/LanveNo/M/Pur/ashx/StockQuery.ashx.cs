@@ -16,37 +16,37 @@ namespace LanveNo.M.Pur.ashx
     /// </summary>
     public class StockQuery : IHttpHandler, IRequiresSessionState
     {
-        System.Web.HttpContext con;
+        HttpContext cont;
         public void ProcessRequest(HttpContext context)
         {
-            con = context;
+            cont = context;
 
             try
             {
-                if (con.Request.Form["FunType"] == null)
-                    con.Response.End();
+                if (cont.Request.Form["FunType"] == null)
+                    cont.Response.End();
 
                 UserAuth.KeepSessionLife();
                 
-                if (con.Session["User"] == null)
-                    con.Response.End();               
+                if (cont.Session["User"] == null)
+                    cont.Response.End();               
                                
 
-                switch (con.Request.Form["FunType"])
+                switch (cont.Request.Form["FunType"])
                 {
                     case "Getitemno":
-                        Getitemno(con.Request.Form["item_no"], con.Request.Form["StartRow"], con.Request.Form["EndRow"]);
+                        Getitemno(cont.Request.Form["item_no"], cont.Request.Form["StartRow"], cont.Request.Form["EndRow"]);
                         break;
                     case "getOneItem_No":
-                        getOneItem_No(con.Request.Form["item_no"]);
+                        getOneItem_No(cont.Request.Form["item_no"]);
                         break;                   
                     case "QueryStockroom":
-                        QueryStockroom(con.Request.Form["toStockroom"]);
+                        QueryStockroom(cont.Request.Form["toStockroom"]);
                         break;
                     case "GetStockQuery":
-                        GetStockQuery(con.Request.Form["item_no"],
-                            con.Request.Form["Stockrooms"],
-                            con.Request.Form["Stockroome"]);
+                        GetStockQuery(cont.Request.Form["item_no"],
+                            cont.Request.Form["Stockrooms"],
+                            cont.Request.Form["Stockroome"]);
                         
                         break;
                     default:
@@ -65,7 +65,7 @@ namespace LanveNo.M.Pur.ashx
                 throw new HttpException(500, ex.Message);
             }
 
-            con.Response.End();
+            cont.Response.End();
         }
 
         private void GetStockQuery(
@@ -125,8 +125,8 @@ namespace LanveNo.M.Pur.ashx
             }
 
             strHtml.Append("  </table>");
-            con.Response.ContentType = "text/plain";
-            con.Response.Write(strHtml.ToString());
+            cont.Response.ContentType = "text/plain";
+            cont.Response.Write(strHtml.ToString());
         }
 
         string AddDataTableRow(System.Data.DataRow dr,string name,string color)
@@ -163,7 +163,7 @@ namespace LanveNo.M.Pur.ashx
 
         private void getOneItem_No(string item_no)
         {
-            con.Response.ContentType = "text/plain";
+            cont.Response.ContentType = "text/plain";
             DataTable dtItemNo = M.Pur.BO.StockQuery.getOneItem_No(item_no);
             DataTable dttable = new DataTable();
 
@@ -213,7 +213,7 @@ namespace LanveNo.M.Pur.ashx
                 dttable.Rows.Add(dr);
             }
 
-            con.Response.Write(JsonConvert.SerializeObject(dttable));//序列並回傳
+            cont.Response.Write(JsonConvert.SerializeObject(dttable));//序列並回傳
         }
 
         //抓取料號資料
@@ -247,8 +247,8 @@ namespace LanveNo.M.Pur.ashx
                     sb.Append("</td></tr></table></li>");
                 }
 
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(sb.ToString());
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(sb.ToString());
             }
         }
 
@@ -290,8 +290,8 @@ namespace LanveNo.M.Pur.ashx
                         .AppendFormat("       <td style='width:50%'>{0}</td> ", HttpUtility.HtmlEncode(dr["stockroom_name"].ToString().Trim()))
                         .Append("       </tr></table></li>");
                 }
-                con.Response.ContentType = "text/plain";
-                con.Response.Write(sb.ToString());
+                cont.Response.ContentType = "text/plain";
+                cont.Response.Write(sb.ToString());
             }
         }
     }

@@ -23,37 +23,37 @@ namespace LanveNo.M.Pur.BO
         public static DataTable GetOrderList(string kind, string Sdate, string Edate, 
         string SOrderNo, string EOrderNo)
         {
-            SybaseAccess av = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             StringBuilder sqlComm = new StringBuilder();
             sqlComm.Append(@"select inv_nbr, inv_date 
   from inv_transaction_master
                                                       where inv_head_status = 'OP'
                                                         and kind = @kind");
-            av.AddParameter("@kind", kind);
+            db.AddParameter("@kind", kind);
             if (!string.IsNullOrEmpty(Sdate))
             {
                 sqlComm.Append(" and inv_date >= @Sdate ");
-                av.AddParameter("@Sdate", Sdate);
+                db.AddParameter("@Sdate", Sdate);
             }
             if (!string.IsNullOrEmpty(Edate))
             {
                 sqlComm.Append(" and inv_date <= @Edate ");
-                av.AddParameter("@Edate", Edate);
+                db.AddParameter("@Edate", Edate);
             }
 
             if (!string.IsNullOrEmpty(EOrderNo))
             {
                 sqlComm.Append(" and inv_nbr <= @EOrderNo ");
-                av.AddParameter("@EOrderNo", EOrderNo);
+                db.AddParameter("@EOrderNo", EOrderNo);
             }
             if (!string.IsNullOrEmpty(SOrderNo))
             {
                 sqlComm.Append(" and inv_nbr >= @SOrderNo ");
-                av.AddParameter("@SOrderNo", SOrderNo);
+                db.AddParameter("@SOrderNo", SOrderNo);
             }
 
             sqlComm.Append(" order by inv_nbr, inv_date ");
-            return av.DBExecuteDataTable(sqlComm.ToString());
+            return db.DBExecuteDataTable(sqlComm.ToString());
 
         }
 
@@ -102,7 +102,7 @@ namespace LanveNo.M.Pur.BO
                                       string SDept, string EDept, string KeyList, 
             string ids, string SOrder, string EOrder)
         {
-            SybaseAccess av = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             StringBuilder sqlComm = new StringBuilder();
 
             sqlComm.Append(@"SELECT D.inv_nbr              --單據號碼
@@ -130,62 +130,62 @@ namespace LanveNo.M.Pur.BO
             if (!string.IsNullOrEmpty(kind))
             {
                 sqlComm.Append(" AND M.kind  =  @kind ");
-                av.AddParameter("@kind", kind);
+                db.AddParameter("@kind", kind);
             }
 
             if (!string.IsNullOrEmpty(SDept))
             {
                 sqlComm.Append(" AND M.dept_no  >= @SDept");
-                av.AddParameter("@SDept", SDept);
+                db.AddParameter("@SDept", SDept);
             }
 
             if (!string.IsNullOrEmpty(EDept))
             {
                 sqlComm.Append(" AND M.dept_no  <= @EDept");
-                av.AddParameter("@EDept", EDept);
+                db.AddParameter("@EDept", EDept);
             }
 
             if (!string.IsNullOrEmpty(SDate))
             {
                 sqlComm.Append(" AND M.inv_date >= @SDate");
-                av.AddParameter("@SDate", SDate);
+                db.AddParameter("@SDate", SDate);
             }
 
             if (!string.IsNullOrEmpty(EDate))
             {
                 sqlComm.Append(" AND M.inv_date <= @EDate");
-                av.AddParameter("@EDate", EDate);
+                db.AddParameter("@EDate", EDate);
             }
 
             if (!string.IsNullOrEmpty(EOrder))
             {
                 sqlComm.Append(" and M.inv_nbr <= @EOrder ");
-                av.AddParameter("@EOrder", EOrder.Trim());
+                db.AddParameter("@EOrder", EOrder.Trim());
             }
 
             if (!string.IsNullOrEmpty(SOrder))
             {
                 sqlComm.Append(" and M.inv_nbr >= @SOrder ");
-                av.AddParameter("@SOrder", SOrder.Trim());
+                db.AddParameter("@SOrder", SOrder.Trim());
             }
 
             if (!string.IsNullOrEmpty(KeyList))
             {
                 sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq not in ({0}) "
-                              , dorteRo.M.Pur.BO.ReceivePurPO.AddListParameters(av, "key_", KeyList));
+                              , dorteRo.M.Pur.BO.ReceivePurPO.AddListParameters(db, "key_", KeyList));
             }
 
             if (!string.IsNullOrEmpty(ids))
             {
                 sqlComm.AppendFormat(" and D.inv_nbr + D.inv_seq in ({0}) "
-                              , dorteRo.M.Pur.BO.ReceivePurPO.AddListParameters(av, "id_", ids));
+                              , dorteRo.M.Pur.BO.ReceivePurPO.AddListParameters(db, "id_", ids));
             }
 
             sqlComm.AppendFormat(" order by inv_nbr,inv_seq ");
 
-            DataTable vsReturn = av.DBExecuteDataTable(sqlComm.ToString());
+            DataTable dtRec = db.DBExecuteDataTable(sqlComm.ToString());
 
-            foreach (DataRow Row in vsReturn.Rows)
+            foreach (DataRow Row in dtRec.Rows)
             { 
                 if (Row["naj_jit_yn"].ToString().Trim() == "Y" 
                      && Row["stockroom"].ToString().Trim() == "JIT")
@@ -194,7 +194,7 @@ namespace LanveNo.M.Pur.BO
                 }
             }
 
-            return vsReturn;
+            return dtRec;
         }
 
         /// <summary>
@@ -209,16 +209,16 @@ namespace LanveNo.M.Pur.BO
                                                 string lot_nbr)
         {
 
-            decimal merRet = 0;
+            decimal maxOnHand = 0;
 
-            string xsqlComm = @" SELECT oh_qty
+            string sqlComm = @" SELECT oh_qty
                                             FROM inv_stockroom_balance
                                            WHERE item_no = @item_no
                                              AND stockroom = @stockroom ";
 
             if (!string.IsNullOrEmpty(loc_no) && string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = @" SELECT oh_qty
+                sqlComm = @" SELECT oh_qty
                                          FROM inv_loc_balance
                                         WHERE item_no = @item_no
                                           AND stockroom = @stockroom
@@ -226,7 +226,7 @@ namespace LanveNo.M.Pur.BO
             }
             if (string.IsNullOrEmpty(loc_no) && !string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = @" SELECT oh_qty 
+                sqlComm = @" SELECT oh_qty 
                                          FROM inv_lot_balance
                                         WHERE item_no = @item_no
                                           AND stockroom = @stockroom
@@ -235,7 +235,7 @@ namespace LanveNo.M.Pur.BO
             }
             if (!string.IsNullOrEmpty(loc_no) && !string.IsNullOrEmpty(lot_nbr))
             {
-                xsqlComm = @" SELECT oh_qty
+                sqlComm = @" SELECT oh_qty
                                          FROM inv_loc_balance
                                         WHERE item_no = @item_no
                                           AND stockroom = @stockroom
@@ -248,29 +248,29 @@ namespace LanveNo.M.Pur.BO
                                           AND lot_nbr = @lot_nbr
                                             ";
             }
-            SybaseAccess av = new SybaseAccess();
-            av.ClearParameter();
-            av.AddParameter("@item_no", item_no);
-            av.AddParameter("@stockroom", stockroom);
-            av.AddParameter("@loc_no", loc_no);
-            av.AddParameter("@lot_nbr", lot_nbr);
-            DataTable xdtRead = av.DBExecuteDataTable(xsqlComm);
+            SybaseAccess db = new SybaseAccess();
+            db.ClearParameter();
+            db.AddParameter("@item_no", item_no);
+            db.AddParameter("@stockroom", stockroom);
+            db.AddParameter("@loc_no", loc_no);
+            db.AddParameter("@lot_nbr", lot_nbr);
+            DataTable dtBalance = db.DBExecuteDataTable(sqlComm);
 
-            foreach (DataRow Row in xdtRead.Rows)
+            foreach (DataRow Row in dtBalance.Rows)
             {
                 if (decimal.Parse(Row["oh_qty"].ToString()) > 0)
                 {
-                    if (merRet == 0)
+                    if (maxOnHand == 0)
                     {
-                        merRet = decimal.Parse(Row["oh_qty"].ToString());
+                        maxOnHand = decimal.Parse(Row["oh_qty"].ToString());
                     }
-                    else if (merRet < decimal.Parse(Row["oh_qty"].ToString()))
+                    else if (maxOnHand < decimal.Parse(Row["oh_qty"].ToString()))
                     {
-                        merRet = decimal.Parse(Row["oh_qty"].ToString());
+                        maxOnHand = decimal.Parse(Row["oh_qty"].ToString());
                     }
                 }
             }
-           return merRet;
+           return maxOnHand;
         }
 
         /// <summary>
@@ -284,26 +284,26 @@ namespace LanveNo.M.Pur.BO
         {
             DateTime tnow = System.DateTime.Now;
             DateTime ttran = System.DateTime.Now;
-            bool isDateTrye = true;
+            bool isDateValid = true;
             if (trandate.Trim() == "0000-00-00")
             {
-                isDateTrye = false;
+                isDateValid = false;
             }
 
-            if(isDateTrye)
+            if(isDateValid)
             { 
-                isDateTrye = DateTime.TryParse(trandate,out ttran);
+                isDateValid = DateTime.TryParse(trandate,out ttran);
             }
 
             string ret_nbr = string.Empty;
 
-            DBAccess av = new DBAccess();
+            DBAccess db = new DBAccess();
 
             try
             {
 
-                av.BeginTransaction();
-                av.ExecuteNonQuery("EXEC sp_getapplock 'inv_trans_mst', 'Exclusive'");
+                db.BeginTransaction();
+                db.ExecuteNonQuery("EXEC sp_getapplock 'inv_trans_mst', 'Exclusive'");
                 int intMstSeq = GetMstSeq(kind);
                 intMstSeq = intMstSeq + 1;
 
@@ -332,20 +332,20 @@ namespace LanveNo.M.Pur.BO
                                       ,@modifier
                                       ,@modify_date)";
 
-                av.AddParameter("@kind", kind);
-                av.AddParameter("@web_nbr", web_nbr);
-                if (isDateTrye)
+                db.AddParameter("@kind", kind);
+                db.AddParameter("@web_nbr", web_nbr);
+                if (isDateValid)
                 {
-                    av.AddParameter("@erp_posted_date", trandate);
+                    db.AddParameter("@erp_posted_date", trandate);
                 }
                 else 
                 {
-                    av.AddParameter("@erp_posted_date", DBNull.Value);
+                    db.AddParameter("@erp_posted_date", DBNull.Value);
                 }
-                av.AddParameter("@modifier", userId);
-                av.AddParameter("@modify_date", tnow);
+                db.AddParameter("@modifier", userId);
+                db.AddParameter("@modify_date", tnow);
 
-                av.ExecuteNonQuery(StrComm);
+                db.ExecuteNonQuery(StrComm);
 
                 StrComm = @"INSERT INTO inv_trans_detail
                                   (
@@ -386,23 +386,23 @@ namespace LanveNo.M.Pur.BO
 
                 foreach (DataRow row in dt.Rows)
                 {
-                    av.ClearParameter();
-                    av.AddParameter("@kind", kind);
-                    av.AddParameter("@web_nbr", web_nbr);
-                    av.AddParameter("@web_seq", "00" + row["index"]);
-                    av.AddParameter("@inv_nbr", row["inv_nbr"]);
-                    av.AddParameter("@inv_seq", row["inv_seq"]);
-                    av.AddParameter("@item_no", row["item_no"]);
-                    av.AddParameter("@item_name", row["item_name"]);
-                    av.AddParameter("@item_spk", row["item_spk"]);
-                    av.AddParameter("@stockroom", row["stockroom"]);
-                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
-                    av.AddParameter("@loc_no", row["loc_no"]);
-                    av.AddParameter("@item_unit", row["item_unit"]);
-                    av.AddParameter("@trans_qty", row["trans_qty"]);
-                    av.AddParameter("@pre_qty", row["naj_pre_qty"]);
-                    av.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
-                    av.ExecuteNonQuery(StrComm);
+                    db.ClearParameter();
+                    db.AddParameter("@kind", kind);
+                    db.AddParameter("@web_nbr", web_nbr);
+                    db.AddParameter("@web_seq", "00" + row["index"]);
+                    db.AddParameter("@inv_nbr", row["inv_nbr"]);
+                    db.AddParameter("@inv_seq", row["inv_seq"]);
+                    db.AddParameter("@item_no", row["item_no"]);
+                    db.AddParameter("@item_name", row["item_name"]);
+                    db.AddParameter("@item_spk", row["item_spk"]);
+                    db.AddParameter("@stockroom", row["stockroom"]);
+                    db.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    db.AddParameter("@loc_no", row["loc_no"]);
+                    db.AddParameter("@item_unit", row["item_unit"]);
+                    db.AddParameter("@trans_qty", row["trans_qty"]);
+                    db.AddParameter("@pre_qty", row["naj_pre_qty"]);
+                    db.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
+                    db.ExecuteNonQuery(StrComm);
                 }
 
                 StrComm = @"INSERT INTO inv_trans_rec
@@ -444,34 +444,34 @@ namespace LanveNo.M.Pur.BO
                         ";
                 foreach (DataRow row in JITdt.Rows)
                 {
-                    av.ClearParameter();
-                    av.AddParameter("@kind", kind);
-                    av.AddParameter("@web_nbr", web_nbr);
-                    av.AddParameter("@web_seq", "00" + row["web_seq"]);
-                    av.AddParameter("@rec_nbr", row["rec_nbr"]);
-                    av.AddParameter("@rec_seq", row["rec_seq"]);
-                    av.AddParameter("@Rec_date", row["Rec_date"]);
-                    av.AddParameter("@item_no", row["item_no"]);
-                    av.AddParameter("@item_name", row["item_name"]);
-                    av.AddParameter("@item_spk", row["item_spk"]);
-                    av.AddParameter("@stockroom", row["stockroom"]);
-                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
-                    av.AddParameter("@loc_no", row["loc_no"]);
-                    av.AddParameter("@item_unit", row["item_unit"]);
-                    av.AddParameter("@trans_qty", row["trans_qty"]);
-                    av.AddParameter("@pre_qty", row["pre_qty"]);
-                    av.AddParameter("@vendor_id", row["vendor_id"]);
-                    av.AddParameter("@iqc_qty", row["iqc_qty"]);
-                    av.ExecuteNonQuery(StrComm);
+                    db.ClearParameter();
+                    db.AddParameter("@kind", kind);
+                    db.AddParameter("@web_nbr", web_nbr);
+                    db.AddParameter("@web_seq", "00" + row["web_seq"]);
+                    db.AddParameter("@rec_nbr", row["rec_nbr"]);
+                    db.AddParameter("@rec_seq", row["rec_seq"]);
+                    db.AddParameter("@Rec_date", row["Rec_date"]);
+                    db.AddParameter("@item_no", row["item_no"]);
+                    db.AddParameter("@item_name", row["item_name"]);
+                    db.AddParameter("@item_spk", row["item_spk"]);
+                    db.AddParameter("@stockroom", row["stockroom"]);
+                    db.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    db.AddParameter("@loc_no", row["loc_no"]);
+                    db.AddParameter("@item_unit", row["item_unit"]);
+                    db.AddParameter("@trans_qty", row["trans_qty"]);
+                    db.AddParameter("@pre_qty", row["pre_qty"]);
+                    db.AddParameter("@vendor_id", row["vendor_id"]);
+                    db.AddParameter("@iqc_qty", row["iqc_qty"]);
+                    db.ExecuteNonQuery(StrComm);
 
                 }
 
-                av.Commit();
+                db.Commit();
                 ret_nbr = web_nbr;
             }
             catch (Exception e)
             {
-                av.Rollback();
+                db.Rollback();
                 throw e;
             }
             return ret_nbr;
@@ -488,24 +488,24 @@ namespace LanveNo.M.Pur.BO
         {
             DateTime tnow = System.DateTime.Now;
             DateTime ttran = System.DateTime.Now;
-            bool isDateTrye = true;
+            bool isDateValid = true;
             if (trandate.Trim() == "0000-00-00")
             {
-                isDateTrye = false;
+                isDateValid = false;
             }
 
-            if (isDateTrye)
+            if (isDateValid)
             {
-                isDateTrye = DateTime.TryParse(trandate, out ttran);
+                isDateValid = DateTime.TryParse(trandate, out ttran);
             }
 
-            DBAccess av = new DBAccess();
+            DBAccess db = new DBAccess();
 
             int intAffRows = 0;
 
             try
             {
-                av.BeginTransaction();
+                db.BeginTransaction();
                 
                 string StrComm = @"UPDATE inv_trans_mst
                                   SET modifier = @modifier
@@ -513,26 +513,26 @@ namespace LanveNo.M.Pur.BO
                                      ,erp_posted_date = @erp_posted_date
                                 WHERE web_nbr = @web_nbr";
 
-                av.AddParameter("@web_nbr", orderNo);
+                db.AddParameter("@web_nbr", orderNo);
 
-                av.AddParameter("@modifier", userId);
-                av.AddParameter("@modify_date", System.DateTime.Now);
+                db.AddParameter("@modifier", userId);
+                db.AddParameter("@modify_date", System.DateTime.Now);
 
-                if (isDateTrye)
+                if (isDateValid)
                 {
-                    av.AddParameter("@erp_posted_date", trandate);
+                    db.AddParameter("@erp_posted_date", trandate);
                 }
                 else
                 {
-                    av.AddParameter("@erp_posted_date", DBNull.Value);
+                    db.AddParameter("@erp_posted_date", DBNull.Value);
                 }
-                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+                intAffRows = intAffRows + db.ExecuteNonQuery(StrComm);
 
                 StrComm = @"DELETE FROM inv_trans_detail WHERE kind = @kind and web_nbr = @web_nbr";
-                av.ClearParameter();
-                av.AddParameter("@kind", kind);
-                av.AddParameter("@web_nbr", orderNo);
-                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+                db.ClearParameter();
+                db.AddParameter("@kind", kind);
+                db.AddParameter("@web_nbr", orderNo);
+                intAffRows = intAffRows + db.ExecuteNonQuery(StrComm);
 
                 StrComm = @"INSERT INTO inv_trans_detail
                                   (kind
@@ -568,30 +568,30 @@ namespace LanveNo.M.Pur.BO
                                   ,@naj_jit_yn)";
                 foreach (DataRow row in dt.Rows)
                 {
-                    av.ClearParameter();
-                    av.AddParameter("@kind", kind);
-                    av.AddParameter("@web_nbr", orderNo);
-                    av.AddParameter("@web_seq", "00" + row["index"]);
-                    av.AddParameter("@inv_nbr", row["inv_nbr"]);
-                    av.AddParameter("@inv_seq", row["inv_seq"]);
-                    av.AddParameter("@item_no", row["item_no"]);
-                    av.AddParameter("@item_name", row["item_name"]);
-                    av.AddParameter("@item_spk", row["item_spk"]);
-                    av.AddParameter("@stockroom", row["stockroom"]);
-                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
-                    av.AddParameter("@loc_no", row["loc_no"]);
-                    av.AddParameter("@item_unit", row["item_unit"]);
-                    av.AddParameter("@trans_qty", row["trans_qty"]);
-                    av.AddParameter("@pre_qty", row["naj_pre_qty"]);
-                    av.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
-                    intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+                    db.ClearParameter();
+                    db.AddParameter("@kind", kind);
+                    db.AddParameter("@web_nbr", orderNo);
+                    db.AddParameter("@web_seq", "00" + row["index"]);
+                    db.AddParameter("@inv_nbr", row["inv_nbr"]);
+                    db.AddParameter("@inv_seq", row["inv_seq"]);
+                    db.AddParameter("@item_no", row["item_no"]);
+                    db.AddParameter("@item_name", row["item_name"]);
+                    db.AddParameter("@item_spk", row["item_spk"]);
+                    db.AddParameter("@stockroom", row["stockroom"]);
+                    db.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    db.AddParameter("@loc_no", row["loc_no"]);
+                    db.AddParameter("@item_unit", row["item_unit"]);
+                    db.AddParameter("@trans_qty", row["trans_qty"]);
+                    db.AddParameter("@pre_qty", row["naj_pre_qty"]);
+                    db.AddParameter("@naj_jit_yn", row["naj_jit_yn"]);
+                    intAffRows = intAffRows + db.ExecuteNonQuery(StrComm);
                 }
 
                 StrComm = @"DELETE FROM inv_trans_rec WHERE kind = @kind and web_nbr = @web_nbr";
-                av.ClearParameter();
-                av.AddParameter("@kind", kind);
-                av.AddParameter("@web_nbr", orderNo);
-                intAffRows = intAffRows + av.ExecuteNonQuery(StrComm);
+                db.ClearParameter();
+                db.AddParameter("@kind", kind);
+                db.AddParameter("@web_nbr", orderNo);
+                intAffRows = intAffRows + db.ExecuteNonQuery(StrComm);
 
                 StrComm = @"INSERT INTO inv_trans_rec
                                    (kind
@@ -631,34 +631,34 @@ namespace LanveNo.M.Pur.BO
                                    ,@iqc_qty) ";
                 foreach (DataRow row in JITdt.Rows)
                 {
-                    av.ClearParameter();
-                    av.AddParameter("@kind", kind);
-                    av.AddParameter("@web_nbr", orderNo);
-                    av.AddParameter("@web_seq", "00" + row["web_seq"]);
-                    av.AddParameter("@rec_nbr", row["rec_nbr"]);
-                    av.AddParameter("@rec_seq", row["rec_seq"]);
-                    av.AddParameter("@Rec_date", row["Rec_date"]);
-                    av.AddParameter("@item_no", row["item_no"]);
-                    av.AddParameter("@item_name", row["item_name"]);
-                    av.AddParameter("@item_spk", row["item_spk"]);
-                    av.AddParameter("@stockroom", row["stockroom"]);
-                    av.AddParameter("@lot_nbr", row["lot_nbr"]);
-                    av.AddParameter("@loc_no", row["loc_no"]);
-                    av.AddParameter("@item_unit", row["item_unit"]);
-                    av.AddParameter("@trans_qty", row["trans_qty"]);
-                    av.AddParameter("@pre_qty", row["pre_qty"]);
-                    av.AddParameter("@vendor_id", row["vendor_id"]);
-                    av.AddParameter("@iqc_qty", row["iqc_qty"]);
-                    av.ExecuteNonQuery(StrComm);
+                    db.ClearParameter();
+                    db.AddParameter("@kind", kind);
+                    db.AddParameter("@web_nbr", orderNo);
+                    db.AddParameter("@web_seq", "00" + row["web_seq"]);
+                    db.AddParameter("@rec_nbr", row["rec_nbr"]);
+                    db.AddParameter("@rec_seq", row["rec_seq"]);
+                    db.AddParameter("@Rec_date", row["Rec_date"]);
+                    db.AddParameter("@item_no", row["item_no"]);
+                    db.AddParameter("@item_name", row["item_name"]);
+                    db.AddParameter("@item_spk", row["item_spk"]);
+                    db.AddParameter("@stockroom", row["stockroom"]);
+                    db.AddParameter("@lot_nbr", row["lot_nbr"]);
+                    db.AddParameter("@loc_no", row["loc_no"]);
+                    db.AddParameter("@item_unit", row["item_unit"]);
+                    db.AddParameter("@trans_qty", row["trans_qty"]);
+                    db.AddParameter("@pre_qty", row["pre_qty"]);
+                    db.AddParameter("@vendor_id", row["vendor_id"]);
+                    db.AddParameter("@iqc_qty", row["iqc_qty"]);
+                    db.ExecuteNonQuery(StrComm);
 
                 }
 
-                av.Commit();
+                db.Commit();
             }
 
             catch (Exception e)
             {
-                av.Rollback();
+                db.Rollback();
                 throw e;
             }
 
@@ -675,31 +675,31 @@ namespace LanveNo.M.Pur.BO
         {
 
 
-            string Str_web_nbr = "";
+            string webNbrPrefix = "";
 
             if (kind == "TR03")
             {
-                Str_web_nbr = string.Format("A{0}", System.DateTime.Now.ToString("yyyyMMdd"));
+                webNbrPrefix = string.Format("A{0}", System.DateTime.Now.ToString("yyyyMMdd"));
             }
 
             if (kind == "TR04")
             {
-                Str_web_nbr = string.Format("B{0}", System.DateTime.Now.ToString("yyyyMMdd"));
+                webNbrPrefix = string.Format("B{0}", System.DateTime.Now.ToString("yyyyMMdd"));
             }
 
-            DBAccess xav = new DBAccess();
+            DBAccess db = new DBAccess();
             string strComm = @"set rowcount 1 SELECT web_nbr FROM inv_trans_mst
                            WHERE web_nbr like @web_nbr
                            ORDER BY len(web_nbr) DESC, web_nbr DESC";
 
-            xav.AddParameter("@web_nbr", string.Format("{0}%", Str_web_nbr));
-            DataTable dt = xav.DBExecuteDataTable(strComm);
+            db.AddParameter("@web_nbr", string.Format("{0}%", webNbrPrefix));
+            DataTable dt = db.DBExecuteDataTable(strComm);
 
             if (dt != null)
             {
                 if (dt.Rows.Count > 0)
                 {
-                    return int.Parse(dt.Rows[0][0].ToString().Replace(Str_web_nbr, ""));
+                    return int.Parse(dt.Rows[0][0].ToString().Replace(webNbrPrefix, ""));
                 }
             }
             return 0;
@@ -713,14 +713,14 @@ namespace LanveNo.M.Pur.BO
         /// <param name="item_no">料號</param>
         public static DataTable GetJITRec(string kind, string item_no,string web_seq)
         {
-            string mystring = "";
-            SybaseAccess av = new SybaseAccess();
-            av.ClearParameter();
-            av.AddParameter("@item_no", item_no.Trim());
-            av.AddParameter("@web_seq", web_seq.Trim());
+            string sqlComm = "";
+            SybaseAccess db = new SybaseAccess();
+            db.ClearParameter();
+            db.AddParameter("@item_no", item_no.Trim());
+            db.AddParameter("@web_seq", web_seq.Trim());
             if (kind == "TR03")
             {
-                 mystring = @"select @web_seq web_seq
+                 sqlComm = @"select @web_seq web_seq
                                 ,M.rec_date 
                             	,D.rec_nbr                
                             	,D.rec_seq                
@@ -751,7 +751,7 @@ namespace LanveNo.M.Pur.BO
 
             if (kind == "TR04")
             {
-                 mystring = @"select @web_seq web_seq
+                 sqlComm = @"select @web_seq web_seq
                                 ,M.rec_date 
                             	,D.rec_nbr                
                             	,D.rec_seq                
@@ -785,7 +785,7 @@ namespace LanveNo.M.Pur.BO
                             order by M.rec_date , D.rec_nbr , D.rec_seq ";
             }
             
-            return av.DBExecuteDataTable(mystring);
+            return db.DBExecuteDataTable(sqlComm);
         }
 
         /// <summary>
@@ -794,18 +794,18 @@ namespace LanveNo.M.Pur.BO
         /// <param name="kind">退料</param>
         public static DataTable GetJITRecQuery(string kind, string web_nbr, string web_seq)
         {
-            DBAccess av = new DBAccess();
-            string _SqlComm = @"select * from inv_trans_rec
+            DBAccess db = new DBAccess();
+            string sqlComm = @"select * from inv_trans_rec
                             where kind = @kind
                               and web_nbr = @web_nbr
                               and web_seq = @web_seq"; 
 
-            av.ClearParameter();
-            av.AddParameter("@kind", kind.Trim());
-            av.AddParameter("@web_nbr", web_nbr.Trim());
-            av.AddParameter("@web_seq", string.Format("00{0}", web_seq.Trim()));
+            db.ClearParameter();
+            db.AddParameter("@kind", kind.Trim());
+            db.AddParameter("@web_nbr", web_nbr.Trim());
+            db.AddParameter("@web_seq", string.Format("00{0}", web_seq.Trim()));
 
-            return av.DBExecuteDataTable(_SqlComm);
+            return db.DBExecuteDataTable(sqlComm);
         }
 
         /// <summary>
@@ -816,8 +816,8 @@ namespace LanveNo.M.Pur.BO
         /// <returns>本地端盤點單</returns>
         public static DataTable GetRecWeb(string SDate, string EDate)
         {
-            DBAccess xav = new DBAccess();
-            xav.ClearParameter();
+            DBAccess db = new DBAccess();
+            db.ClearParameter();
             string strComm = @"SELECT kind
                                  ,web_nbr
                                  ,erp_posted_date
@@ -831,9 +831,9 @@ namespace LanveNo.M.Pur.BO
                            WHERE DATEDIFF(d, modify_date,@SDate) <=0 
                              AND DATEDIFF(d, modify_date,@EDate) >=0
                              order by modify_date desc";
-            xav.AddParameter("@SDate", SDate.Trim());
-            xav.AddParameter("@EDate", EDate.Trim());
-            return xav.DBExecuteDataTable(strComm);
+            db.AddParameter("@SDate", SDate.Trim());
+            db.AddParameter("@EDate", EDate.Trim());
+            return db.DBExecuteDataTable(strComm);
 
         }
 
@@ -845,8 +845,8 @@ namespace LanveNo.M.Pur.BO
         /// <returns>單號明細</returns>
         public static DataTable GetWebOrder(string kind, string web_nbr)
         {
-            DBAccess xav = new DBAccess();
-            xav.ClearParameter();
+            DBAccess db = new DBAccess();
+            db.ClearParameter();
             string strComm = @"select   kind,
                                 	web_nbr,
                                 	web_seq,
@@ -866,9 +866,9 @@ namespace LanveNo.M.Pur.BO
                                 	from inv_trans_detail
                                 where kind = @kind
                                   and web_nbr = @web_nbr ";
-            xav.AddParameter("@web_nbr", web_nbr);
-            xav.AddParameter("@kind", kind);
-            return xav.DBExecuteDataTable(strComm);
+            db.AddParameter("@web_nbr", web_nbr);
+            db.AddParameter("@kind", kind);
+            return db.DBExecuteDataTable(strComm);
         }
  
         /// <summary>
@@ -876,23 +876,23 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static string checkclose(string date)
         {
-            SybaseAccess xav = new SybaseAccess();                    
-            DateTime dt_ = DateTime.Parse(date);            
+            SybaseAccess db = new SybaseAccess();                    
+            DateTime postDate = DateTime.Parse(date);            
 
             string strComm = string.Format(@"SELECT closed FROM inv_current
                                          WHERE inv_year = '{0}'
                                            and period = '{1}'",
-                           dt_.Year.ToString(), 
-                           dt_.Month.ToString().Length == 2 ?
-                           dt_.Month.ToString() : '0' + dt_.Month.ToString());
-            string result_ = "N";
-            object xdtRet = xav.DBExecuteScalar(strComm);
-            if (xdtRet != null)
+                           postDate.Year.ToString(), 
+                           postDate.Month.ToString().Length == 2 ?
+                           postDate.Month.ToString() : '0' + postDate.Month.ToString());
+            string closed = "N";
+            object scalar = db.DBExecuteScalar(strComm);
+            if (scalar != null)
             {
-                result_ = xdtRet.ToString();
+                closed = scalar.ToString();
             }
 
-            return result_;
+            return closed;
         }
 
         /// <summary>
@@ -900,14 +900,14 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable checkOrderClose(string inv_nbr)
         {
-            SybaseAccess xav = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             string strComm =
                 @"select y.closed,m.inv_date from inv_transaction_master m ,inv_current y
                                           where m.inv_year = y.inv_year
                                             and m.inv_period = y.period
                                             and m.inv_nbr = @inv_nbr ";
-            xav.AddParameter("@inv_nbr", inv_nbr.Trim());
-            return xav.DBExecuteDataTable(strComm);
+            db.AddParameter("@inv_nbr", inv_nbr.Trim());
+            return db.DBExecuteDataTable(strComm);
 
         }
     }

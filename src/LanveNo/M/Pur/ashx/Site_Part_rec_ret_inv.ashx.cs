@@ -32,7 +32,7 @@ namespace LanveNo.M.Pur.ashx
                 switch (context.Request.Form["FunType"])
                 {
                     case "QueryQrder":      //查詢單號
-                        QueryQrder(cont.Request.Form["TotxtID"],
+                        QueryOrder(cont.Request.Form["TotxtID"],
                             cont.Request.Form["Kind"], //單據類別
                             cont.Request.Form["Sval"],//查詢起訖範圍	
                             cont.Request.Form["Eval"],
@@ -176,14 +176,14 @@ namespace LanveNo.M.Pur.ashx
         /// </summary>
         private void GetRecWeb(string SDate, string EDate)
         {
-            DataTable webIJ = Site_Part_rec_ret_invPO.GetRecWeb(SDate, EDate);
+            DataTable webOrders = Site_Part_rec_ret_invPO.GetRecWeb(SDate, EDate);
             
-            if (webIJ != null && webIJ.Rows.Count > 0)
+            if (webOrders != null && webOrders.Rows.Count > 0)
             {
       
                 StringBuilder webOrderSB = new StringBuilder();
       
-                foreach (DataRow dr in webIJ.Rows)
+                foreach (DataRow dr in webOrders.Rows)
                 {
                     webOrderSB.AppendFormat
                         (" <div class=\"cntb\"  onclick=\"GetWebOrder('{0}','{1}','{2}');\">",
@@ -489,27 +489,27 @@ namespace LanveNo.M.Pur.ashx
             DataTable po = Site_Part_rec_ret_invPO.GetJITRec(kind, item_no, web_seq);
 
             StringBuilder html = new StringBuilder();
-            string func = "";
+            string qtyColumn = "";
             if (kind == "TR04")
             {
-                func = "pre_qty";
+                qtyColumn = "pre_qty";
             }
             if (kind == "TR03")
             {
-                func = "iqc_qty";
+                qtyColumn = "iqc_qty";
             }
 
             foreach (DataRow dr in po.Rows) //930104
             {                
-                if (Convert.ToDecimal(dr[func].ToString()) > pre_qty)
+                if (Convert.ToDecimal(dr[qtyColumn].ToString()) > pre_qty)
                 {
                     dr["trans_qty"] = pre_qty;
                     pre_qty = 0;
                 }
                 else
                 {
-                    dr["trans_qty"] = dr[func];
-                    pre_qty = pre_qty - Convert.ToDecimal(dr[func].ToString());
+                    dr["trans_qty"] = dr[qtyColumn];
+                    pre_qty = pre_qty - Convert.ToDecimal(dr[qtyColumn].ToString());
                 }
             }
         
@@ -571,13 +571,13 @@ namespace LanveNo.M.Pur.ashx
             decimal out_qty = 0;
             iv_on_hand = LanveNo.M.Pur.BO.Site_Part_rec_ret_invPO.checktrans_qty(item_no, stockroom, loc_no, lot_nbr);
             decimal.TryParse(trans_qty, out out_qty);
-            string rean = "";
+            string msg = "";
             if (out_qty > iv_on_hand)
             {
-                rean = string.Format("領料量{0} 不可> 庫存在手量{1} !!", out_qty, iv_on_hand);
+                msg = string.Format("領料量{0} 不可> 庫存在手量{1} !!", out_qty, iv_on_hand);
             }
             cont.Response.ContentType = "text/plain";
-            cont.Response.Write(rean);
+            cont.Response.Write(msg);
         }          
         /// <summary>
         /// 檢料結果查詢
@@ -628,12 +628,12 @@ namespace LanveNo.M.Pur.ashx
             if (po != null && po.Rows.Count > 0)
             {
                 Data poData = new Data();
-                contextShow(ref poData.html, po, kind, TableID," checkBoxSub(id)","", (string)null,true);//(dt,kind,table id , option 檢查CheckBox,鍵函數,結束Index)                
+                contextShow(ref poData.html, po, kind, TableID," checkBoxSub(id)","", null,true);//(dt,kind,table id , option 檢查CheckBox,鍵函數,結束Index)                
                 cont.Response.ContentType = "text/plain";
                 cont.Response.Write(poData.html);
             }
         }
-        private void QueryQrder(string TotxtID, string kind, string SOrderNo, string EOrderNo, string Sdate, string Edate)
+        private void QueryOrder(string TotxtID, string kind, string SOrderNo, string EOrderNo, string Sdate, string Edate)
         {
             DataTable po = Site_Part_rec_ret_invPO.GetOrderList(kind, Sdate, Edate, SOrderNo, EOrderNo);
             if (po != null && po.Rows.Count > 0)
@@ -709,7 +709,7 @@ namespace LanveNo.M.Pur.ashx
             else
             {
                 //公用動態表格產生器
-                html = Table.CreateTable(dt, key, data, ids, tableId, "", checkbox, (string[])null,true);
+                html = Table.CreateTable(dt, key, data, ids, tableId, "", checkbox, null,true);
             }
 
         }      

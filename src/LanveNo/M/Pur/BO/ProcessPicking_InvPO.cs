@@ -25,43 +25,43 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable GetErpOrder(string SDate, string EDate, string SOrder, string EOrder, bool list)
         {
-            SybaseAccess vdsda = new SybaseAccess();
-            StringBuilder vcmd = new StringBuilder();
+            SybaseAccess db = new SybaseAccess();
+            StringBuilder sql = new StringBuilder();
 
             if (list == true)
             {
-                vcmd.Append(@"select doc_nbr,doc_date");
+                sql.Append(@"select doc_nbr,doc_date");
             }
             else
             {
-                vcmd.Append(@"select doc_nbr,doc_date,mo_nbr,mo_nbr_step,process_seq,process_id,sfc_issm.work_center,bas_wrk.work_center_name");
+                sql.Append(@"select doc_nbr,doc_date,mo_nbr,mo_nbr_step,process_seq,process_id,sfc_issm.work_center,bas_wrk.work_center_name");
             }
 
-            vcmd.Append("   from sfc_issm , bas_wrk ")
+            sql.Append("   from sfc_issm , bas_wrk ")
                 .Append("  where doc_type = '1' ")
                 .Append("    and head_status = 'NA' ")
                 .Append("    and sfc_issm.work_center *=  bas_wrk.work_center ");
 
             if (EDate.Trim() != "")
             {
-                vcmd.AppendFormat(" and doc_date <= '{0}-{1}-{2}' ", EDate.Trim().Substring(0, 4), EDate.Trim().Substring(5, 2), System.DateTime.DaysInMonth(int.Parse(EDate.Trim().Substring(0, 4)), int.Parse(EDate.Trim().Substring(5, 2))));
+                sql.AppendFormat(" and doc_date <= '{0}-{1}-{2}' ", EDate.Trim().Substring(0, 4), EDate.Trim().Substring(5, 2), System.DateTime.DaysInMonth(int.Parse(EDate.Trim().Substring(0, 4)), int.Parse(EDate.Trim().Substring(5, 2))));
             }
             if (SDate.Trim() != "")
             {
-                vcmd.AppendFormat(" and doc_date >= '{0}-01'", SqlText(SDate.Trim()));
+                sql.AppendFormat(" and doc_date >= '{0}-01'", SqlText(SDate.Trim()));
             }
             if (EOrder.Trim() != "")
             {
-                vcmd.AppendFormat(" and doc_nbr <= '{0}' ", SqlText(EOrder.Trim()));
+                sql.AppendFormat(" and doc_nbr <= '{0}' ", SqlText(EOrder.Trim()));
             }
             if (SOrder.Trim() != "")
             {
-                vcmd.AppendFormat(" and doc_nbr >= '{0}'", SqlText(SOrder.Trim()));
+                sql.AppendFormat(" and doc_nbr >= '{0}'", SqlText(SOrder.Trim()));
 
             }
 
-            vcmd.Append(" order by doc_nbr ");
-            return vdsda.DBExecuteDataTable(vcmd.ToString());
+            sql.Append(" order by doc_nbr ");
+            return db.DBExecuteDataTable(sql.ToString());
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable GetErpOrder(string ID)
         {
-            string vcmd = string.Format(@"select  sfc_issm.doc_date,       --單據日期
+            string sql = string.Format(@"select  sfc_issm.doc_date,       --單據日期
                                                  sfc_issm.doc_nbr,        --單據號碼
                                                  sfc_issm.mo_nbr,         --製令編號
                                                  sfc_issm.mo_nbr_step,    --製令序號
@@ -86,8 +86,8 @@ namespace LanveNo.M.Pur.BO
                                           and sfc_issm.process_seq = sfc_mo_pro.process_seq
                                           and sfc_issm.work_center = sfc_mo_pro.work_center
                                           and sfc_issm.doc_nbr = '{0}'", SqlText(ID));
-            SybaseAccess vdda = new SybaseAccess();
-            return vdda.DBExecuteDataTable(vcmd);
+            SybaseAccess db = new SybaseAccess();
+            return db.DBExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable GetErpOrderDetail(string ID)
         {
-            string vcmd = string.Format(@"select 
+            string sql = string.Format(@"select 
                                    D.doc_nbr         --領料單號
                                   ,D.doc_seq         --領料序號
                                   ,D.item_no         --料品代號
@@ -138,8 +138,8 @@ namespace LanveNo.M.Pur.BO
                            and D.item_no *= B.item_no
                            and MS.work_center *= B.work_center
                            and MS.doc_nbr = '{0}'", SqlText(ID));
-            SybaseAccess vdda = new SybaseAccess();
-            return vdda.DBExecuteDataTable(vcmd); 
+            SybaseAccess db = new SybaseAccess();
+            return db.DBExecuteDataTable(sql); 
         }
 
         public static string getoh_Qty(string stockroom,string loc_ctl,string loc_no,string lot_ctl,string lot_nbr,string boolStockroom,string item_no)
@@ -162,14 +162,14 @@ namespace LanveNo.M.Pur.BO
             {
                 sql = string.Format("Select oh_qty from inv_lot_balance LT where stockroom = '{0}' and LT.item_no  = '{1}' and LT.lot_nbr = '{2}' ", SqlText(stockroom), SqlText(item_no), SqlText(lot_nbr));
             }
-            SybaseAccess vdda = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             if (Boolean.Parse(boolStockroom) && loc_ctl.Trim().ToUpper() == "Y" && lot_ctl.Trim().ToUpper() == "N")
             {
                 rt = "0";
             }
             else
             {
-                object obj = vdda.DBExecuteScalar(sql);
+                object obj = db.DBExecuteScalar(sql);
                 if (obj != null)
                 {
                     rt = obj.ToString().Trim();
@@ -183,32 +183,32 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable checklot_nbr(string itemNo,string lot_nbr)
         {
-            SybaseAccess vdda = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             string sql = string.Format(@"select item_no,lot_nbr 
                                            from inv_lot_master
                                           where item_no = '{0}'
                                             and lot_nbr = '{1}' ", SqlText(itemNo), SqlText(lot_nbr));
-            return vdda.DBExecuteDataTable(sql);
+            return db.DBExecuteDataTable(sql);
         }
         /// <summary>
         /// 查詢庫別是否啟用儲位
         /// </summary>
         public static DataTable checkstockroom(string stockroom)
         {
-            SybaseAccess vdda = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             string sql = string.Format(@"select stockroom,stockroom_name,loc_ctl 
                                            from bas_stockroom 
                                           where stockroom = '{0}' ", SqlText(stockroom));
-            return vdda.DBExecuteDataTable(sql);
+            return db.DBExecuteDataTable(sql);
         }
         public static DataTable checkloc_no(string stockroom,string loc_no)
         {
-            SybaseAccess vdda = new SybaseAccess();
+            SybaseAccess db = new SybaseAccess();
             string sql = string.Format(@"select stockroom,loc_no,loc_desc 
                                            from bas_stockroom_loc 
                                           where stockroom = '{0}' 
                                             and loc_no = '{1}'", SqlText(stockroom), SqlText(loc_no));
-            return vdda.DBExecuteDataTable(sql);
+            return db.DBExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -216,12 +216,12 @@ namespace LanveNo.M.Pur.BO
         /// </summary>
         public static DataTable GetJITRec(string kind, string item_no, string web_nbr, string web_seq)
         {
-            string vcmd = "";
-            SybaseAccess vdda = new SybaseAccess();
-            vdda.ClearParameter();
+            string sql = "";
+            SybaseAccess db = new SybaseAccess();
+            db.ClearParameter();
             if (kind == "TR03")
             {
-                vcmd = string.Format(@"select
+                sql = string.Format(@"select
                                 '{2}' web_nbr
                                 ,'{1}' web_seq
                                 ,M.rec_date 
@@ -253,7 +253,7 @@ namespace LanveNo.M.Pur.BO
             }
             if (kind == "TR04")
             {
-                vcmd = string.Format(@"select
+                sql = string.Format(@"select
                                 '{2}' web_nbr
                                 ,'{1}' web_seq
                                 ,M.rec_date 
@@ -288,7 +288,7 @@ namespace LanveNo.M.Pur.BO
                             and D.rec_detail_status = 'CL'		
                             order by M.rec_date , D.rec_nbr , D.rec_seq ", SqlText(item_no.Trim()), SqlText(web_seq.Trim()), SqlText(web_nbr.Trim()));
             }
-            return vdda.DBExecuteDataTable(vcmd);
+            return db.DBExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -311,9 +311,9 @@ namespace LanveNo.M.Pur.BO
             {
                 rt = string.Format("發料日期:{0} 已月結!", erp_posted_date.ToString("yyyy-MM-dd"));
             }
-            DBAccess vdda = new DBAccess();
-            vdda.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"].ToString().Trim());
-            DataTable dtcheck = vdda.DBExecuteDataTable("Select * from sfc_issm where web_nbr = @web_nbr");
+            DBAccess checkDb = new DBAccess();
+            checkDb.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"].ToString().Trim());
+            DataTable dtcheck = checkDb.DBExecuteDataTable("Select * from sfc_issm where web_nbr = @web_nbr");
             if (dtcheck != null && dtcheck.Rows.Count > 0)
             {
                 //檢查單號是否已經存在
@@ -321,10 +321,10 @@ namespace LanveNo.M.Pur.BO
             }
             if (rt == "")
             {
-                DBAccess vdba = new DBAccess();
+                DBAccess db = new DBAccess();
                 try
                 {
-                    vdba.BeginTransaction();
+                    db.BeginTransaction();
 
                     string sql = @"INSERT INTO sfc_issm
                                            (web_nbr
@@ -361,20 +361,20 @@ namespace LanveNo.M.Pur.BO
                                            ,@hissue_date     
                                 )";
 
-                    vdba.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"]);
-                    vdba.AddParameter("@erp_posted_date", erp_posted_date);
-                    vdba.AddParameter("@mo_nbr", dtHeadJson.Rows[0]["mo_nbr"]);
-                    vdba.AddParameter("@mo_nbr_step", dtHeadJson.Rows[0]["mo_nbr_step"]);
-                    vdba.AddParameter("@process_seq", dtHeadJson.Rows[0]["process_seq"]);
-                    vdba.AddParameter("@process_id", dtHeadJson.Rows[0]["process_id"]);
-                    vdba.AddParameter("@work_center", dtHeadJson.Rows[0]["work_center"]);
-                    vdba.AddParameter("@modifier", Acunt);
-                    vdba.AddParameter("@mo_qty", dtHeadJson.Rows[0]["mo_qty"]);
-                    vdba.AddParameter("@release_qty", dtHeadJson.Rows[0]["release_qty"]);
-                    vdba.AddParameter("@finish_qty", dtHeadJson.Rows[0]["finish_qty"]);
-                    vdba.AddParameter("@doc_date", DateTime.Parse(dtHeadJson.Rows[0]["doc_date"].ToString().Trim()));
-                    vdba.AddParameter("@hissue_date", hissue_date);
-                    vdba.ExecuteNonQuery(sql);
+                    db.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"]);
+                    db.AddParameter("@erp_posted_date", erp_posted_date);
+                    db.AddParameter("@mo_nbr", dtHeadJson.Rows[0]["mo_nbr"]);
+                    db.AddParameter("@mo_nbr_step", dtHeadJson.Rows[0]["mo_nbr_step"]);
+                    db.AddParameter("@process_seq", dtHeadJson.Rows[0]["process_seq"]);
+                    db.AddParameter("@process_id", dtHeadJson.Rows[0]["process_id"]);
+                    db.AddParameter("@work_center", dtHeadJson.Rows[0]["work_center"]);
+                    db.AddParameter("@modifier", Acunt);
+                    db.AddParameter("@mo_qty", dtHeadJson.Rows[0]["mo_qty"]);
+                    db.AddParameter("@release_qty", dtHeadJson.Rows[0]["release_qty"]);
+                    db.AddParameter("@finish_qty", dtHeadJson.Rows[0]["finish_qty"]);
+                    db.AddParameter("@doc_date", DateTime.Parse(dtHeadJson.Rows[0]["doc_date"].ToString().Trim()));
+                    db.AddParameter("@hissue_date", hissue_date);
+                    db.ExecuteNonQuery(sql);
 
                     sql = @"INSERT INTO sfc_issd
                            (web_nbr
@@ -423,29 +423,29 @@ namespace LanveNo.M.Pur.BO
                             ";
                     foreach (DataRow r in dtDetailJson.Rows)
                     {
-                        vdba.ClearParameter();
-                        vdba.AddParameter("@web_nbr", r["doc_nbr"]);
-                        vdba.AddParameter("@web_seq", r["doc_seq"]);
-                        vdba.AddParameter("@item_no", r["item_no"]);
-                        vdba.AddParameter("@item_name", r["item_name"]);
-                        vdba.AddParameter("@item_spk", r["item_spk"]);
-                        vdba.AddParameter("@item_unit", r["item_unit"]);
-                        vdba.AddParameter("@naj_jit_yn", r["naj_jit_yn"]);
-                        vdba.AddParameter("@stockroom", r["stockroom"]);
-                        vdba.AddParameter("@stockroom_name", r["stockroom_name"]);
-                        vdba.AddParameter("@loc_ctl", r["loc_ctl"]);
-                        vdba.AddParameter("@loc_no", r["loc_no"]);
-                        vdba.AddParameter("@trans_qty", r["tran_qty"]);
-                        vdba.AddParameter("@lot_nbr", r["lot_nbr"]);
-                        vdba.AddParameter("@lot_ctl", r["lot_ctl"]);
-                        vdba.AddParameter("@real_qty", r["real_qty"]);
-                        vdba.AddParameter("@oh_qty", r["oh_qty"]);
-                        vdba.AddParameter("@issue_qty", r["issue_qty"]);
-                        vdba.AddParameter("@paid_iss_qty", r["paid_iss_qty"]);
-                        vdba.AddParameter("@No_iss_qty", r["No_iss_qty"]);
-                        vdba.AddParameter("@aux_qty", r["aux_qty"]);
-                        vdba.AddParameter("@aux_unit", r["aux_unit"]);
-                        vdba.ExecuteNonQuery(sql);
+                        db.ClearParameter();
+                        db.AddParameter("@web_nbr", r["doc_nbr"]);
+                        db.AddParameter("@web_seq", r["doc_seq"]);
+                        db.AddParameter("@item_no", r["item_no"]);
+                        db.AddParameter("@item_name", r["item_name"]);
+                        db.AddParameter("@item_spk", r["item_spk"]);
+                        db.AddParameter("@item_unit", r["item_unit"]);
+                        db.AddParameter("@naj_jit_yn", r["naj_jit_yn"]);
+                        db.AddParameter("@stockroom", r["stockroom"]);
+                        db.AddParameter("@stockroom_name", r["stockroom_name"]);
+                        db.AddParameter("@loc_ctl", r["loc_ctl"]);
+                        db.AddParameter("@loc_no", r["loc_no"]);
+                        db.AddParameter("@trans_qty", r["tran_qty"]);
+                        db.AddParameter("@lot_nbr", r["lot_nbr"]);
+                        db.AddParameter("@lot_ctl", r["lot_ctl"]);
+                        db.AddParameter("@real_qty", r["real_qty"]);
+                        db.AddParameter("@oh_qty", r["oh_qty"]);
+                        db.AddParameter("@issue_qty", r["issue_qty"]);
+                        db.AddParameter("@paid_iss_qty", r["paid_iss_qty"]);
+                        db.AddParameter("@No_iss_qty", r["No_iss_qty"]);
+                        db.AddParameter("@aux_qty", r["aux_qty"]);
+                        db.AddParameter("@aux_unit", r["aux_unit"]);
+                        db.ExecuteNonQuery(sql);
                     }
 
                     sql = @"INSERT INTO pur_rec
@@ -485,33 +485,33 @@ namespace LanveNo.M.Pur.BO
                             ";
                     foreach (DataRow r in dtJITJson.Rows)
                     {
-                        vdba.ClearParameter();
-                        vdba.AddParameter("@web_nbr", r["web_nbr"]);
-                        vdba.AddParameter("@web_seq", r["web_seq"]);
-                        vdba.AddParameter("@rec_nbr", r["rec_nbr"]);
-                        vdba.AddParameter("@rec_seq", r["rec_seq"]);
-                        vdba.AddParameter("@rec_date", r["rec_date"]);
-                        vdba.AddParameter("@item_no", r["item_no"]);
-                        vdba.AddParameter("@item_name", r["item_name"]);
-                        vdba.AddParameter("@item_spk", r["item_spk"]);
-                        vdba.AddParameter("@stockroom", r["stockroom"]);
-                        vdba.AddParameter("@lot_nbr", r["lot_nbr"]);
-                        vdba.AddParameter("@loc_no", r["loc_no"]);
-                        vdba.AddParameter("@item_unit", r["item_unit"]);
-                        vdba.AddParameter("@trans_qty", r["trans_qty"]);
-                        vdba.AddParameter("@real_qty", r["real_qty"]);
-                        vdba.AddParameter("@vendor_id", r["vendor_id"]);
-                        vdba.AddParameter("@iqc_qty", r["iqc_qty"]);
-                        vdba.ExecuteNonQuery(sql);
+                        db.ClearParameter();
+                        db.AddParameter("@web_nbr", r["web_nbr"]);
+                        db.AddParameter("@web_seq", r["web_seq"]);
+                        db.AddParameter("@rec_nbr", r["rec_nbr"]);
+                        db.AddParameter("@rec_seq", r["rec_seq"]);
+                        db.AddParameter("@rec_date", r["rec_date"]);
+                        db.AddParameter("@item_no", r["item_no"]);
+                        db.AddParameter("@item_name", r["item_name"]);
+                        db.AddParameter("@item_spk", r["item_spk"]);
+                        db.AddParameter("@stockroom", r["stockroom"]);
+                        db.AddParameter("@lot_nbr", r["lot_nbr"]);
+                        db.AddParameter("@loc_no", r["loc_no"]);
+                        db.AddParameter("@item_unit", r["item_unit"]);
+                        db.AddParameter("@trans_qty", r["trans_qty"]);
+                        db.AddParameter("@real_qty", r["real_qty"]);
+                        db.AddParameter("@vendor_id", r["vendor_id"]);
+                        db.AddParameter("@iqc_qty", r["iqc_qty"]);
+                        db.ExecuteNonQuery(sql);
                     }
 
-                    vdba.Commit();
+                    db.Commit();
 
                 }
-                catch (Exception vdbex)
+                catch (Exception ex)
                 {
-                    vdba.Rollback();
-                    rt = vdbex.Message;
+                    db.Rollback();
+                    rt = ex.Message;
                 }
             }
             return rt;
@@ -539,7 +539,7 @@ namespace LanveNo.M.Pur.BO
             }
             if (rt == "")
             {
-                DBAccess vdba = new DBAccess();
+                DBAccess db = new DBAccess();
                 try
                 {
                     string sql = @"UPDATE sfc_issm
@@ -550,19 +550,19 @@ namespace LanveNo.M.Pur.BO
                                     WHERE web_nbr = @web_nbr
                                       AND doc_type = '1'";
 
-                    vdba.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"]);
-                    vdba.AddParameter("@erp_posted_date", erp_posted_date);
-                    vdba.AddParameter("@modifier", Acunt);
-                    vdba.AddParameter("@hissue_date", hissue_date);
-                    if (vdba.ExecuteNonQuery(sql) < 1)
+                    db.AddParameter("@web_nbr", dtHeadJson.Rows[0]["doc_nbr"]);
+                    db.AddParameter("@erp_posted_date", erp_posted_date);
+                    db.AddParameter("@modifier", Acunt);
+                    db.AddParameter("@hissue_date", hissue_date);
+                    if (db.ExecuteNonQuery(sql) < 1)
                     {
                         rt = string.Format("單據:{0}，無法被更新!", dtHeadJson.Rows[0]["doc_nbr"]);
                     }
                 }
-                catch (Exception vdbex)
+                catch (Exception ex)
                 {
-                    vdba.Rollback();
-                    rt = vdbex.Message;
+                    db.Rollback();
+                    rt = ex.Message;
                 }
             }
             return rt;
@@ -574,8 +574,8 @@ namespace LanveNo.M.Pur.BO
         public static DataSet GetWebOrder(string doc_nbr)
         {
             DataSet ds = new DataSet();
-            DBAccess vdba = new DBAccess();
-            vdba.AddParameter("@web_nbr", doc_nbr);
+            DBAccess db = new DBAccess();
+            db.AddParameter("@web_nbr", doc_nbr);
             string sql = @"SELECT web_nbr as doc_nbr
                                  ,doc_type
                                  ,erp_posted_date
@@ -597,7 +597,7 @@ namespace LanveNo.M.Pur.BO
                              FROM sfc_issm
                             WHERE web_nbr = @web_nbr
                               AND doc_type = '1'";
-            ds.Tables.Add(vdba.DBExecuteDataTable(sql));
+            ds.Tables.Add(db.DBExecuteDataTable(sql));
 
             sql = @"SELECT web_nbr as doc_nbr
                           ,web_seq as doc_seq
@@ -622,7 +622,7 @@ namespace LanveNo.M.Pur.BO
                           ,aux_unit
                       FROM sfc_issd
                      WHERE web_nbr = @web_nbr";
-            ds.Tables.Add(vdba.DBExecuteDataTable(sql));
+            ds.Tables.Add(db.DBExecuteDataTable(sql));
 
             sql = @"SELECT web_nbr as doc_nbr
                           ,web_seq as doc_seq
@@ -642,7 +642,7 @@ namespace LanveNo.M.Pur.BO
                           ,iqc_qty
                       FROM pur_rec
                      WHERE web_nbr = @web_nbr";
-            ds.Tables.Add(vdba.DBExecuteDataTable(sql));
+            ds.Tables.Add(db.DBExecuteDataTable(sql));
             return ds;
         }
 
@@ -657,8 +657,8 @@ namespace LanveNo.M.Pur.BO
                               FROM sfc_issm
                              WHERE DATEDIFF(m, modify_date, getdate()) < 7
                                AND (posted_flag <> 'p' OR posted_flag IS NULL)";
-            DBAccess vdba = new DBAccess();
-            return vdba.DBExecuteDataTable(sql);
+            DBAccess db = new DBAccess();
+            return db.DBExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -667,7 +667,7 @@ namespace LanveNo.M.Pur.BO
         public static DataTable GetJITRecQuery(string doc_nbr
                                               ,string doc_seq)
         {
-            DBAccess vdba = new DBAccess();
+            DBAccess db = new DBAccess();
             string sql = @"SELECT web_nbr as doc_nbr
                                  ,web_seq as doc_seq
                                  ,rec_nbr      
@@ -687,9 +687,9 @@ namespace LanveNo.M.Pur.BO
                              FROM pur_rec
                             WHERE web_nbr = @doc_nbr
                               AND web_seq = @doc_seq";
-            vdba.AddParameter("@doc_nbr", doc_nbr);
-            vdba.AddParameter("@doc_seq", doc_seq);
-            return vdba.DBExecuteDataTable(sql);
+            db.AddParameter("@doc_nbr", doc_nbr);
+            db.AddParameter("@doc_seq", doc_seq);
+            return db.DBExecuteDataTable(sql);
         }
 
         private static string SqlText(string value)

@@ -92,12 +92,12 @@ namespace LanveNo.M.Pur.ashx
                 .Append("    <td align=\"center\">待出量</td>   ")
                 .Append("    <td align=\"center\">&nbsp;</td>   ")
                 .Append("</tr>   ");
-            DataTable dtSKRite
+            DataTable dtStockroom
                 = M.Pur.BO.StockQuery.getinv_stockroom_balance(
                     item_no
                     , Stockrooms
                     , Stockroome);
-            foreach (DataRow dr in dtSKRite.Rows)
+            foreach (DataRow dr in dtStockroom.Rows)
             {
                 strHtml.Append(AddDataTableRow(dr, "&nbsp;", ""));
             }

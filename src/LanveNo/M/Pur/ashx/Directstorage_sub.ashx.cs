@@ -116,16 +116,16 @@ namespace LanveNo.M.Pur.ashx
             DataTable dt = DirectstorageSubPO.GetNotoERPOrder(ordertype);
             if (moniter == "7")
             {
-                retrunOrder7(dt);
+                WriteOrderList7(dt);
 
             }
             if (moniter == "47")
             {
-                retrunOrder47(dt);
+                WriteOrderList47(dt);
             }
         }
         //委外
-        private void retrunOrder7(DataTable dt)
+        private void WriteOrderList7(DataTable dt)
         {
 
             if (dt != null && dt.Rows.Count > 0)
@@ -169,7 +169,7 @@ namespace LanveNo.M.Pur.ashx
         }
 
         //出貨
-        private void retrunOrder47(DataTable dt)
+        private void WriteOrderList47(DataTable dt)
         {
 
             if (dt != null && dt.Rows.Count > 0)

@@ -157,7 +157,7 @@ namespace dorteRo.M.Pur.BO
         /// The rate in pur_unit_rate applies to this item and purchase unit pair. An empty table
         /// means no conversion is defined.
         /// </summary>
-        public static DataTable GetUnit2(string itemNo, string unit)
+        public static DataTable GetUnitRate(string itemNo, string unit)
         {
             SybaseAccess db = new SybaseAccess();
             string s = @"select pur_unit_rate from bas_item_pur
@@ -195,9 +195,8 @@ namespace dorteRo.M.Pur.BO
         /// </summary>
         public static string ConvertToISO(string srcText)
         {
-            byte[] utf8Bytes = System.Text.Encoding.Default.GetBytes(srcText);
-            string strISO = System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(utf8Bytes);
-            return strISO;
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(srcText);
+            return System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(bytes);
         }
 
         public static DataTable GetStockroom()
@@ -806,20 +805,20 @@ namespace dorteRo.M.Pur.BO
         //取得採購收料單號最後一筆序號
         public static int GetMstSeq()
         {
-            String yyyyMMdd = String.Format("A{0}", System.DateTime.Now.ToString("yyyyMMdd"));
+            String recNbrPrefix = String.Format("A{0}", System.DateTime.Now.ToString("yyyyMMdd"));
             DBAccess db = new DBAccess();
             //僅查詢 1 筆資料
             string s = @"set rowcount 1 SELECT rec_nbr FROM pur_rec_mst
                            WHERE rec_nbr like @rec_nbr
                            ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
-            db.AddParameter("@rec_nbr", String.Format("{0}%", yyyyMMdd));
+            db.AddParameter("@rec_nbr", String.Format("{0}%", recNbrPrefix));
 
             DataTable dt = db.DBExecuteDataTable(s);
             if (dt != null && dt.Rows.Count > 0)
             {
                 // Removing the "A"+date prefix leaves only the digit suffix for int.Parse.
-                return int.Parse(dt.Rows[0][0].ToString().Replace(yyyyMMdd, ""));
+                return int.Parse(dt.Rows[0][0].ToString().Replace(recNbrPrefix, ""));
             }
 
             return 0;

@@ -198,7 +198,7 @@ namespace dorteRo.M.Pur.ashx
       string purUnit = ReceivePurPO.GetUnit(purNbr, purSeq);
       if (purUnit != unit)
       {
-        DataTable dt = ReceivePurPO.GetUnit2(itemNo, unit);
+        DataTable dt = ReceivePurPO.GetUnitRate(itemNo, unit);
         if (dt != null && dt.Rows.Count > 0)
           u.recQty = decimal.Parse(dt.Rows[0][0].ToString());
         else
@@ -228,19 +228,19 @@ namespace dorteRo.M.Pur.ashx
       {
         string category = tmpdt.Rows[0]["type"].ToString().Trim();
 
+        //前期收料量
+        decimal oldRecQty = 0;
+        //前期IQC驗退量
+        decimal oldIqcRejectQty = 0;
         //前期驗退量
-        decimal oldValRec_qty = 0;
-        //前期入庫量
-        decimal oldin_qty = 0;
-        //前期驗退量
-        decimal oldReturn_qty = 0;
+        decimal oldRecRejectQty = 0;
         //採購量
         decimal pur_qty = 0;
         //超收比
         decimal allow_rate = 0;
-        decimal.TryParse(tmpdt.Rows[0]["A"].ToString().Trim(), out oldValRec_qty);
-        decimal.TryParse(tmpdt.Rows[0]["B"].ToString().Trim(), out oldin_qty);
-        decimal.TryParse(tmpdt.Rows[0]["C"].ToString().Trim(), out oldReturn_qty);
+        decimal.TryParse(tmpdt.Rows[0]["A"].ToString().Trim(), out oldRecQty);
+        decimal.TryParse(tmpdt.Rows[0]["B"].ToString().Trim(), out oldIqcRejectQty);
+        decimal.TryParse(tmpdt.Rows[0]["C"].ToString().Trim(), out oldRecRejectQty);
         decimal.TryParse(tmpdt.Rows[0]["X"].ToString().Trim(), out pur_qty);
         decimal.TryParse(tmpdt.Rows[0]["overage_allow"].ToString().Trim(), out allow_rate);
 
@@ -249,10 +249,10 @@ namespace dorteRo.M.Pur.ashx
           //採購量加成算採購超收
           pur_qty = pur_qty * (1 + (allow_rate / 100));
         }
-        if ((deRecQty + oldValRec_qty - oldin_qty - oldReturn_qty) > pur_qty)
+        if ((deRecQty + oldRecQty - oldIqcRejectQty - oldRecRejectQty) > pur_qty)
         {
           tmpStr = string.Format("*錯誤* 實收數量({0})>採購允收數量({1}) 允收{2}%!!",
-  (deRecQty + oldValRec_qty - oldin_qty - oldReturn_qty).ToString("0.###"), pur_qty.ToString("0.###"), allow_rate);
+  (deRecQty + oldRecQty - oldIqcRejectQty - oldRecRejectQty).ToString("0.###"), pur_qty.ToString("0.###"), allow_rate);
         }
       }
       else
@@ -486,15 +486,15 @@ namespace dorteRo.M.Pur.ashx
     {
       DataTable dt = ReceivePurPO.GetPur(vendorID, planRecvDate, keyList,pur_nbr,item_no,data_sort);
       DateTime now = DateTime.Now;
-      DateTime requiredOperterDate = planRecvDate;
+      DateTime linePlanRecvDate = planRecvDate;
       DateTime beforeThreeDay = ReceivePurPO.GetBeforeDay(3,now);
       if (now < planRecvDate)
       {
         foreach (DataRow dr in dt.Rows)
         {
           if (dr["required_operater"].ToString().Equals("R") &&
-            DateTime.TryParse(dr["plan_recv_date"].ToString(), out requiredOperterDate) &&
-            requiredOperterDate > beforeThreeDay)
+            DateTime.TryParse(dr["plan_recv_date"].ToString(), out linePlanRecvDate) &&
+            linePlanRecvDate > beforeThreeDay)
           {
             dr["checkRec"] = "false";
           }
@@ -660,24 +660,24 @@ namespace dorteRo.M.Pur.ashx
     private void OrderRV11()
     {
       DataTable dt = ReceivePurPO.OrderRV11();
-      retrunOrder(dt, true);
+      WriteOrderList(dt, true);
     }
     private void OrderRV14()
     {
       DataTable dt = ReceivePurPO.OrderRV14();
-      retrunOrder(dt);
+      WriteOrderList(dt);
     }
     private void OrderRV13()
     {
       DataTable dt = ReceivePurPO.OrderRV13();
-      retrunOrder(dt);
+      WriteOrderList(dt);
     }
-    private void retrunOrder(DataTable dt)
+    private void WriteOrderList(DataTable dt)
     {
-        retrunOrder(dt, false);        
+        WriteOrderList(dt, false);        
     }
 
-    private void retrunOrder(DataTable dt,bool showOrderDate)
+    private void WriteOrderList(DataTable dt,bool showOrderDate)
     {
       
       if (dt != null && dt.Rows.Count > 0)

@@ -259,14 +259,14 @@ namespace dorteRo.M.BO
                 html.AppendFormat("<th rowspan='{0}' style='width: 2em; text-align: left; vertical-align: middle'>序號</th>", rows.Count);
             }
             // row 
-            bool zThisIsFistTime = true;
+            bool isFirstLine = true;
             // The first field line continues the header row that holds the checkbox, button and
             // index cells. Later lines open their own tr so the rowspans line up.
             foreach (string[,] r in rows)
             {
-                if (zThisIsFistTime)
+                if (isFirstLine)
                 {
-                    zThisIsFistTime = false;
+                    isFirstLine = false;
                     html.Append("<td><table cellspacing='3' cellpadding='0' style='width: 100%;'><tr>");
                 }
                 else
@@ -343,17 +343,17 @@ namespace dorteRo.M.BO
                 }
                 // Reset per record so the first field line again shares the row that carries the
                 // checkbox, button and index cells.
-                zThisIsFistTime = true;
+                isFirstLine = true;
                 // the first tr 
                 foreach (string[,] r in rows)
                 {
                     // data 
                     decimal deTemp = 0;
                     string data = "";
-                    DateTime DateTimeT = new DateTime();
-                    if (zThisIsFistTime)
+                    DateTime parsedDate = new DateTime();
+                    if (isFirstLine)
                     {
-                        zThisIsFistTime = false;
+                        isFirstLine = false;
                         html.Append("<td><table cellspacing='3' cellpadding='0' style='width: 100%;'><tr>");
                         for (int c = 0; c < r.GetLength(0); c++)
                         {
@@ -379,9 +379,9 @@ namespace dorteRo.M.BO
                             // that merely look like dates are left as they are.
                             if (dt.Columns[r[c, 1]].DataType == typeof(DateTime))
                             {
-                                if (DateTime.TryParse(data, out DateTimeT))
+                                if (DateTime.TryParse(data, out parsedDate))
                                 {
-                                    data = DateTimeT.ToString("yyyy-MM-dd");
+                                    data = parsedDate.ToString("yyyy-MM-dd");
                                 }
                             }
                             html.AppendFormat("<td id='{4}_{1}_{0}' style='width:{3}; text-align: left'>{2}</td>", rowId, r[c, 1], HttpUtility.HtmlEncode(data), r[c, 2], tableId);
@@ -411,9 +411,9 @@ namespace dorteRo.M.BO
                             }
                             if (dt.Columns[r[c, 1]].DataType.Equals(Type.GetType("System.DateTime")))
                             {
-                                if (DateTime.TryParse(data, out DateTimeT))
+                                if (DateTime.TryParse(data, out parsedDate))
                                 {
-                                    data = DateTimeT.ToString("yyyy-MM-dd");
+                                    data = parsedDate.ToString("yyyy-MM-dd");
                                 }
                             }
                             html.AppendFormat("<td id='{4}_{1}_{0}' style='width:{3}; text-align: left'>{2}</td>", rowId, r[c, 1], HttpUtility.HtmlEncode(data), r[c, 2], tableId);
@@ -760,19 +760,18 @@ namespace dorteRo.M.BO
             // Callers get whatever DBExecuteDataTable does with empty SQL.
             string strSql = "";//1.檢查有無erp_rec_nbr欄位 2.posted_flag是否有過帳
             dorteRo.BO.DBAccess objDBAccess = new dorteRo.BO.DBAccess();
-            string type = ordertype;
             //採購暫收
-            if (type == "RV14" || type == "RV11" || type == "RV13" )
+            if (ordertype == "RV14" || ordertype == "RV11" || ordertype == "RV13" )
             {
                 strSql = "Select isnull(posted_flag,'') as posted_flag,kind,isnull(erp_rec_nbr,'') as ERP from pur_rec_mst noluck where rec_nbr = @orderNo";
             }
             //委外暫收
-            else if (type == "SV14" || type == "SV11" || type == "SV13" )
+            else if (ordertype == "SV14" || ordertype == "SV11" || ordertype == "SV13" )
             {
                 strSql = "Select isnull(posted_flag,'') as posted_flag,kind,isnull(erp_rec_nbr,'') as ERP from sub_recm noluck where rec_nbr = @orderNo";
             }
             //調撥.庫調
-            else if (type == "TR04" || type == "TR03")
+            else if (ordertype == "TR04" || ordertype == "TR03")
             {
                 strSql = "Select isnull(posted_flag,'') as posted_flag,kind,isnull(erp_rec_nbr,'') as ERP from inv_trans_mst noluck where web_nbr = @orderNo";
             }

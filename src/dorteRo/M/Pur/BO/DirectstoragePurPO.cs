@@ -292,7 +292,7 @@ namespace dorteRo.M.Pur.BO
         /// <returns></returns>
         public static int GetMstSeq()
         {
-            string Acunt = string.Format("B{0}", DateTime.Now.ToString("yyyyMMdd"));
+            string headStr = string.Format("B{0}", DateTime.Now.ToString("yyyyMMdd"));
 
             DBAccess dba = new DBAccess();
 
@@ -301,13 +301,13 @@ namespace dorteRo.M.Pur.BO
                            WHERE rec_nbr like @rec_nbr
                            ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
-            dba.AddParameter("@rec_nbr", string.Format("{0}%", Acunt));
+            dba.AddParameter("@rec_nbr", string.Format("{0}%", headStr));
 
             DataTable dt = dba.DBExecuteDataTable(Sql);
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                return int.Parse(dt.Rows[0][0].ToString().Replace(Acunt, ""));
+                return int.Parse(dt.Rows[0][0].ToString().Replace(headStr, ""));
             }
 
             return 0;

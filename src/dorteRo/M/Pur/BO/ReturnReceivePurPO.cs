@@ -561,7 +561,7 @@ namespace dorteRo.M.Pur.BO
         public static DataTable GetRec(string vendorId, string rec_nbr, string rec_seq)
         {
             dorteRo.BO.SybaseAccess db = new dorteRo.BO.SybaseAccess();
-            string strWhere = @"SELECT pur_receive_detail.rec_nbr,--收料單號
+            string sql = @"SELECT pur_receive_detail.rec_nbr,--收料單號
                                   RTRIM( LTRIM (pur_receive_detail.rec_seq)) AS rec_seq,   ---序號
                                   pur_receive_detail.rs_type,        --R/S
                                   pur_receive_detail.item_no,        --料品代號
@@ -594,7 +594,7 @@ namespace dorteRo.M.Pur.BO
             db.AddParameter("@vendor_id", vendorId ?? "");
             db.AddParameter("@rec_nbr", rec_nbr ?? "");
             db.AddParameter("@rec_seq", rec_seq ?? "");
-            return db.DBExecuteDataTable(strWhere);
+            return db.DBExecuteDataTable(sql);
         }
 
         private static string AddKeyParameters(dorteRo.BO.SybaseAccess db, string keyList, string prefix)

@@ -152,7 +152,7 @@ namespace dorteRo.M.Pur.ashx
                     , { "儲位", "loc_no", "10%"}, { "採購量", "pur_qty", "15%"}};
 
                 string[] keys = { "pur_nbr", "pur_seq" };
-                string[] splitMark = { "&nbsp;&nbsp;", checkboxFun };
+                string[] checkBoxData = { "&nbsp;&nbsp;", checkboxFun };
                 string[] operate = { "更改", buttonFun };
 
                 Data data = new Data();
@@ -160,9 +160,9 @@ namespace dorteRo.M.Pur.ashx
                 int end = int.Parse(endIndex);
 
                 if (end == 0)
-                    data.html = Table.CreateTable(dt, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                    data.html = Table.CreateTable(dt, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
                 else
-                    data.html = Table.CreateRows(dt, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                    data.html = Table.CreateRows(dt, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
 
                 data.json = JsonConvert.SerializeObject(dt);
 
@@ -201,7 +201,7 @@ namespace dorteRo.M.Pur.ashx
                     ,{"批號", "lot_nbr", "15%"},{ "料品規格", "item_spk", "35%" }, { "儲位", "loc_no", "10%"}, { "採購量", "pur_qty", "15%"}};
 
                 string[] keys = { "pur_nbr", "pur_seq" };
-                string[] splitMark = { "&nbsp;&nbsp;", checkboxFun };
+                string[] checkBoxData = { "&nbsp;&nbsp;", checkboxFun };
                 string[] operate = { "更改", buttonFun };
 
                 Data data = new Data();
@@ -209,9 +209,9 @@ namespace dorteRo.M.Pur.ashx
                 int end = int.Parse(endIndex);
 
                 if (end == 0)
-                    data.html = Table.CreateTable(dtSource, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                    data.html = Table.CreateTable(dtSource, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
                 else
-                    data.html = Table.CreateRows(dtSource, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                    data.html = Table.CreateRows(dtSource, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
 
                 data.json = JsonConvert.SerializeObject(dtSource);
 
@@ -231,7 +231,7 @@ namespace dorteRo.M.Pur.ashx
                     , { "儲位", "loc_no", "10%"}, { "採購量", "pur_qty", "15%"}};
 
             string[] keys = { "pur_nbr", "pur_seq" };
-            string[] splitMark = { "&nbsp;&nbsp;", checkboxFun };
+            string[] checkBoxData = { "&nbsp;&nbsp;", checkboxFun };
             string[] operate = { "更改", buttonFun };
 
             Data data = new Data();
@@ -239,9 +239,9 @@ namespace dorteRo.M.Pur.ashx
             int end = int.Parse(endIndex);
 
             if (end == 0)
-                data.html = Table.CreateTable(dtJson, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                data.html = Table.CreateTable(dtJson, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
             else
-                data.html = Table.CreateRows(dtJson, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), splitMark, operate);
+                data.html = Table.CreateRows(dtJson, mapCol, mapTableCol, keys, tableId, (end + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxData, operate);
 
             data.json = JsonConvert.SerializeObject(dtJson);
 

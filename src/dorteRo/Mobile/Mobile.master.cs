@@ -56,7 +56,6 @@ namespace dorteRo.Mobile
         {
             Panelhead.Text = dorteRo.BO.DBAccess.GetConfigValue("Head");
             lblmenu.Text = dorteRo.BO.DBAccess.GetConfigValue("Head");
-            lblmenu.Text = lblmenu.Text;
 
             lbluser.Text = dorteRo.M.BO.Table.GetUserName(Session["Acunt"].ToString().Trim());
         }

@@ -48,9 +48,7 @@ namespace eAIServer.PO
                            WHERE Parent_ID IS NULL
                            ORDER BY Seq";
 
-            DataTable dt = DB.DBExecuteDataTable(SQL);
-
-            return dt;
+            return DB.DBExecuteDataTable(SQL);
         }
 
         public static DataTable GetSubMenu(string parentId)
@@ -62,9 +60,7 @@ namespace eAIServer.PO
                            ORDER BY Seq";
             DB.AddParameter("@Parent_ID", parentId);
 
-            DataTable dt = DB.DBExecuteDataTable(SQL);
-
-            return dt;
+            return DB.DBExecuteDataTable(SQL);
         }
     }
 }

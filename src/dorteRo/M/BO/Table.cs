@@ -782,7 +782,7 @@ namespace dorteRo.M.BO
             return objDBAccess.DBExecuteDataTable(strSql);
         }
         /// <summary> 取得呆行程式log錯誤訊息 </summary> 
-        public static string getERP_Error_Mssage(string UserAcunt, string OrderType)
+        public static string getERP_Error_Message(string UserAcunt, string OrderType)
         {
             string win_name = string.Empty;
             // Only receipt types map to a job window. For any other type win_name stays empty, and

@@ -17,7 +17,7 @@ using dorteRo.BO.PO;
 namespace dorteRo.M.ashx
 {
     /// <summary>
-    /// getData 的摘要描述
+    /// Common 的摘要描述
     /// </summary>
     public class Common : IHttpHandler, IRequiresSessionState
     {
@@ -90,7 +90,7 @@ namespace dorteRo.M.ashx
             dt = BatchpostingprocessPO.GetOrderList(kind, SDate, EDate, OrderSNo, OrderENo);
             dtU = BatchpostingprocessPO.GetOrderUserList(kind, SDate, EDate, OrderSNo, OrderENo);
 
-            StringBuilder myjson = new StringBuilder();
+            StringBuilder errorMessages = new StringBuilder();
             string _User = "";
             string _Password = "";
             string _ErrMsg = "";
@@ -112,9 +112,9 @@ namespace dorteRo.M.ashx
 
                 }
                 //呼叫ERP過帳
-                DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-                _ErrMsg = wsco.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
-                wsco.Close();
+                DorteRoFWKServiceSoapClient erpClient = new DorteRoFWKServiceSoapClient();
+                _ErrMsg = erpClient.CallERP(_EDBName, _User, _Password, dr["kind"].ToString().Trim(), dr["rec_nbr"].ToString().Trim());
+                erpClient.Close();
 
                 if (!string.IsNullOrEmpty(_ErrMsg))
                 {
@@ -133,13 +133,13 @@ namespace dorteRo.M.ashx
 
 
 
-                myjson.Append(Table.getERP_Error_Mssage(_User, dr["kind"].ToString().Trim()));
+                errorMessages.Append(Table.getERP_Error_Message(_User, dr["kind"].ToString().Trim()));
 
             }
 
 
             cont.Response.ContentType = "text/plain";
-            cont.Response.Write(myjson.ToString());
+            cont.Response.Write(errorMessages.ToString());
             return;
 
         }
@@ -168,9 +168,9 @@ namespace dorteRo.M.ashx
 
             }
             //呼叫ERP列印
-            DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            _ErrMsg = wsco.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
-            wsco.Close();
+            DorteRoFWKServiceSoapClient erpClient = new DorteRoFWKServiceSoapClient();
+            _ErrMsg = erpClient.CallERPPrint(_EDBName, _User, _Password, PrintNo, OrderType, orderNo);
+            erpClient.Close();
             if (!string.IsNullOrEmpty(_ErrMsg))
             {
                 throw new Exception(_ErrMsg);
@@ -202,27 +202,27 @@ namespace dorteRo.M.ashx
                 _Password = dt.Rows[0]["password"].ToString().Trim();
             }
             //呼叫ERP過帳
-            DorteRoFWKServiceSoapClient wsco = new DorteRoFWKServiceSoapClient();
-            _ErrMsg = wsco.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
-            wsco.Close();
+            DorteRoFWKServiceSoapClient erpClient = new DorteRoFWKServiceSoapClient();
+            _ErrMsg = erpClient.CallERP(_EDBName.Trim(), _User.Trim(), _Password.Trim(), OrderType.Trim(), OrderNo);
+            erpClient.Close();
             if (!string.IsNullOrEmpty(_ErrMsg.Trim()))
             {
                 throw new Exception(_ErrMsg.Trim());
             }
 
 
-            DataTable DataTable = new DataTable();
-            DataTable.Columns.Add("Result");
-            DataTable.Columns.Add("Message");
-            DataTable.Columns.Add("ERP");
-            DataRow row = DataTable.NewRow();
+            DataTable dtResult = new DataTable();
+            dtResult.Columns.Add("Result");
+            dtResult.Columns.Add("Message");
+            dtResult.Columns.Add("ERP");
+            DataRow row = dtResult.NewRow();
             //去出錯誤訊息
-            DataTable dterr = Table.checkWebToErp(OrderNo, OrderType.Trim());
+            DataTable dtPosting = Table.checkWebToErp(OrderNo, OrderType.Trim());
             cont.Response.ContentType = "text/plain";
-            if (dterr.Rows.Count > 0)
+            if (dtPosting.Rows.Count > 0)
             {
                 //如果 EDR Post_Flag=P表示過帳成功,回傳True,否則失敗,回傳False
-                if (dterr.Rows[0]["posted_flag"].ToString() == "P")//過帳成功
+                if (dtPosting.Rows[0]["posted_flag"].ToString() == "P")//過帳成功
                 {
                     row["Result"] = "True";
                 }
@@ -230,8 +230,8 @@ namespace dorteRo.M.ashx
                 {
                     row["Result"] = "False";
                 }
-                row["Message"] = Table.getERP_Error_Mssage((string)cont.Session["Acunt"], dterr.Rows[0]["kind"].ToString());
-                row["ERP"] = dterr.Rows[0]["ERP"].ToString();
+                row["Message"] = Table.getERP_Error_Message((string)cont.Session["Acunt"], dtPosting.Rows[0]["kind"].ToString());
+                row["ERP"] = dtPosting.Rows[0]["ERP"].ToString();
             }
             else
             {
@@ -239,10 +239,10 @@ namespace dorteRo.M.ashx
                 row["Message"] = "資料異常";
             }
 
-            DataTable.Rows.Add(row);
+            dtResult.Rows.Add(row);
 
             cont.Response.ContentType = "text/plain";
-            cont.Response.Write(JsonConvert.SerializeObject(DataTable));
+            cont.Response.Write(JsonConvert.SerializeObject(dtResult));
 
         }
 

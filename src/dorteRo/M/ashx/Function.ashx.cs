@@ -36,7 +36,7 @@ namespace dorteRo.M.ashx
                         MainMenu(context);
                         break;
                     case "SubMenu":
-                        SubMain(context);
+                        SubMenu(context);
                         break;
                     case "GetPanelMenu":
                         GetPanelMenu(context);
@@ -159,7 +159,7 @@ namespace dorteRo.M.ashx
             }
         }
 
-        private void SubMain(HttpContext context)
+        private void SubMenu(HttpContext context)
         {
             DataTable dt = MMenu.GetSubMenu(context.Session["User"].ToString().Trim(), context.Request.Form["ID"]);
             if (dt.Rows.Count > 0)
@@ -189,10 +189,10 @@ namespace dorteRo.M.ashx
         {
             //序列化成json
             JavaScriptSerializer js = new JavaScriptSerializer();
-            string jsondd = js.Serialize(outputHtml);
+            string json = js.Serialize(outputHtml);
 
             context.Response.ContentType = "text/plain";
-            context.Response.Write(jsondd);
+            context.Response.Write(json);
         }
 
         public bool IsReusable

@@ -550,16 +550,16 @@ namespace LanveNo.M.Pur.BO {
         /// </summary>
         public static int GetMstSeq()
         {
-            string strOrderNo = string.Format("A{0}", DateTime.Now.ToString("yyyyMMdd"));
+            string prefix = string.Format("A{0}", DateTime.Now.ToString("yyyyMMdd"));
             DBAccess db = new DBAccess();
             string sqlCmd = @"set rowcount 1 SELECT rec_nbr FROM sub_recm
                            WHERE rec_nbr like @rec_nbr
                            ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
-            db.AddParameter("@rec_nbr", string.Format("{0}%", strOrderNo));
+            db.AddParameter("@rec_nbr", string.Format("{0}%", prefix));
             DataTable dt = db.DBExecuteDataTable(sqlCmd);
             if (dt != null && dt.Rows.Count > 0)
             {
-                return int.Parse(dt.Rows[0][0].ToString().Replace(strOrderNo, ""));
+                return int.Parse(dt.Rows[0][0].ToString().Replace(prefix, ""));
             }
             else
             {

@@ -198,15 +198,15 @@ namespace LanveNo.M.Pur.BO
             bool result = false;
             SybaseAccess db = new SybaseAccess();
             db.ClearParameter();
-            object ok = db.DBExecuteScalar(@"SELECT TOP 1 naj_offcut_share_yn FROM sub_ctl");
+            object value = db.DBExecuteScalar(@"SELECT TOP 1 naj_offcut_share_yn FROM sub_ctl");
             
-            if (ok != null)
+            if (value != null)
             {
-                if (ok.ToString().Trim() == "Y")
+                if (value.ToString().Trim() == "Y")
                 {
                     result = true;
                 }
-                if (ok.ToString().Trim() == "N")
+                if (value.ToString().Trim() == "N")
                 {
                     result = false;
                 }
@@ -390,7 +390,7 @@ namespace LanveNo.M.Pur.BO
                 db.BeginTransaction();
 
                 //更新單頭                        
-                string UPDATE_STR = @"UPDATE sub_recm
+                string sql = @"UPDATE sub_recm
                                   SET modifier = @modifier
                                      ,modify_date = @modify_date
                                      ,naj_offcut_weight = @naj_offcut_weight
@@ -399,7 +399,7 @@ namespace LanveNo.M.Pur.BO
                 db.AddParameter("@modifier", userId);
                 db.AddParameter("@modify_date", now);
                 db.AddParameter("@naj_offcut_weight", naj_offcut_weight);
-                cnt += db.ExecuteNonQuery(UPDATE_STR);
+                cnt += db.ExecuteNonQuery(sql);
 
                 // Lines are replaced wholesale rather than matched, so rows removed on the screen
                 // disappear and dt must hold the complete set of lines.
@@ -411,7 +411,7 @@ namespace LanveNo.M.Pur.BO
                            
 
                 //新增更新明細     
-                UPDATE_STR = @"INSERT INTO sub_recd
+                sql = @"INSERT INTO sub_recd
                             (
                              kind
                             ,rec_nbr
@@ -488,7 +488,7 @@ namespace LanveNo.M.Pur.BO
                     db.AddParameter("@naj_bar_qty", dr["naj_bar_qty"].ToString().Trim());
                     db.AddParameter("@naj_steel_no", dr["naj_steel_no"].ToString().Trim());
                     db.AddParameter("@naj_offcut_share", dr["naj_offcut_share"].ToString().Trim());
-                    cnt += db.ExecuteNonQuery(UPDATE_STR);
+                    cnt += db.ExecuteNonQuery(sql);
                 }
 
                 db.Commit();
@@ -517,7 +517,7 @@ namespace LanveNo.M.Pur.BO
         {
             // Prefix shared with SaveRec; both must use the same "B" + yyyyMMdd format or the LIKE
             // match and the Replace will not line up.
-            string dtNow = string.Format("B{0}", DateTime.Now.ToString("yyyyMMdd"));
+            string prefix = string.Format("B{0}", DateTime.Now.ToString("yyyyMMdd"));
             DBAccess db = new DBAccess();
 
             // set rowcount 1 limits the result to one row, so with DESC ordering only the highest
@@ -526,7 +526,7 @@ namespace LanveNo.M.Pur.BO
                            WHERE rec_nbr like @rec_nbr
                            ORDER BY len(rec_nbr) DESC, rec_nbr DESC";
 
-            db.AddParameter("@rec_nbr", string.Format("{0}%", dtNow));
+            db.AddParameter("@rec_nbr", string.Format("{0}%", prefix));
             DataTable dt = db.DBExecuteDataTable(strSQL);
 
             if (dt != null && dt.Rows.Count > 0)
@@ -534,7 +534,7 @@ namespace LanveNo.M.Pur.BO
                 // The highest number for today has the form B + yyyyMMdd + sequence, so stripping
                 // the prefix leaves the sequence; for B + today's date + "007" this returns 7.
                 // int.Parse throws if the remainder is not numeric.
-                return int.Parse(dt.Rows[0][0].ToString().Replace(dtNow, ""));
+                return int.Parse(dt.Rows[0][0].ToString().Replace(prefix, ""));
             }
             // No receipt yet today, so the caller's increment starts the day at 1.
             return 0;
@@ -552,7 +552,7 @@ namespace LanveNo.M.Pur.BO
                                  WHERE (sub_sof.so_status in ( 'OP','IN' )) 
                                    AND sub_sof.so_qty > (sub_sof.rec_qty - sub_sof.iqc_reject_qty - sub_sof.rec_reject_qty)
 	                               AND sub_sof.so_nbr +  sub_sof.so_nbr_step in ({0}) ", AddInParameters(db, id.Trim(), "@id_list"));
-            return db.DBExecuteDataTable(sql.ToString());
+            return db.DBExecuteDataTable(sql);
         }
 
         //將以逗號分隔的值清單(可含單引號字串)逐一加入參數,回傳參數名稱清單

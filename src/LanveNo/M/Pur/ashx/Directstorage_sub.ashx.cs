@@ -302,7 +302,7 @@ namespace LanveNo.M.Pur.ashx
         private void returnQueryso_nbrHtml(DataTable dt, string toso_nbr, string so_nbr_step)
         {
             //GridVIew 顯示
-            decimal decialValue = 0;
+            decimal decimalValue = 0;
             string cde_wait_qty = "";
             string so_qty = "";
             if (dt != null && dt.Rows.Count > 0)
@@ -326,9 +326,9 @@ namespace LanveNo.M.Pur.ashx
                         .AppendFormat("       <td style='width:100%' colspan='2'><span style='border:1px solid #000000; white-space: nowrap;'>規格</span>&nbsp;{0}</td> ", dr["item_spk"].ToString().Trim())
                         .Append("          </tr><tr> ")
                         ;
-                    if (decimal.TryParse(dr["cde_wait_qty"].ToString().Trim(), out decialValue)) { cde_wait_qty = decialValue.ToString("0.###"); }
+                    if (decimal.TryParse(dr["cde_wait_qty"].ToString().Trim(), out decimalValue)) { cde_wait_qty = decimalValue.ToString("0.###"); }
                     else { cde_wait_qty = dr["cde_wait_qty"].ToString().Trim(); }
-                    if (decimal.TryParse(dr["so_qty"].ToString().Trim(), out decialValue)) { so_qty = decialValue.ToString("0.###"); }
+                    if (decimal.TryParse(dr["so_qty"].ToString().Trim(), out decimalValue)) { so_qty = decimalValue.ToString("0.###"); }
                     else { so_qty = dr["so_qty"].ToString().Trim(); }
 
 
@@ -489,10 +489,10 @@ namespace LanveNo.M.Pur.ashx
             }
             else
             {
-                int i1 = int.Parse(endIndex);
-                d.html = i1 == 0 ?
-                dorteRo.M.BO.Table.CreateTable(ref dt, colSet, keys, tableId, (i1 + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxListFun, buttonListFun) :
-                dorteRo.M.BO.Table.CreateRows(ref dt, colSet, keys, tableId, (i1 + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxListFun, buttonListFun);
+                int index = int.Parse(endIndex);
+                d.html = index == 0 ?
+                dorteRo.M.BO.Table.CreateTable(ref dt, colSet, keys, tableId, (index + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxListFun, buttonListFun) :
+                dorteRo.M.BO.Table.CreateRows(ref dt, colSet, keys, tableId, (index + 1).ToString().PadLeft(endIndex.Length, '0'), checkBoxListFun, buttonListFun);
             }
         }
 

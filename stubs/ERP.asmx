@@ -23,17 +23,17 @@ public class ERPStandIn : WebService
 
     private static string Run(string type, string no, string sql)
     {
-        string table = null;
+        string tableAndKey = null;
         switch (type)
         {
-            case "RV11": case "RV13": case "RV14": table = "pur_rec_mst,rec_nbr"; break;
-            case "SV11": case "SV13": case "SV14": table = "sub_recm,rec_nbr"; break;
-            case "TR03": case "TR04": table = "inv_trans_mst,web_nbr"; break;
+            case "RV11": case "RV13": case "RV14": tableAndKey = "pur_rec_mst,rec_nbr"; break;
+            case "SV11": case "SV13": case "SV14": tableAndKey = "sub_recm,rec_nbr"; break;
+            case "TR03": case "TR04": tableAndKey = "inv_trans_mst,web_nbr"; break;
         }
         DBAccess db = new DBAccess();
         db.AddParameter("@no", no);
         db.AddParameter("@erp", "E" + no);
-        if (table != null && db.DBExecuteDataTable(string.Format(sql, table.Split(','))).Rows.Count > 0)
+        if (tableAndKey != null && db.DBExecuteDataTable(string.Format(sql, tableAndKey.Split(','))).Rows.Count > 0)
             return "";
         return "ERP: no document " + type + " " + no;
     }

@@ -147,9 +147,9 @@ namespace Web.Tests
         {
             Site site = Site.SignedIn(out _);
             string item = Site.Unique("Q").ToUpper(), s = Site.Unique("S");
-            string q = "oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s, ", z = "3, 0, 0, 0, 0, 0, 0, 0, 0)";
-            Site.Sql("erp", $@"INSERT INTO inv_stockroom_balance (item_no, stockroom, {q}{z}; INSERT INTO inv_loc_balance (item_no, stockroom, loc_no, {q}'L-01', {z};
-                INSERT INTO inv_lot_balance (item_no, stockroom, lot_nbr, {q}'LOT1', {z}", ("i", item), ("s", s));
+            string qtyColumns = "oh_qty, aux_qty, onmom_qty, onpur_qty, onsub_qty, iqc_qty, allocated_qty, demand_qty, reserved_qty) VALUES (@i, @s, ", qtyValues = "3, 0, 0, 0, 0, 0, 0, 0, 0)";
+            Site.Sql("erp", $@"INSERT INTO inv_stockroom_balance (item_no, stockroom, {qtyColumns}{qtyValues}; INSERT INTO inv_loc_balance (item_no, stockroom, loc_no, {qtyColumns}'L-01', {qtyValues};
+                INSERT INTO inv_lot_balance (item_no, stockroom, lot_nbr, {qtyColumns}'LOT1', {qtyValues}", ("i", item), ("s", s));
 
             string html = site.Text(Handler, ("FunType", "GetStockQuery"), ("item_no", item), ("Stockrooms", s), ("Stockroome", s));
 
